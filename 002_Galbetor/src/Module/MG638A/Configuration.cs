@@ -1,0 +1,27 @@
+using Newtonsoft.Json;
+using Galbetor.Database;
+using LiteDB;
+using Galbetor.UI.KeyAction;
+using Galbetor.UI.KeyAction.ControlCenter;
+using Galbetor.UI.KeyLayout;
+using Galbetor.Module.MG638.Protocol.Layout.Mutation;
+using Galbetor.UI.KeyAction.Interface;
+using Galbetor.Module.MG638.Protocol.Macro.Mutation;
+
+namespace Galbetor.Module.MG638A
+{
+    public class Configuration : BaseModel
+    {
+        /// <summary>
+        /// A new configuration starts with a flash count of zero. ActivedProfile stays null until a
+        /// profile is assigned.
+        /// </summary>
+        public Configuration()
+        {
+            ActiveFlashCount = 0;
+        }
+
+        public ObjectId ActivedProfile { get; set; }
+        public int ActiveFlashCount { get; set; }
+    }
+}
