@@ -3,6 +3,7 @@ namespace JalnoVia
     using System;
     using System.Threading;
     using System.Windows;
+    using Legion.Haller;
 
     /// <summary>
     /// App.xaml の相互作用ロジック

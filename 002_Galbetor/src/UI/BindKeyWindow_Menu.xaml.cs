@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 
-using Legion.Haller;
 using Galbetor.UI.KeyAction.Keyboard;
 using System.Runtime.InteropServices;
 using ReactiveUI;

@@ -3,11 +3,7 @@ using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Galbetor.UI.Type.PointRange;
-using Key = Galbetor.UI.KeyAction.Keyboard.Key;
 using KBAction = Galbetor.UI.KeyAction.Keyboard.KBAction;
-using KBBaseAction = Galbetor.UI.KeyAction.Keyboard.KBBaseAction;
-using Galbetor.UI.Component;
 using Galbetor.Module.KG836URJP.Protocol.Layout.Mutation;
 
 namespace Galbetor.UI

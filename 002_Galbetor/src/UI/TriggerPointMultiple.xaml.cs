@@ -1,5 +1,4 @@
 using Galbetor.Module.KG836URJP.Protocol.Layout.Mutation;
-using Galbetor.Module.KG836URJP.Protocol.Param;
 using Galbetor.UI.KeyAction.Keyboard;
 using System;
 using System.Reactive.Disposables;
@@ -8,9 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
 using System.Linq;
-using Galbetor.Global;
 using Galbetor.Module.KG837URJP.Protocol;
-using Galbetor.Serial;
 
 namespace Galbetor.UI
 {

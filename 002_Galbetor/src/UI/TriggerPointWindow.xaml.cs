@@ -1,4 +1,3 @@
-using Legion.Haller;
 using Galbetor.Module.KG837URJP.Protocol.Layout.Mutation;
 using System;
 using System.Linq;
@@ -8,21 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Galbetor.UI.KeyAction;
-using Galbetor.UI.KeyAction.BlueLightFilter;
 using Galbetor.UI.KeyAction.Keyboard;
-using static Galbetor.UI.KeyAction.IKeyDefine;
-using Galbetor.UI.KeyAction.LedBrightness;
-using Galbetor.UI.KeyAction.LedColorPalette;
-using Galbetor.UI.KeyAction.LedFullcolor;
-using Galbetor.UI.KeyAction.LedScreenLight;
-using Galbetor.UI.KeyAction.LedSingleColor;
-using Galbetor.UI.KeyAction.LockFn;
-using Galbetor.UI.KeyAction.Macro;
-using Galbetor.UI.KeyAction.Mouse;
-using Galbetor.UI.KeyAction.MouseMove;
-using Galbetor.UI.KeyAction.MouseWheel;
-using Galbetor.UI.KeyAction.ProFilter;
-using Galbetor.UI.KeyAction.Trigger;
 using System.Reactive.Disposables;
 
 namespace Galbetor.UI

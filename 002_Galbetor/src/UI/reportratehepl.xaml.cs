@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using Galbetor.UI;
-using Galbetor.UI.KeyAction.Interface;
-using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.Menu;
 
 

@@ -1,4 +1,3 @@
-using Galbetor.Module.KG837URJP.Protocol.Layout.Features.PointReaction;
 using Galbetor.Module.KG837URJP.Protocol.Layout.Mutation;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;

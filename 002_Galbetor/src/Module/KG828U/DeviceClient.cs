@@ -1,7 +1,6 @@
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.KG828U.Protocol;
 using Galbetor.Module.KG828U.Protocol.Layout.Mutation;
-using Galbetor.Module.KG828U.Protocol.MessageObject;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;

@@ -7,7 +7,6 @@ using Galbetor.UI.KeyAction.Keyboard;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using Galbetor.UI.KeyAction;
 
 namespace Galbetor.Module.KG828U
 {

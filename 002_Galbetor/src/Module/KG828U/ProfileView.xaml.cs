@@ -9,8 +9,6 @@ using System.Windows.Media;
 using System.Diagnostics;
 using System.Reactive;
 using System.Reactive.Disposables;
-using static Galbetor.Protocol.Package;
-using Galbetor.HardwareCtrl;
 using Legion.Haller;
 
 namespace Galbetor.Module.KG828U

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using Galbetor.Database;
 using Galbetor.Module.Interface;
 using Galbetor.Service;
-using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.Macro;
 using Galbetor.UI.Navigation;
 using Splat;

@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
-using Galbetor.Module.Interface;
 using Galbetor.Module.KG828UR.Protocol;
 using Galbetor.Module.KG828UR.Protocol.Layout.Mutation;
 using Galbetor.Service;

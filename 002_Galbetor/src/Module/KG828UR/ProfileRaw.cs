@@ -3,10 +3,7 @@ using Galbetor.Database;
 using System;
 using System.Linq;
 using System.Windows;
-using Galbetor.MetaComponent.Database.Model.Entity.Products;
 using Galbetor.Service;
-using Galbetor.MetaComponent.HardwareProfile;
-using Galbetor.MetaComponent.Database.Model.Entity;
 
 namespace Galbetor.Module.KG828UR
 {

@@ -9,7 +9,6 @@ using ReactiveUI;
 using Galbetor.UI;
 using Galbetor.UI.KeyLayout;
 using Galbetor.Module.KG828UR.Protocol;
-using Galbetor.Module.KG959;
 
 namespace Galbetor.Module.KG828UR
 {

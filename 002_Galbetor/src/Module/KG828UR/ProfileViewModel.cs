@@ -4,12 +4,10 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Windows;
 using Galbetor.Module.KG828UR.Protocol;
-using Galbetor.Module.KG828UR.Protocol.OEM;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Keyboard;
-using Galbetor.UI.KeyAction.Mouse;
 using Galbetor.UI.KeyLayout;
 using NLog;
 using ReactiveUI;
@@ -21,9 +19,7 @@ using System.Windows.Media;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.Utility;
 using System.Reactive.Disposables;
-using Galbetor.Module.Common;
 using Galbetor.Module.Common.KeyboardMouse;
-using Galbetor.Module.Common.OEM;
 using Galbetor.UI.Navigation;
 
 namespace Galbetor.Module.KG828UR

@@ -2,7 +2,6 @@ using LiteDB;
 using Newtonsoft.Json.Linq;
 using NLog;
 using Galbetor.Module.Common.KeyboardMouse;
-using Galbetor.Module.Interface;
 using Galbetor.Service;
 using Galbetor.Module.KG829U.Protocol;
 using Galbetor.Module.KG829U.Protocol.Layout.Mutation;

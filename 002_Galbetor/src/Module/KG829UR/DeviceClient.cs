@@ -1,11 +1,9 @@
-using Legion;
 using LiteDB;
 using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.KG829UR.Protocol.Layout.Mutation;
 using Galbetor.Module.KG829UR;
-using Galbetor.Module.Profile;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;

@@ -4,17 +4,12 @@ using LiteDB;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using NLog;
-using Galbetor.Module.Common;
 using Galbetor.Module.Common.KeyboardMouse;
-using Galbetor.Utils;
 using Galbetor.Module.KG829UR.Protocol;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;
-using Galbetor.UI.KeyAction.Abstract;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;
-using Galbetor.UI.KeyAction.Specialized;
-using Galbetor.UI.KeyAction.Window;
 using Galbetor.UI.KeyLayout;
 using Galbetor.UI.Navigation;
 using ReactiveUI;
@@ -37,17 +32,9 @@ using System.Windows.Resources;
 using System.Reflection;
 using UnhandledExceptionEventArgs = System.UnhandledExceptionEventArgs;
 using Color = System.Windows.Media.Color;
-using static Galbetor.Module.Common.NativeMethods;
 using Galbetor.Service;
-using static Galbetor.Utils.Win32;
-using Galbetor.UI.KeyAction.Macro;
-using Galbetor.UI.KeyLayout.Keyboard;
 using Galbetor.Module.KG829UR;
 using System.Windows.Controls;
-using Galbetor.UI.KeyLayout.KG829UR;
-using Galbetor.Module.Razer;
-using Galbetor.UI.Types.List;
-using Galbetor.UI.Types;
 
 namespace Galbetor.Module.KG829UR
 {

@@ -1,13 +1,10 @@
 using LiteDB;
 using Galbetor.Database;
-using Galbetor.Database.BSONModel;
 using Galbetor.Database.Macro;
-using Galbetor.Module.Common;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.KG829URJP.Protocol;
 using Galbetor.Module.KG829URJP.Protocol.Layout;
 using Galbetor.Module.KG829URJP.Protocol.Layout.Mutation;
-using Galbetor.Module.Observe;
 using Galbetor.Service;
 using System.IO;
 using Galbetor.UI;

@@ -3,11 +3,9 @@ using System;
 using System.Collections.Generic;
 using Galbetor.Module.KG829URJP.Protocol.Layout.Mutation;
 using Galbetor.Service;
-using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyLayout;
 using Galbetor.UI.KeyLayout.Mutation;
-using Galbetor.UI.KeyLayout.Profile;
 using System.Windows;
 
 namespace Galbetor.Module.KG829URJP

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Galbetor.Database;
-using Galbetor.UI.KeyLayout.Profile;
 
 namespace Galbetor.Module.KG829URJP
 {

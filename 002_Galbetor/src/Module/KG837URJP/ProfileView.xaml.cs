@@ -1,4 +1,3 @@
-using Galbetor.Module.DEVICE;
 using Galbetor.UI;
 using Galbetor.UI.KeyLayout;
 using ReactiveUI;

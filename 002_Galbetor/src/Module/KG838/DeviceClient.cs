@@ -35,8 +35,6 @@ using Galbetor.Module.Interface;
 using System.Linq.Expressions;
 using Galbetor.Database;
 using Galbetor.UI.KeyAction.Interface;
-using Galbetor.UI.KeyAction.Actions.Action;
-using Galbetor.PInvoke;
 
 namespace Galbetor.Module.KG838
 {

@@ -1,8 +1,6 @@
-using Galbetor.Module.Common;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.KG838.Protocol;
 using Galbetor.Module.KG838.Protocol.Layout.Mutation;
-using Galbetor.Module.KG838.Protocol.Layout.Packet;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;

@@ -15,12 +15,8 @@ using ReactiveUI;
 using Splat;
 using Galbetor.Database;
 using Galbetor.Module.Common.KeyboardMouse;
-using Galbetor.Module.Common.Logger;
-using Galbetor.Module.Interface;
 using Galbetor.Module.KG839F.Protocol;
 using Galbetor.Module.KG839F.Protocol.Layout.Mutation;
-using Galbetor.Module.KG839F.Protocol.Layout.Raw;
-using Galbetor.Module.KG839F.Resource;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;
@@ -32,7 +28,6 @@ using Galbetor.Utility;
 using Newtonsoft.Json.Linq;
 using System.Windows.Controls;
 using Newtonsoft.Json;
-using Galbetor.Module.KG839F.Protocol.KeyboardBindKeys_macro;
 
 namespace Galbetor.Module.KG839F
 {

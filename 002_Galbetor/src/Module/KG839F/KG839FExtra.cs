@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galbetor.Module.KG839F.Protocol.Layout.Logic;
 using Galbetor.Module.KG839F.Protocol.Layout.Mutation;
 using Galbetor.Service;
 using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyLayout;
-using Galbetor.UI.KeyLayout.Binding;
 using Galbetor.UI.KeyLayout.Mutation;
 using Newtonsoft.Json.Linq;
 using NLog;

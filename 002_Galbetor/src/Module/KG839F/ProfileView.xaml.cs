@@ -8,7 +8,6 @@ using Galbetor.UI.KeyLayout;
 using Microsoft.Win32;
 using System.Collections.Generic;
 using NLog;
-using Galbetor.UI.ColorPicker;
 using System.Diagnostics;
 using Legion.Haller;
 using System.Windows.Threading;

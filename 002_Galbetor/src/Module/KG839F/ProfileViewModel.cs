@@ -2,9 +2,7 @@ namespace Galbetor.Module.KG839F
 {
 	using Galbetor.Module.Common.KeyboardMouse;
 	using Galbetor.Module.KG839F.Protocol.Layout.Mutation;
-	using Galbetor.Module.KG839F.Protocol.Shell;
 	using Galbetor.Module.KG839F.Protocol;
-	using Galbetor.MVVM;
 	using Galbetor.UI.KeyAction;
 	using Galbetor.UI.KeyAction.Interface;
 	using Galbetor.UI.KeyAction.Keyboard;
@@ -21,7 +19,6 @@ namespace Galbetor.Module.KG839F
 	using System.Resources;
 	using System.Windows.Media;
 	using System.Windows;
-	using HidApi;
 	using System.Windows.Interop;
 	using System.Reactive;
 	using System.Reactive.Disposables;

@@ -1,18 +1,13 @@
-using Legion.Haller;
 
 using Galbetor.Database;
 using Galbetor.Database.Macro;
-using Galbetor.Module.Common.Keyboard;
-using Galbetor.Module.Interface;
 using Galbetor.Module.KG839U.Protocol;
 using Galbetor.Module.KG839U.Protocol.Layout.Mutation;
 using Galbetor.Service;
-using Galbetor.Service.Common;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;
-using Galbetor.UI.KeyAction.Mutation;
 using Galbetor.UI.Macro;
 using Galbetor.UI.Menu;
 using Galbetor.UI.Navigation;

@@ -1,5 +1,3 @@
-using ZenreFen.Utility;
-using FirmwareUpdater.Sytemex.Utility;
 using Legion.Haller;
 using Galbetor.Module.KG839U.Protocol;
 using Galbetor.UI;

@@ -1,7 +1,5 @@
 using Legion.Haller;
-using Galbetor.Device.MG622A;
 using Galbetor.UI.KeyLayout;
-using Galbetor.UI.Mouse;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;

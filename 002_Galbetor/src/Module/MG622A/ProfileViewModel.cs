@@ -18,13 +18,10 @@ using Galbetor.UI.Navigation;
 using Galbetor.UI.Indicator;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Mouse;
-using Galbetor.UI.KeyAction.Keyboard;
 
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG622A.Protocol;
 using Galbetor.Module.MG622A.Protocol.Layout.Mutation;
-using Galbetor.UI.KeyAction.Multimedia;
-using Legion.Haller;
 
 namespace Galbetor.Module.MG622A
 {

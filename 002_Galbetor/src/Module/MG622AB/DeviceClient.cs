@@ -1,6 +1,5 @@
 using DynamicData.Binding;
 using LiteDB;
-using Legion.Haller;
 using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;

@@ -21,8 +21,6 @@ using NLog;
 using ReactiveUI;
 using Splat;
 using System.Reactive.Disposables;
-using Galbetor.Module.Common;
-using Galbetor.Service.Interface;
 using Galbetor.UI.Indicator;
 using Color = System.Windows.Media.Color;
 using Legion.Pelvevo;

@@ -13,7 +13,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using LiteDB;
 using Galbetor;
-using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG638.Protocol;

@@ -1,10 +1,8 @@
 using LiteDB;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Service;
-using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Mouse;
 using Galbetor.UI.KeyLayout;
-using Galbetor.UI.Plugin;
 using ReactiveUI;
 using Splat;
 using System;

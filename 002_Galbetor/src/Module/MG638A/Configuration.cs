@@ -1,12 +1,8 @@
 using Newtonsoft.Json;
 using Galbetor.Database;
 using LiteDB;
-using Galbetor.UI.KeyAction;
-using Galbetor.UI.KeyAction.ControlCenter;
 using Galbetor.UI.KeyLayout;
 using Galbetor.Module.MG638.Protocol.Layout.Mutation;
-using Galbetor.UI.KeyAction.Interface;
-using Galbetor.Module.MG638.Protocol.Macro.Mutation;
 
 namespace Galbetor.Module.MG638A
 {

@@ -1,12 +1,8 @@
-using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Internationalization = Legion.Haller.Internationalization;
 using Galbetor.Module.Common.KeyboardMouse;
-using Galbetor.Module.Interface;
 using Galbetor.Module.MG638A.Protocol;
 using Galbetor.Module.MG638A.Protocol.Layout.Mutation;
-using Galbetor.Module.MG638A.UI;
-using Galbetor.Pipe.MG638A;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;

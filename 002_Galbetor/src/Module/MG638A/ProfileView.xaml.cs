@@ -1,11 +1,6 @@
 using LiteDB;
 using Galbetor.UI;
-using Galbetor.UI.Blink;
-using Galbetor.UI.Indicator;
 using Galbetor.UI.KeyLayout;
-using Galbetor.UI.Lighting;
-using Galbetor.UI.Mouse;
-using Galbetor.UI.Utilities;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Legion.Haller;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG638A.Protocol;
-using Galbetor.Module.MG638A.Protocol.Layout;
 using Galbetor.Module.MG638A.Protocol.Layout.Mutation;
 using Galbetor.Service;
 using Galbetor.UI;

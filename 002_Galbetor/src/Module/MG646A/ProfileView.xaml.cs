@@ -1,4 +1,3 @@
-using Galbetor.Extensions;
 using ReactiveUI;
 using System;
 using System.Windows;
@@ -8,10 +7,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using WPFCustomMessageBox;
-using Galbetor.UI.Indicator;
 using Galbetor.UI.KeyLayout;
-using Legion.DAL.Models.Device;
 using Legion.Haller;
 using System.Diagnostics;
 

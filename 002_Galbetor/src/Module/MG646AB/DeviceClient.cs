@@ -1,7 +1,5 @@
-using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
-using Galbetor.Module.Interface;
 using Galbetor.Module.MG646AB.Protocol;
 using Galbetor.Module.MG646AB.Protocol.Layout.Mutation;
 using Galbetor.Service;

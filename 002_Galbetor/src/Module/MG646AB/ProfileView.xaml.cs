@@ -1,5 +1,4 @@
 using LiteDB;
-using Galbetor.UI.Core.Extensions;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;
@@ -16,14 +15,10 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using System.Configuration;
-using static Legion.Coda.Device;
 using UserControl = System.Windows.Controls.UserControl;
 using Color = System.Windows.Media.Color;
 using Legion.Haller;
 using System.Runtime.InteropServices;
-using Galbetor.UI.Window;
-using Galbetor.UI.Core;
-using LionCore.Threading;
 
 namespace Galbetor.Module.MG646AB
 {

@@ -15,28 +15,22 @@ using Splat;
 using NLog;
 using ReactiveUI;
 using Galbetor;
-using Galbetor.Devices;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyLayout;
 using Galbetor.UI.KeyLayout.Mutation;
 using Galbetor.Service;
 using Galbetor.UI;
-using Galbetor.UI.Logic;
 using Galbetor.UI.Navigation;
 using Legion.Pelvevo;
 using Newtonsoft.Json;
 using System.IO;
-using Galbetor.Bluetooth;
-using Galbetor.UI.KeyAction.KeyboardMouse;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG646AB.Protocol.Layout.Mutation;
 using Galbetor.UI.KeyAction.Mouse;
 using System.Windows.Controls.Primitives;
 using Galbetor.UI.Indicator;
-using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.Module.MG646AB.Protocol;
-using static Galbetor.Module.MG646AB.Protocol.Layout.Mutation.MG646Layout;
 
 namespace Galbetor.Module.MG646AB
 {

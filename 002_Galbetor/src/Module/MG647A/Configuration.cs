@@ -1,6 +1,5 @@
 namespace Galbetor.Module.MG647A
 {
-    using Galbetor.Common;
     using Galbetor.Database;
 
     using LiteDB;

@@ -2,7 +2,6 @@ using Legion.Pelvevo;
 using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
-using Galbetor.Module.Interface;
 using Galbetor.Module.MG647A.Protocol;
 using Galbetor.Module.MG647A.Protocol.Layout.Mutation;
 using Galbetor.Service;

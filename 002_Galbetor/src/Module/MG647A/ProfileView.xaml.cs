@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Galbetor.UI.Indicator;
 using Galbetor.UI.KeyLayout;
 using ReactiveUI;
 using Legion.Haller;

@@ -1,5 +1,4 @@
 using Legion.Pelvevo;
-using Galbetor.Module.Common.DeviceData.Keyboard;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG647A.Protocol;
 using Galbetor.Service;

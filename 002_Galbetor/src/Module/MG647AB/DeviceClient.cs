@@ -1,8 +1,6 @@
 using DynamicData;
-using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
-using Galbetor.Module.Interface;
 using Galbetor.Module.MG647AB.Protocol;
 using Galbetor.Module.MG647AB.Protocol.Layout.Mutation;
 using Galbetor.Service;
@@ -38,7 +36,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using static Galbetor.UI.KeyAction.Mouse.MouseButtonAction;
 namespace Galbetor.Module.MG647AB
 {
     public class DeviceClient : BaseDeviceClient

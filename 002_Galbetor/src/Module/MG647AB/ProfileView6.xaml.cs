@@ -2,7 +2,6 @@ using DynamicData;
 using Legion.Pelvevo;
 using Galbetor.UI;
 using Galbetor.UI.KeyLayout;
-using Galbetor.UI.Mouse;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -18,14 +17,10 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using ReactiveUI;
-using Galbetor.UI.KeyAction;
 using Newtonsoft.Json;
-using Galbetor.Utils;
-using Galbetor.Properties;
 using System.Configuration;
 using System.Xml.Linq;
 using Splat;
-using Galbetor.UI.Indicator;
 
 namespace Galbetor.Module.MG647AB
 {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Galbetor.Module.RG66.Protocol;
-using Galbetor.Module.RG66.ViewModels;
 using Galbetor.UI.KeyLayout;
 using ReactiveUI;
 

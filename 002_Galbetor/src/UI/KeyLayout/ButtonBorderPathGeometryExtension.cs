@@ -1,4 +1,3 @@
-using Galbetor.Core.BareButton;
 using System.Windows;
 using System.Windows.Media;
 

@@ -1,7 +1,6 @@
 using Galbetor.Service;
 using Galbetor.UI.Indicator;
 using Galbetor.UI.KeyAction;
-using Galbetor.UI.KeyAction.Interface;
 using Galbetor.Module.Common.KeyboardMouse;
 using NLog;
 using ReactiveUI;

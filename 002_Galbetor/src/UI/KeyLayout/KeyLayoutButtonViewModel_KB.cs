@@ -2,7 +2,6 @@ using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Service;
 using Galbetor.UI.Indicator;
 using Galbetor.UI.KeyAction;
-using Galbetor.UI.KeyAction.Interface;
 using NLog;
 using ReactiveUI;
 using System;

@@ -12,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using NLog;
 using ReactiveUI;
-using Legion.KeyboardLibrary;
 using Legion.Haller;
 
 namespace Galbetor.UI.KeyLayout

@@ -7,7 +7,6 @@ using NLog;
 using ReactiveUI;
 
 using Galbetor.Service;
-using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.UI.KeyAction;
 namespace Galbetor.UI.KeyLayout {
     /// <summary>

@@ -1,4 +1,3 @@
-using CustomRoundedCornersPolygon;
 using Galbetor.UI.KeyAction;
 using Newtonsoft.Json;
 using NLog;

@@ -1,10 +1,5 @@
 using Galbetor.UI.KeyAction;
-using Galbetor.UI.KeyAction.Interface;
-using Galbetor.UI.KeyAction.Serializable;
-using Galbetor.UI.KeyMacro;
-using Galbetor.UI.KeyMacro.Serializable;
 using NLog;
-using Galbetor.UI.DeviceButton;
 using ReactiveUI;
 using Splat;
 using System;

@@ -10,16 +10,12 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 
-using Legion.Haller;
-using static Galbetor.UI.Update.VersionUtility;
+using static Galbetor.UI.VersionUtility;
 using static Legion.Haller.Internationalization;
 
 using System.Reactive.Concurrency;
 using ReactiveUI;
 using Splat;
-using Legion.OSDeviceDomain;
-using LreplusClass;
-using Galbetor.UI.LreplusUI;
 
 namespace Galbetor.UI.Update
 {

@@ -1,5 +1,4 @@
 using LiteDB;
-using Galbetor.Bussiness.Common;
 using Galbetor.UI.KeyLayout;
 using Galbetor.Utility;
 using NLog;
@@ -13,8 +12,6 @@ using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyAction;
 using Splat;
 using ReactiveUI;
-using Legion.Function.Common;
-using Legion.Constant;
 using System.Windows.Media;
 using Legion.Haller;
 

@@ -1,7 +1,5 @@
-using Galbetor.Module.KG828URJP.UI.KeyLayout;
 using Galbetor.UI.KeyLayout;
 using Galbetor.UI.Macro;
-using Legion.Constant;
 using NLog;
 using Splat;
 using System.Collections.Generic;

@@ -10,7 +10,6 @@ using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyLayout;
 using LiteDB;
-using Legion.Haller;
 using ReactiveUI;
 using Splat;
 using NLog;

@@ -2,8 +2,6 @@ using Galbetor.Service;
 using Galbetor.Utility;
 using Galbetor.UI.KeyLayout;
 using Galbetor.UI.Macro;
-using Galbetor.Vectors;
-using Legion.Haller;
 using System;
 using System.Collections.Generic;
 using System.IO;

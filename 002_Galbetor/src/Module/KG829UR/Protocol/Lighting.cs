@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Galbetor.Serial;
 using Galbetor.Service;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Keyboard;

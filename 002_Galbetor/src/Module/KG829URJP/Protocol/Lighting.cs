@@ -1,4 +1,3 @@
-using Legion.Haller;
 using LiteDB;
 using NLog;
 using ReactiveUI;using Splat;
@@ -13,7 +12,6 @@ using Galbetor.Service;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Keyboard;
 using System.IO;
-using Galbetor.UI.Usb;
 using Galbetor.UI;
 using Galbetor.UI.Macro;
 using Galbetor.Utility;

@@ -4,7 +4,6 @@ using System.Linq;
 using Galbetor.UI.Macro;
 using System.Collections.Generic;
 using Galbetor.UI.KeyLayout;
-using Galbetor.UI.KeyAction.Keyboard;
 using System.IO;
 using ReactiveUI;using NLog;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using Galbetor.Database.Macro;
 using Galbetor.Database.Macro.Interface;
 using Galbetor.Module.KG837URJP.Protocol.Layout.Mutation;
-using Galbetor.Scancode.Table;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;

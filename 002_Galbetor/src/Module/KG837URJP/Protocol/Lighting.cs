@@ -1,6 +1,5 @@
 using LiteDB;
 using Galbetor.Service;
-using Galbetor.Module.KG837URJP.KeyActions;
 using Galbetor.Utility;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Keyboard;

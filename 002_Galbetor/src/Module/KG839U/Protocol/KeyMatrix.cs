@@ -1,9 +1,6 @@
 using Galbetor.Database.Macro;
 using Galbetor.Database.Macro.Interface;
-using Galbetor.Scancode;
-using Galbetor.Scancode.Table;
 using Galbetor.Service;
-using Galbetor.UI.Converter;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;

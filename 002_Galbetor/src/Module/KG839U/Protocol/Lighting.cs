@@ -12,7 +12,6 @@ using System.Linq;
 using System.Windows.Media;
 using System.IO;
 using Galbetor.UI.KeyAction.Keyboard;
-using Legion.Haller;
 using Galbetor.Utility;
 
 namespace Galbetor.Module.KG839U.Protocol

@@ -1,4 +1,3 @@
-using Galbetor.Enums;
 using Galbetor.Module.KG839US.Protocol.Layout.Mutation;
 using Galbetor.UI.KeyLayout;
 using Galbetor.UI.Macro;

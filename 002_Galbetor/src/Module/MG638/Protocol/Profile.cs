@@ -7,7 +7,6 @@ using System.Windows.Media;
 using Galbetor.Database.Macro;   
 using Galbetor.Database.Macro.Interface;
 using Galbetor.Module.MG638.Protocol.Layout.Mutation;
-using Galbetor.Scancode.Table;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;

@@ -9,7 +9,6 @@ using System.Linq;
 using Galbetor.UI;
 using Galbetor.UI.Macro;
 using Galbetor.Database.Macro;
-using Galbetor.Tool;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Mouse;
 using Galbetor.Service;
@@ -18,7 +17,6 @@ using Galbetor.UI.KeyLayout;
 using Galbetor.Database.Macro.Interface;
 using Galbetor.Module.MG646A.Protocol.Layout.Mutation;
 using Galbetor.Module.KG828UR.Protocol.Layout.Mutation;
-using Galbetor.Scancode.Table;
 using NLog;
 using Galbetor.UI.KeyAction.Interface;
 

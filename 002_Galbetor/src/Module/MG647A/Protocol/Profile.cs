@@ -1,10 +1,8 @@
-using Legion.Pelvevo;
 
 using Galbetor.Database.Macro;
 using Galbetor.Database.Macro.Interface;
 using Galbetor.Module.KG828UR.Protocol.Layout.Mutation;
 using Galbetor.Module.MG647A.Protocol.Layout.Mutation;
-using Galbetor.Scancode.Table;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;

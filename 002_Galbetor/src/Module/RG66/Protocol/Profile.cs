@@ -15,13 +15,10 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Media;
 
-using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Database.Macro.Interface;
 using Galbetor.Module.KG828UR.Protocol.Layout.Mutation;
 using Galbetor.Module.RG66.Protocol.Layout.Mutation;
-using Galbetor.Scancode.Action;
-using Galbetor.Scancode.Table;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;

@@ -1,7 +1,5 @@
 using DynamicData;
 using DynamicData.Kernel;
-using Galbetor.Service.DangerusHook;
-using Galbetor.UI.KeyAction;
 using Galbetor.Utility;
 using System.Collections.Generic;
 using System.Windows;

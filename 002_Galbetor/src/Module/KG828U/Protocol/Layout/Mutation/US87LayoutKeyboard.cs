@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Galbetor.UI.KeyAction.Composite;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyLayout;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Galbetor.UI.KeyAction.Composite;
 using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyLayout;
 

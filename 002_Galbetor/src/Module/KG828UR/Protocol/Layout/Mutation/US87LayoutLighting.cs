@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Galbetor.UI.KeyLayout;
-using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;
 
 namespace Galbetor.Module.KG828UR.Protocol.Layout.Mutation

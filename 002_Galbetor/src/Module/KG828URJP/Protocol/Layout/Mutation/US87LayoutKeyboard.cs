@@ -1,7 +1,5 @@
-using Galbetor.UI.KeyAction.Headers;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;
-using Galbetor.UI.KeyAction.Multimedia;
 using Galbetor.UI.KeyLayout;
 using System.Collections.Generic;
 

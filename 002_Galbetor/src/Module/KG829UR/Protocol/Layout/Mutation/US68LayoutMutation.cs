@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Galbetor.UI.KeyAction.Keyboard;
-using Galbetor.UI.KeyAction.Lighting;
 using Galbetor.UI.KeyLayout;
 
 namespace Galbetor.Module.KG829UR.Protocol.Layout.Mutation

@@ -1,17 +1,8 @@
 using Legion.Haller;
-using Galbetor.UI.Commons.Parser;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyAction.Mouse;
-using Galbetor.Module.KG837UR.Device;
-using Galbetor.Module.KG837UR.Protocol.Packet;
-using Galbetor.Module.KG837UR.Protocol.Packet.Command;
-using Galbetor.Module.KG837UR.Protocol.Packet.Command.Raw;
-using Galbetor.Module.KG837UR.Protocol.Packet.Query;
-using Galbetor.Module.KG837UR.Protocol.Packet.Query.Raw;
-using Galbetor.Module.KG837UR.Protocol.Layout.Macro;
 using Galbetor.Module.KG837UR.Protocol.Layout.Mutation;
-using Galbetor.Module.KG837UR.Protocol.Validation;
 using NLog;
 using System;
 using System.Collections.Generic;

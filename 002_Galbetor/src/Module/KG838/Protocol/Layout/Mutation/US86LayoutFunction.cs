@@ -1,4 +1,3 @@
-using Legion.Haller;
 using static Legion.Haller.Internationalization;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;

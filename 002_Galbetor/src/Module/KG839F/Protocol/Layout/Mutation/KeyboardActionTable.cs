@@ -1,10 +1,5 @@
-using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Interface;
-using Galbetor.UI.KeyAction.JoyKey;
 using Galbetor.UI.KeyAction.Keyboard;
-using Galbetor.UI.KeyAction.Keyboard.ExtLayer;
-using Galbetor.UI.KeyAction.Keyboard.FunctionLayer;
-using Galbetor.UI.KeyAction.Keyboard.MacroLayer;
 using Galbetor.UI.KeyAction.Mouse;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Galbetor.Module.KG839F.Protocol.Layout.General.Data;
 using Galbetor.UI.KeyAction.Keyboard;
-using Galbetor.UI.KeyAction.Mouse;
 using Legion.Haller;
 using Galbetor.UI.KeyLayout;
 using Galbetor.UI.KeyAction.Interface;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Galbetor.UI.KeyAction.Keyboard;
-using Galbetor.UI.KeyAction.Mouse;
 using Galbetor.UI.KeyLayout;
 using Legion.Haller;
 using System.Windows.Input;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Legion.Pelvevo;
 using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyLayout;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Galbetor.UI.KeyAction.Keyboard;
-using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyLayout;
 
 namespace Galbetor.Module.KG839US.Protocol.Layout.Mutation

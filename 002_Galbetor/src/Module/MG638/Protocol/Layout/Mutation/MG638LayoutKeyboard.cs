@@ -1,10 +1,7 @@
-using Galbetor.UI.KeyAction;
-using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Mouse;
 using Galbetor.UI.KeyLayout;
 using System.Collections.Generic;
 using System.Linq;
-using BareAction = Galbetor.UI.KeyAction.Interface.IBareButtonAction;
 using Button = System.Windows.Input.MouseButton;
 
 namespace Galbetor.Module.MG638.Protocol.Layout.Mutation

@@ -1,16 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Mouse;
 using Galbetor.UI.KeyAction.Keyboard;
 using static Legion.Pelvevo.Internationalization;
 using BareAction = Galbetor.UI.KeyAction.Interface.IBareButtonAction;
 using Button = System.Windows.Input.MouseButton;
 
-using Galbetor.UI.KeyAction.System;
-using SystemAction = Galbetor.UI.KeyAction.System.SystemAction;
-using MacroRecordAction = Galbetor.UI.KeyAction.Mouse.MouseButtonAction;
-using Galbetor.UI.KeyAction.MultiMedia;
 
 namespace Galbetor.Module.MG638.Protocol.Layout.Mutation
 {

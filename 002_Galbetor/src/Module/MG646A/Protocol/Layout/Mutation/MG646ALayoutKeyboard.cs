@@ -4,15 +4,10 @@ namespace Galbetor.Module.MG646A.Protocol.Layout.Mutation
     using System.Linq;
     using System.Windows.Input;
 
-    using Galbetor.Module.MG646A.Control;
-    using Galbetor.Module.MG646A.Protocol.Layout.Original;
     using Galbetor.UI.KeyAction.Interface;
-    using Galbetor.UI.KeyAction.Keyboard;
     using Galbetor.UI.KeyAction.Mouse;
     using Galbetor.UI.KeyLayout;
-    using Galbetor.UI.KeyLayout.Suggestion;
 
-    using Legion.Haller.Common;
 
     using ReactiveUI;
 
