@@ -221,7 +221,7 @@ namespace Galbetor.UI
                 string MyCode = scanCode + "," + vkcode;
 
                 r = GetKeyBytes(MyCode);
-                mKBAction = KeyboardActionTable.GetKeyMatrixAction(r);
+                mKBAction = (KBBaseAction)KeyboardActionTable.GetKeyMatrixAction(r);
 
                 if (mKBAction != null)
                 {

@@ -139,8 +139,8 @@ namespace Galbetor.UI
 
         public ISet<string> NameList { get; internal set; }
         private string vkCodeKey = string.Empty;
-        private KG837URJP.Utility.CommonClass MyComm = new KG837URJP.Utility.CommonClass();
-        private KG837URJP.Utility.ConventKeys MyKeys = new KG837URJP.Utility.ConventKeys();
+        private CommonClass MyComm = new CommonClass();
+        private ConventKeys MyKeys = new ConventKeys();
 
         protected ObservableCollection<Control> LoadMedia(ReactiveCommand<IBareButtonAction, Unit> Command)
         {
@@ -217,25 +217,25 @@ namespace Galbetor.UI
             contextMenu.Items.Add(MenuUtility.CreateSubmenu(FindString("sytemex.Keyboard.Mouse"), this.LoadMouse(buttonSelected)));
 
             //shortcut
-            contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(FindString("Legion.Keyboard.GameModeNoOff"), KeyboardActionTable.GameModeNoOff, schemeSelected));
+            contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(FindString("Legion.Keyboard.GameModeNoOff"), (KBBaseAction)KeyboardActionTable.GameModeNoOff, schemeSelected));
 
             //fn
             if (this.layoutType != KeyboardActionTable.Fn.Name)
             {
                 // The Fn entry is left out when layoutType equals the Fn action's name. The
                 // one-argument constructor leaves layoutType empty.
-                contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(FindString("Legion.Keyboard.FnKey"), KeyboardActionTable.Fn, schemeSelected));
+                contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(FindString("Legion.Keyboard.FnKey"), (KBBaseAction)KeyboardActionTable.Fn, schemeSelected));
             }
 
             // ime
             contextMenu.Items.Add(MenuUtility.CreateSubmenu("IME", this.LoadImeOnOff(buttonSelected)));
 
             //lighting
-            contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(KeyboardActionTable.LightingNoOff.Name, KeyboardActionTable.LightingNoOff, schemeSelected));
-            contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(KeyboardActionTable.LightingSwitch.Name, KeyboardActionTable.LightingSwitch, schemeSelected));
+            contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(KeyboardActionTable.LightingNoOff.Name, (KBBaseAction)KeyboardActionTable.LightingNoOff, schemeSelected));
+            contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(KeyboardActionTable.LightingSwitch.Name, (KBBaseAction)KeyboardActionTable.LightingSwitch, schemeSelected));
 
             //Disable
-            contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(KeyboardActionTable.Disable.Name, KeyboardActionTable.Disable, schemeSelected));
+            contextMenu.Items.Add(MenuUtility.Create<KBBaseAction, Unit>(KeyboardActionTable.Disable.Name, (KBBaseAction)KeyboardActionTable.Disable, schemeSelected));
 
             // The menu is rebuilt on every click and opened against the edit button.
             contextMenu.PlacementTarget = EditButton;
@@ -329,7 +329,7 @@ namespace Galbetor.UI
         int KeyboardHookProc(int nCode, Int32 wParam, IntPtr lParam)
         {
             //declare struct of keyboard hook
-            MyComm.m = (KG837URJP.Utility.CommonClass.KeyMSG)Marshal.PtrToStructure(lParam, typeof(KG837URJP.Utility.CommonClass.KeyMSG));
+            MyComm.m = (CommonClass.KeyMSG)Marshal.PtrToStructure(lParam, typeof(CommonClass.KeyMSG));
 
             // wParam 0x100 and 0x104 are WM_KEYDOWN and WM_SYSKEYDOWN. Key-up messages fall to the
             // else branch, so the box updates on press, and keys held with Alt are caught as well.

@@ -164,23 +164,23 @@ namespace Galbetor.UI
 
 
             // Items appear in the order they are added.
-            SubMenu.Items.Add(MenuUtility.CreateSubmenu(Legion.Pelvevo.Internationalization.FindString("sytemex.Keyboard.Profile"), LoadProfile(bareButtonAction)));
+            SubMenu.Items.Add(MenuUtility.CreateSubmenu(Legion.Haller.Internationalization.FindString("sytemex.Keyboard.Profile"), LoadProfile(bareButtonAction)));
 
-            SubMenu.Items.Add(MenuUtility.CreateSubmenu(Legion.Pelvevo.Internationalization.FindString("Legion.Media"), LoadMedia(bareButtonAction)));
+            SubMenu.Items.Add(MenuUtility.CreateSubmenu(Legion.Haller.Internationalization.FindString("Legion.Media"), LoadMedia(bareButtonAction)));
 
-            SubMenu.Items.Add(MenuUtility.CreateSubmenu(Legion.Pelvevo.Internationalization.FindString("sytemex.Keyboard.Mouse"), LoadMouse(bareButtonAction)));
+            SubMenu.Items.Add(MenuUtility.CreateSubmenu(Legion.Haller.Internationalization.FindString("sytemex.Keyboard.Mouse"), LoadMouse(bareButtonAction)));
 
-            SubMenu.Items.Add(MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.GameModeNoOff"), KeyboardActionTable.GameModeNoOff, action));
+            SubMenu.Items.Add(MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.Keyboard.GameModeNoOff"), (KBBaseAction)KeyboardActionTable.GameModeNoOff, action));
 
-            SubMenu.Items.Add(MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.FnKey"), KeyboardActionTable.Fn, action));
+            SubMenu.Items.Add(MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.Keyboard.FnKey"), (KBBaseAction)KeyboardActionTable.Fn, action));
 
             SubMenu.Items.Add(MenuUtility.CreateSubmenu("IME", LoadImeOnOff(bareButtonAction)));
 
-            SubMenu.Items.Add(MenuUtility.Create(KeyboardActionTable.LightingNoOff.Name, KeyboardActionTable.LightingNoOff, action));
+            SubMenu.Items.Add(MenuUtility.Create(KeyboardActionTable.LightingNoOff.Name, (KBBaseAction)KeyboardActionTable.LightingNoOff, action));
 
-            SubMenu.Items.Add(MenuUtility.Create(KeyboardActionTable.LightingSwitch.Name, KeyboardActionTable.LightingSwitch, action));
+            SubMenu.Items.Add(MenuUtility.Create(KeyboardActionTable.LightingSwitch.Name, (KBBaseAction)KeyboardActionTable.LightingSwitch, action));
 
-            SubMenu.Items.Add(MenuUtility.Create(KeyboardActionTable.Disable.Name, KeyboardActionTable.Disable, action));
+            SubMenu.Items.Add(MenuUtility.Create(KeyboardActionTable.Disable.Name, (KBBaseAction)KeyboardActionTable.Disable, action));
 
             // With PlacementTarget set, the menu opens at EditButton.
             SubMenu.PlacementTarget = EditButton;
@@ -284,7 +284,7 @@ namespace Galbetor.UI
                 code = GetKeyBytes(strCode);
                 // A pair with a matrix action uses its code directly; otherwise the converted
                 // virtual-key code is used.
-                mKBAction = KeyboardActionTable.GetKeyMatrixAction(code);
+                mKBAction = (KBBaseAction)KeyboardActionTable.GetKeyMatrixAction(code);
 
                 if (mKBAction != null)
                 {

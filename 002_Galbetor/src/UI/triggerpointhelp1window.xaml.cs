@@ -30,7 +30,7 @@ namespace Galbetor.UI
             string stxt = "Help_EN_1";
 
             // Cultures not listed keep Help_EN_1.
-            switch (Legion.Pelvevo.Internationalization.CurrentCultureName)
+            switch (Legion.Haller.Internationalization.CurrentCultureName)
             {
                 case "ja":
                     stxt = "Help_JP_1";

@@ -23,7 +23,7 @@ namespace Galbetor.UI
             InitializeComponent();
             string stxt = "Help_EN_2";
 
-            switch (Legion.Pelvevo.Internationalization.CurrentCultureName)
+            switch (Legion.Haller.Internationalization.CurrentCultureName)
             {
                 case "ja":
                     stxt = "Help_JP_2";

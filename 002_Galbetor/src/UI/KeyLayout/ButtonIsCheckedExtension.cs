@@ -6,7 +6,7 @@ namespace Galbetor.UI.KeyLayout
     /// Attached bool flags on key buttons, all false by default. Accessors call GetValue/SetValue
     /// on the element, so it must not be null.
     /// </summary>
-    public class ButtonIsCheckedExtension
+    public static class ButtonIsCheckedExtension
     {
         /// <summary>
         /// Registered as "IsChecked", so in XAML it is used through SetIsChecked/GetIsChecked, not
@@ -40,64 +40,64 @@ namespace Galbetor.UI.KeyLayout
         public static readonly DependencyProperty EnableDisableToggleProperty =
             DependencyProperty.RegisterAttached("EnableDisableToggle", typeof(bool), typeof(ButtonIsCheckedExtension), new PropertyMetadata(false));
 
-        public static void SetIsChecked(UIElement element, bool value)
+        public static void SetIsChecked(this UIElement element, bool value)
         {
             element.SetValue(IsCheckedToggleProperty, value);
         }
 
-        public static bool GetIsChecked(UIElement element)
+        public static bool GetIsChecked(this UIElement element)
         {
             return (bool)(element.GetValue(IsCheckedToggleProperty));
         }
-        public static void SetEnableToggle(UIElement element, bool value)
+        public static void SetEnableToggle(this UIElement element, bool value)
         {
             element.SetValue(EnableToggleProperty, value);
         }
 
-        public static bool GetEnableToggle(UIElement element)
+        public static bool GetEnableToggle(this UIElement element)
         {
             return (bool)(element.GetValue(EnableToggleProperty));
         }
-        public static void SetIsPreviewChecked(UIElement element, bool value)
+        public static void SetIsPreviewChecked(this UIElement element, bool value)
         {
             element.SetValue(IsPreviewCheckedProperty, value);
         }
 
-        public static bool GetIsPreviewChecked(UIElement element)
+        public static bool GetIsPreviewChecked(this UIElement element)
         {
             return (bool)(element.GetValue(IsPreviewCheckedProperty));
         }
 
-        public static void SetEnableCtrlToggle(UIElement element, bool value)
+        public static void SetEnableCtrlToggle(this UIElement element, bool value)
         {
             element.SetValue(EnableCtrlToggleProperty, value);
         }
-        public static bool GetEnableCtrlToggle(UIElement element)
+        public static bool GetEnableCtrlToggle(this UIElement element)
         {
             return (bool)(element.GetValue(EnableCtrlToggleProperty));
         }
-        public static void SetEnableVolumeToggle(UIElement element, bool value)
+        public static void SetEnableVolumeToggle(this UIElement element, bool value)
         {
             element.SetValue(EnableVolumeToggleProperty, value);
         }
-        public static bool GetEnableVolumeToggle(UIElement element)
+        public static bool GetEnableVolumeToggle(this UIElement element)
         {
             return (bool)(element.GetValue(EnableVolumeToggleProperty));
         }
-        public static void SetEnableHiddenToggle(UIElement element, bool value)
+        public static void SetEnableHiddenToggle(this UIElement element, bool value)
         {
             element.SetValue(EnableHiddenToggleProperty, value);
         }
-        public static bool GetEnableHiddenToggle(UIElement element)
+        public static bool GetEnableHiddenToggle(this UIElement element)
         {
             return (bool)(element.GetValue(EnableHiddenToggleProperty));
         }
 
-        public static void SetEnableDisableToggle(UIElement element, bool value)
+        public static void SetEnableDisableToggle(this UIElement element, bool value)
         {
             element.SetValue(EnableDisableToggleProperty, value);
         }
-        public static bool GetEnableDisableToggle(UIElement element)
+        public static bool GetEnableDisableToggle(this UIElement element)
         {
             return (bool)(element.GetValue(EnableDisableToggleProperty));
         }

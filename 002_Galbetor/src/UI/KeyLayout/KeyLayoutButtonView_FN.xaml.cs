@@ -75,7 +75,7 @@ namespace Galbetor.UI.KeyLayout
 
 				// This is disposed with the activation scope, so it ends when the view
 				// deactivates.
-				disposables.Add(new CloseMenu_FN(KeyButton));
+				disposables.Add(new CloseMenu_KB(KeyButton));
 
 			});
 		}

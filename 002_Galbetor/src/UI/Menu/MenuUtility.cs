@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using ReactiveUI;
-using Legion.Pelvevo;
+using Legion.Haller;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Interface;
 using System.Collections;

@@ -9,6 +9,7 @@ using System.Windows.Media;
 using Galbetor.Module.Interface;
 using Galbetor.Service;
 using Galbetor.UI.KeyAction;
+using Galbetor.UI.Macro;
 using Galbetor.UI.Navigation;
 using ReactiveUI;
 using Splat;
@@ -43,6 +44,8 @@ namespace Galbetor.Module.Common.KeyboardMouse
         protected MessageBus Bus { get; }
 
         public DeviceItemViewModel DeviceViewModel { get; set; }
+
+        public MacroManager CurrentMacroManager { get; protected set; }
 
         public IObservable<Unit> KeyActionContextMenuChangeObservable => _keyActionContextMenuChange;
 
