@@ -170,7 +170,7 @@ namespace Galbetor.UI
             }
 
             this.TriggerPoint1.Text = mTriggerPoint1;
-            this.ResetPoint.Text = mResetPoint;
+            if (mActionKey == null) this.ResetPoint.Text = mResetPoint;
 
             // Each setter also writes its checkbox, so the boxes and fields match the flags.
             this.SetActionKeyEnd_IsEnabled(this.r_Key2_Change);
