@@ -1,0 +1,31 @@
+// Stand-in for the background service that talks to the devices: the console program.
+using System;
+using System.Configuration;
+using System.IO;
+using System.Threading;
+
+namespace DeviceService
+{
+    public static class Program
+    {
+        /// <summary>
+        /// Serves the pipe named in DeviceService.exe.config with the devices of devices.json beside
+        /// the program. Each line typed on the console is a device's session: it unplugs that
+        /// device, or plugs it in again.
+        /// </summary>
+        public static void Main()
+        {
+            var server = new Server(ConfigurationManager.AppSettings["DeviceServicePipeName"],
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "devices.json"));
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    server.Toggle(line.Trim());
+                }
+            }) { IsBackground = true }.Start();
+            server.Run();
+        }
+    }
+}
