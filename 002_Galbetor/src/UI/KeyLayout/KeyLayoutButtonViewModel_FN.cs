@@ -110,7 +110,7 @@ namespace Galbetor.UI.KeyLayout {
         /// <param name="location">一個定義了如何建構UI元件的物件，依種類來有不同的實作定義這個介面</param>
         /// <param name="deviceButtonAction">此UI對應於設備行為功能</param>
         /// <param name="select">預設一開始是否為選定狀態</param>
-        public KeyLayoutButtonViewModel_FN(IKeyLayoutLocation location, IDeviceButtonAction deviceButtonAction, bool select, IDeviceProfileModelKeyboardMouseClient device, Func<IDeviceButtonAction, IEnumerable> contextMenuGenerator, bool ObserveActionChange, bool ObserveSelectChange, CircularIndicatorViewModel indicatorView = null) {
+        public KeyLayoutButtonViewModel_FN(IKeyLayoutLocation location, IDeviceButtonAction deviceButtonAction, bool select, IDeviceProfileModelKeyboardMouseClient device, Func<IDeviceButtonAction, IEnumerable> contextMenuGenerator, bool ObserveActionChange, bool ObserveSelectChange = true, CircularIndicatorViewModel indicatorView = null) {
             _IsSelected = select;
             DeviceClient = device;
             Device = device.Device;

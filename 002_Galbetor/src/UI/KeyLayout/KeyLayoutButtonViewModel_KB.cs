@@ -91,7 +91,7 @@ namespace Galbetor.UI.KeyLayout
 
         public bool InTranscation { get; set; }
 
-        public KeyLayoutButtonViewModel_KB(IKeyLayoutLocation location, IDeviceButtonAction deviceButtonAction, bool select, IDeviceProfileModelKeyboardMouseClient device, Func<IDeviceButtonAction, IEnumerable> contextMenuGenerator, bool ObserveActionChange, bool ObserveSelectChange, CircularIndicatorViewModel indicatorView = null)
+        public KeyLayoutButtonViewModel_KB(IKeyLayoutLocation location, IDeviceButtonAction deviceButtonAction, bool select, IDeviceProfileModelKeyboardMouseClient device, Func<IDeviceButtonAction, IEnumerable> contextMenuGenerator = null, bool ObserveActionChange = false, bool ObserveSelectChange = true, CircularIndicatorViewModel indicatorView = null)
         {
             // Set through the field so no change notification is raised during construction.
             _IsSelected = select;
