@@ -32,7 +32,7 @@ namespace Galbetor.Module.KG836URJP
     public partial class DeviceClient : BaseDeviceClient
     {
         // Profile database
-        LiteCollection<ProfileRaw> ProfilesCollection;
+        ILiteCollection<ProfileRaw> ProfilesCollection;
         /// <summary>
         /// Null until ProcessProfile or OnDeviceConnected fills it with the 1408-byte default
         /// packet.

@@ -15,6 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using LiteDB;
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.KG836URJP.Hid;
@@ -30,7 +31,7 @@ using Galbetor.UI.Macro;
 using Galbetor.UI.Menu;
 using Galbetor.UI.Navigation;
 using Microsoft.Win32.SafeHandles;
-using Legion.Pelvevo;
+using Legion.Haller;
 using NLog;
 using Newtonsoft.Json.Linq;
 using ReactiveUI;
@@ -737,6 +738,7 @@ namespace Galbetor.Module.KG836URJP
                     if (pro.Id == CurrentConfiguration.ActivedProfile)
                         CurrentProfile = item;
                     profileid_list.Add(pro.Id);
+                    profileType_list.Add(pro.ProfileType);
                     Scheduler.Schedule(RxApp.MainThreadScheduler, () =>
                     {
                         DeviceViewModel.Profiles.Add(item);
@@ -774,7 +776,7 @@ namespace Galbetor.Module.KG836URJP
         public override void RestoreToFactory()
         {
             // Delete all Profile from database
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             // Delete configuration from database
             CurrentConfiguration.Delete();
             // Delete the macro setting

@@ -62,7 +62,7 @@ namespace Galbetor.Module.KG836URJP
             ISet<KeyPosition> collection = (layout == 0 || layout == 2) ? US71LayoutKeyboard.KeyMatrix : null;
             return collection;
         }
-        public static IList<IKeyLayoutLocation> GetLogicLayout(PrimitiveDevice device)
+        public static IList<IKeyLayoutLocation> GetLogicLayout(this PrimitiveDevice device)
         {
             int layout = GetKG836URJPKeyboardLayout(device);
             IList<IKeyLayoutLocation> collection = (layout == 0 || layout == 2) ? Standard71_JP_836.Locations : null;

@@ -398,7 +398,7 @@ namespace Galbetor.Module.KG836URJP
             ProfileRaw profile_raw,
                 DeviceClient deviceClient,
                 PrimitiveDevice device
-                , bool isUpdateFW
+                , bool isUpdateFW = false
             ) : base(deviceClient)
         {
 
@@ -600,7 +600,10 @@ namespace Galbetor.Module.KG836URJP
                             keydata = keyCode;
                         }
 
-                        int pos = GetKeyOffset(mDefaultMatrix, keydata[0], keydata[1]);
+                        // The Fn layer has the cells of the normal layer; searching the Fn defaults
+                        // would give keys whose Fn code is there twice (4B, 4C, 4E) another key's cell.
+                        byte[] keyNormal = KeyboardActionTable.GetKeyMatrixRaw(US71LayoutKeyboard.KeyMatrix.First(x => x.Offset == key.Offset).KeyAction);
+                        int pos = GetKeyOffset(Profile.pDefaultData, keyNormal[0], keyNormal[1]);
                         if (pos >= 0)
                         {
                             byte[] keyChangeRaw = new byte[] { mMatrix[pos], mMatrix[pos + 1] };
@@ -966,7 +969,7 @@ namespace Galbetor.Module.KG836URJP
                             if (!param.Rest.Item3 &&        //don't check isRetriggerEnable
                                 !param.Rest.Item5 &&        //don't check trigger point
                                 !param.Rest.Item7 &&        //don't check reset point
-                                param.Item4 == sc &&       //no trigger key setting
+                                param.Item4.SequenceEqual(sc) &&       //no trigger key setting
                                 param.Item5[0] == 0x0 && param.Item5[1] == 0x0 &&
                                 param.Item6[0] == 0x0 && param.Item6[1] == 0x0 &&
                                 param.Item7[0] == 0x0 && param.Item7[1] == 0x0 &&

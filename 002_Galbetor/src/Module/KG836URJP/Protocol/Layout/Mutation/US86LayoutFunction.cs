@@ -1,7 +1,7 @@
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyLayout;
-using Legion.Pelvevo;
+using Legion.Haller;
 using System.Collections.Generic;
 
 namespace Galbetor.Module.KG836URJP.Protocol.Layout.Mutation
