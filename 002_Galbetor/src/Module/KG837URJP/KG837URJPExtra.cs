@@ -58,7 +58,7 @@ namespace Galbetor.Module.KG837URJP
         /// Layouts 0 and 2 share one matrix. Any other layout code returns null here and in the
         /// three lookups below.
         /// </summary>
-        public static ISet<KeyPosition> GetDeviceMatrixOfLighting(PrimitiveDevice device)
+        public static ISet<KeyPosition> GetDeviceMatrixOfLighting(this PrimitiveDevice device)
         {
             var assetName = GetKG837URJPKeyboardLayout(device);
 
@@ -71,7 +71,7 @@ namespace Galbetor.Module.KG837URJP
             return result;
         }
 
-        public static ISet<KeyPosition> GetDeviceMatrixOfAction(PrimitiveDevice device)
+        public static ISet<KeyPosition> GetDeviceMatrixOfAction(this PrimitiveDevice device)
         {
             var assetName = GetKG837URJPKeyboardLayout(device);
 

@@ -14,7 +14,7 @@ using System.Windows.Threading;
 
 namespace Galbetor.Module.KG837URJP
 {
-using Legion.Pelvevo;
+using Legion.Haller;
 
 /// <summary>
 /// ProfileView.xaml 的交互逻辑

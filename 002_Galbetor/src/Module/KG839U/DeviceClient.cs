@@ -62,7 +62,7 @@ namespace Galbetor.Module.KG839U
 
         public static int isLight_Change_Syc = 0;
 
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
 
         private List<ObjectId> profileid_list = new List<ObjectId>();
 
@@ -925,7 +925,7 @@ namespace Galbetor.Module.KG839U
         /// </summary>
         public override void RestoreToFactory()
         {
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentMacroManager.Restory();
 

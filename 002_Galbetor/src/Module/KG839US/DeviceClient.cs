@@ -9,6 +9,7 @@ using System.Text;
 using LiteDB;
 using System.Collections.Generic;
 using Legion.Haller;
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.KG839US.Protocol;
@@ -44,7 +45,7 @@ namespace Galbetor.Module.KG839US
     /// </summary>
     public class DeviceClient : BaseDeviceClient
     {
-        LiteCollection<ProfileRaw> ProfilesCollection;
+        ILiteCollection<ProfileRaw> ProfilesCollection;
         /// <summary>
         /// First 1408 bytes of the default profile, also copied into Profile.pDefaultData. Used to
         /// seed new profiles and attached to key edits.
@@ -935,7 +936,7 @@ namespace Galbetor.Module.KG839US
         public override void RestoreToFactory()
         {
             // Delete all profile
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
 
             // Clean up macro manager
             CurrentConfiguration.Delete();

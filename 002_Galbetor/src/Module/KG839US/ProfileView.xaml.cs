@@ -1,5 +1,5 @@
 using JetBrains.Annotations;
-using Legion.Pelvevo;
+using Legion.Haller;
 using Galbetor.Module.KG839US.Protocol;
 using Galbetor.UI;
 using Galbetor.UI.KeyLayout;

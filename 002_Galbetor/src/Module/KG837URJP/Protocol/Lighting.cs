@@ -13,7 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Media;
-using Legion.Pelvevo;
+using Legion.Haller;
 
 namespace Galbetor.Module.KG837URJP.Protocol
 {

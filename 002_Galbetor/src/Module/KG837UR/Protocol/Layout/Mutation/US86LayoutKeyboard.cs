@@ -104,9 +104,9 @@ namespace Galbetor.Module.KG837UR.Protocol.Layout.Mutation
       new KeyPosition(81,81,new KBAction(new byte[]{0x50},true)),
       new KeyPosition(82,82,new KBAction(new byte[]{0x51},true)),
       new KeyPosition(83,83,new KBAction(new byte[]{0x4f},true)),
-      new KeyPosition(84,84,new KBBaseAction(new byte[]{0x07,0x06},Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.VolumeUp"))),
-      new KeyPosition(85,85,new KBBaseAction(new byte[]{0x06,0x06},Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Mute"))),
-      new KeyPosition(86,86,new KBBaseAction(new byte[]{0x08,0x06},Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.VolumeDown"))),
+      new KeyPosition(84,84,new KBBaseAction(new byte[]{0x07,0x06},Legion.Haller.Internationalization.FindString("Legion.Keyboard.VolumeUp"))),
+      new KeyPosition(85,85,new KBBaseAction(new byte[]{0x06,0x06},Legion.Haller.Internationalization.FindString("Legion.Keyboard.Mute"))),
+      new KeyPosition(86,86,new KBBaseAction(new byte[]{0x08,0x06},Legion.Haller.Internationalization.FindString("Legion.Keyboard.VolumeDown"))),
     };
     
     /// <summary>

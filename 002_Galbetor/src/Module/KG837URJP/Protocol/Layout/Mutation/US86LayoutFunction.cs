@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyLayout;
-using Legion.Pelvevo;
+using Legion.Haller;
 
 namespace Galbetor.Module.KG837URJP.Protocol.Layout.Mutation
 {

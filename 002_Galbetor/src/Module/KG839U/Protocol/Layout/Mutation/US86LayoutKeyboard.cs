@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Legion.Pelvevo;
+using Legion.Haller;
 using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyLayout;
