@@ -11,7 +11,8 @@ namespace DeviceService
         /// <summary>
         /// Serves the pipe named in DeviceService.exe.config with the devices of devices.json beside
         /// the program. Each line typed on the console is a device's session: it unplugs that
-        /// device, or plugs it in again.
+        /// device, or plugs it in again. A line "&lt;session&gt; &lt;verb&gt; &lt;JSON content&gt;" sends what
+        /// the device reports by itself, e.g. s-kg836urjp event/profile_index {"current_index":"2"}.
         /// </summary>
         public static void Main()
         {
@@ -22,7 +23,11 @@ namespace DeviceService
                 string line;
                 while ((line = Console.ReadLine()) != null)
                 {
-                    server.Toggle(line.Trim());
+                    var words = line.Trim().Split(new[] { ' ' }, 3);
+                    if (words.Length == 3)
+                        server.Report(words[0], words[1], words[2]);
+                    else
+                        server.Toggle(line.Trim());
                 }
             }) { IsBackground = true }.Start();
             server.Run();
