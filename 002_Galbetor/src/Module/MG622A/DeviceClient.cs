@@ -36,6 +36,9 @@ using Galbetor.Module.MG622A.Protocol;
 using Galbetor.Module.MG622A.Protocol.Layout;
 using Galbetor.Module.MG622A.Protocol.Layout.Mutation;
 using Galbetor.Utility;
+using Configuration = Galbetor.Module.MG646A.Configuration;
+using DefaultProfile = Galbetor.Module.MG646A.Protocol.DefaultProfile;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG622A
 {
@@ -46,7 +49,7 @@ namespace Galbetor.Module.MG622A
     /// </summary>
     public class DeviceClient : BaseDeviceClient
     {
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
         private int isLight_Change_Syc;
         private LiteDatabase CurrentDatabase;
         private Configuration CurrentConfiguration;
@@ -166,7 +169,7 @@ namespace Galbetor.Module.MG622A
                 IsActive = Application.Current.MainWindow.IsActive;
             });
             CurrentDatabase = Locator.Current.GetService<LiteDatabase>(Device.ModelName);
-            LiteCollection<Configuration> ConfigCollection = CurrentDatabase.GetCollection<Configuration>();
+            ILiteCollection<Configuration> ConfigCollection = CurrentDatabase.GetCollection<Configuration>();
             CurrentConfiguration = ConfigCollection.FindAll().FirstOrDefault();
             // On first run no configuration row exists yet. A fresh one is created and upserted so
             // ActivedProfile and ActiveFlashCount have somewhere to persist.
@@ -434,17 +437,17 @@ namespace Galbetor.Module.MG622A
             foreach (ProfileRaw profileItem in ProfilesCollection.FindAll())
             {
                 BaseModel.EnableOpeartion(ProfilesCollection, profileItem);
-                DeviceProfileItemViewModel profileItemViewModel = new DeviceProfileItemViewModel(this, new ProfileViewModel(profileItem, this, Device), profileItem.ProfileName, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
+                DeviceProfileItemViewModel profileItemViewModel = new DeviceProfileItemViewModel(this, new ProfileViewModel(profileItem, this, Device, 0), profileItem.ProfileName, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
                 if (profileItem.Id == CurrentConfiguration.ActivedProfile)
                 {
                     CurrentProfile = profileItemViewModel;
                 }
-                RxApp.MainThreadScheduler.Schedule(delegate
+                RxApp.MainThreadScheduler.Schedule(delegate ()
                 {
                     DeviceViewModel.Profiles.Add(profileItemViewModel);
                 });
             }
-            RxApp.MainThreadScheduler.Schedule(delegate
+            RxApp.MainThreadScheduler.Schedule(delegate ()
             {
                 DeviceViewModel.SetCurrentProfile(CurrentProfile);
                 DeviceViewModel.ProfileLoadded();
@@ -658,7 +661,7 @@ namespace Galbetor.Module.MG622A
         /// </summary>
         public override void RestoreToFactory()
         {
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentConfiguration = null;
             CurrentMacroManager.Restory();
@@ -781,7 +784,7 @@ namespace Galbetor.Module.MG622A
             };
             BaseModel.EnableOpeartion(ProfilesCollection, profileRaw1);
             profileRaw1.Upsert();
-            return new DeviceProfileItemViewModel(this, new ProfileViewModel(profileRaw1, this, Device), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
+            return new DeviceProfileItemViewModel(this, new ProfileViewModel(profileRaw1, this, Device, 0), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
         }
         /// <summary>
         /// Number of whole 64-unit packets. For example, 130 gives 2 and 63 gives 0.

@@ -1,6 +1,7 @@
 using DynamicData.Binding;
 using LiteDB;
 using Galbetor.Database;
+using Legion.Haller;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG622AB.Protocol;
@@ -40,12 +41,15 @@ using System.Windows.Threading;
 using Color = System.Windows.Media.Color;
 using MouseButton = System.Windows.Input.MouseButton;
 using ToolTip = System.Windows.Controls.ToolTip;
+using Configuration = Galbetor.Module.MG646A.Configuration;
+using DefaultProfile = Galbetor.Module.MG646A.Protocol.DefaultProfile;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG622AB
 {
     public partial class DeviceClient : BaseDeviceClient
     {
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
         private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
         private int isLight_Change_Syc = 0;
@@ -188,7 +192,7 @@ namespace Galbetor.Module.MG622AB
             #region load module database
             CurrentDatabase = Locator.Current.GetService<LiteDatabase>(Device.ModelName);
 
-            LiteCollection < Configuration > ConfigurationCollection = CurrentDatabase.GetCollection<Configuration>();
+            ILiteCollection<Configuration> ConfigurationCollection = CurrentDatabase.GetCollection<Configuration>();
 
             // Only the first configuration document is used. A new one is created when the
             // collection is empty.
@@ -842,7 +846,7 @@ namespace Galbetor.Module.MG622AB
             // Local state is cleared first: profiles, configuration, macros, then the color cache
             // file. Only then is the device told to restore. File.Delete raises no error when the
             // file is absent.
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
 
             CurrentConfiguration.Delete();
             // CurrentConfiguration is null from here on. It is not recreated in this class.

@@ -23,7 +23,7 @@ using Splat;
 using System.Reactive.Disposables;
 using Galbetor.UI.Indicator;
 using Color = System.Windows.Media.Color;
-using Legion.Pelvevo;
+using Legion.Haller;
 
 namespace Galbetor.Module.MG622AB
 {

@@ -13,6 +13,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using LiteDB;
 using Galbetor;
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG638.Protocol;
@@ -35,6 +36,9 @@ using Splat;
 using System.Windows.Media.Imaging;
 using System.Threading.Tasks;
 using System.Linq;
+using Configuration = Galbetor.Module.MG646A.Configuration;
+using DefaultProfile = Galbetor.Module.MG646A.Protocol.DefaultProfile;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG638
 {
@@ -46,7 +50,7 @@ namespace Galbetor.Module.MG638
     {
         private static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
 
-        LiteCollection<ProfileRaw> ProfilesCollection;
+        ILiteCollection<ProfileRaw> ProfilesCollection;
         int isLight_Change_Syc;
         LiteDatabase CurrentDatabase;
         Configuration CurrentConfiguration;
@@ -398,7 +402,7 @@ namespace Galbetor.Module.MG638
             {
                 ProfilesCollection.EnableOpeartion(profile);
                 var ProfileItemViewModel = new DeviceProfileItemViewModel(this, new ProfileViewModel(
-                    profile, this, Device), profile.ProfileName,
+                    profile, this, Device, 0), profile.ProfileName,
                     DeviceViewModel.SelectProfileCommand,
                     DeviceViewModel.DeleteProfileCommand,
                     DeviceViewModel.RenameProfileCommand);
@@ -613,7 +617,7 @@ namespace Galbetor.Module.MG638
         {
             // Local profiles, configuration, macros and the color database are cleared before the
             // device is told to restore. After this, CurrentConfiguration is null.
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentConfiguration = default;
             CurrentMacroManager.Restory();
@@ -774,7 +778,7 @@ namespace Galbetor.Module.MG638
             profile.Upsert();
             // The view model wraps the stored profile. The profile is already persisted by Upsert
             // before it is returned.
-            return new DeviceProfileItemViewModel(this, new ProfileViewModel(profile, this, Device), name,
+            return new DeviceProfileItemViewModel(this, new ProfileViewModel(profile, this, Device, 0), name,
                 DeviceViewModel.SelectProfileCommand,
                 DeviceViewModel.DeleteProfileCommand,
                 DeviceViewModel.RenameProfileCommand);

@@ -13,6 +13,7 @@ using Galbetor.UI.KeyLayout;
 using ReactiveUI;
 using System.Diagnostics;
 using Galbetor.UI;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG638 {
     /// <summary>

@@ -1,3 +1,4 @@
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Internationalization = Legion.Haller.Internationalization;
 using Galbetor.Module.Common.KeyboardMouse;
@@ -35,6 +36,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Color = System.Windows.Media.Color;
+using DefaultProfile = Galbetor.Module.MG646A.Protocol.DefaultProfile;
 
 namespace Galbetor.Module.MG638A
 {
@@ -50,7 +52,7 @@ namespace Galbetor.Module.MG638A
             // of this model shares it.
             Locator.CurrentMutable.RegisterLazySingleton(() => new LiteDB.LiteDatabase(DatabaseFilePath), SupportedDeviceModule());
         }
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
         /// <summary>
         /// Count of lighting writes still to be skipped after a light event from the device. It is
         /// only ever set to 1 and counted down to 0.
@@ -462,7 +464,7 @@ namespace Galbetor.Module.MG638A
             foreach (var PreferenceProfile in ProfilesCollection.FindAll())
             {
                 ProfilesCollection.EnableOpeartion(PreferenceProfile);
-                var ProfileDetail = new DeviceProfileItemViewModel(this, new ProfileViewModel(PreferenceProfile, this, Device), PreferenceProfile.ProfileName, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
+                var ProfileDetail = new DeviceProfileItemViewModel(this, new ProfileViewModel(PreferenceProfile, this, Device, 0), PreferenceProfile.ProfileName, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
                 if (PreferenceProfile.Id == CurrentConfiguration.ActivedProfile)
                 {
                     CurrentProfile = ProfileDetail;
@@ -752,7 +754,7 @@ namespace Galbetor.Module.MG638A
             // Wipes local state in this order: profiles, configuration, macros, then the colour
             // database file. Only after that is the device told to restore its factory state.
             // CurrentConfiguration is null afterwards.
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentConfiguration = null;
             CurrentMacroManager.Restory();
@@ -874,7 +876,7 @@ namespace Galbetor.Module.MG638A
             };
             ProfilesCollection.EnableOpeartion(raw_profile);
             raw_profile.Upsert();
-            return new DeviceProfileItemViewModel(this, new ProfileViewModel(raw_profile, this, Device), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
+            return new DeviceProfileItemViewModel(this, new ProfileViewModel(raw_profile, this, Device, 0), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
         }
         /// <summary>
         /// Number of whole 64-unit packages. For example, 130 gives 2 and 63 gives 0.

@@ -87,11 +87,11 @@ namespace Galbetor.Module.MG638A
                 this.Bind(this.ViewModel, m => m.KeyActionViewModel, v => v.LayoutViewAction.ViewModel)
                     .DisposeWith(disposables);
                 // performance
-                this.DPI0.Title.Text = string.Format("{0} 1", Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.DPIText"));
-                this.DPI1.Title.Text = string.Format("{0} 2", Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.DPIText"));
-                this.DPI2.Title.Text = string.Format("{0} 3", Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.DPIText"));
-                this.DPI3.Title.Text = string.Format("{0} 4", Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.DPIText"));
-                this.DPI4.Title.Text = string.Format("{0} 5", Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.DPIText"));
+                this.DPI0.Title.Text = string.Format("{0} 1", Legion.Haller.Internationalization.FindString("Legion.Mouse.DPIText"));
+                this.DPI1.Title.Text = string.Format("{0} 2", Legion.Haller.Internationalization.FindString("Legion.Mouse.DPIText"));
+                this.DPI2.Title.Text = string.Format("{0} 3", Legion.Haller.Internationalization.FindString("Legion.Mouse.DPIText"));
+                this.DPI3.Title.Text = string.Format("{0} 4", Legion.Haller.Internationalization.FindString("Legion.Mouse.DPIText"));
+                this.DPI4.Title.Text = string.Format("{0} 5", Legion.Haller.Internationalization.FindString("Legion.Mouse.DPIText"));
 
                 // The same upper bound is applied to all five DPI sliders.
                 int DPIMaxx = 26000;
@@ -368,29 +368,29 @@ namespace Galbetor.Module.MG638A
                 {                               // 1 = Getting FirmwareVersion done,
                     if (GetBitValue(proc.ExitCode, 6) || GetBitValue(proc.ExitCode,7) )  
                     {                           // 64 = M600 try connect to fwUpdateTool faile
-                        msg = Legion.Pelvevo.Internationalization.FindString("Legion.Firmware.M600Unnecessary_Text");
+                        msg = Legion.Haller.Internationalization.FindString("Legion.Firmware.M600Unnecessary_Text");
                         return false;
                     }
                     if (GetBitValue(proc.ExitCode, 5))
                     {                               // 32 = Lack M600 dongle,
-                        msg = Legion.Pelvevo.Internationalization.FindString("Legion.Firmware.Lack_M600Dongle_Text");
+                        msg = Legion.Haller.Internationalization.FindString("Legion.Firmware.Lack_M600Dongle_Text");
                         return false;
                     }
                     if ( GetBitValue(proc.ExitCode, 4))
                     {                               // 16 = Lack M600 Mouse
-                        msg = Legion.Pelvevo.Internationalization.FindString("Legion.Firmware.Lack_M600Mouse_Text");
+                        msg = Legion.Haller.Internationalization.FindString("Legion.Firmware.Lack_M600Mouse_Text");
                         return false;
                     }
                     // Returns true only here, when bit 0 is set and bits 4 to 7 are all clear. For
                     // example, exit code 1 enables the update button.
-                    msg = Legion.Pelvevo.Internationalization.FindString("Legion.Firmware.New_firmware");
+                    msg = Legion.Haller.Internationalization.FindString("Legion.Firmware.New_firmware");
                     return true;
                 }
                 else
                 {
                     if (!GetBitValue(proc.ExitCode, 0))
                     {
-                        msg = Legion.Pelvevo.Internationalization.FindString("Legion.Firmware.Latest_version");
+                        msg = Legion.Haller.Internationalization.FindString("Legion.Firmware.Latest_version");
                         return false;
                     }
                 }

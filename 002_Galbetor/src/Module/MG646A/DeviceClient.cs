@@ -66,7 +66,7 @@ namespace Galbetor.Module.MG646A
         /// </summary>
         public override int ProfileCountLimitation => (1 << 28) - 1;
 
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
 
         private int isLight_Change_Syc = 0;
 
@@ -455,7 +455,7 @@ namespace Galbetor.Module.MG646A
 
                     PendingProfile = new ProfileRaw()
                     {
-                        ProfileName = $"{Legion.Pelvevo.Internationalization.FindString("Legion.Profile")} 1",
+                        ProfileName = $"{Legion.Haller.Internationalization.FindString("Legion.Profile")} 1",
                         ProfileRawPacket = Protocol.DefaultProfile.Raw
                     };
                     ProfilesCollection.Insert(PendingProfile);
@@ -685,7 +685,7 @@ namespace Galbetor.Module.MG646A
 
                             if (!is_connected)
                             {
-                                message = $"(VM501){Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.Offline")} ";
+                                message = $"(VM501){Legion.Haller.Internationalization.FindString("Legion.Mouse.Offline")} ";
                                 MessageBus.Current.SendMessage((message,
                                        Color.FromRgb(255, 0, 0),
                                        8000),
@@ -772,7 +772,7 @@ namespace Galbetor.Module.MG646A
         {
             // Clears every stored profile and the configuration. The configuration is left null
             // afterwards.
-            ProfilesCollection.Delete(x => true);
+            ProfilesCollection.DeleteMany(x => true);
             CurrentConfiguration.Delete();
             CurrentConfiguration = null;
             CurrentMacroManager.Restory();
@@ -839,7 +839,7 @@ namespace Galbetor.Module.MG646A
                     return Unit.Default;
                 });
 
-                MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.Action.Disable"), deviceButtonAction, turn_off_macro);
+                MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.Action.Disable"), deviceButtonAction, turn_off_macro);
             }
 
             var data_bind_key = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
@@ -892,11 +892,11 @@ namespace Galbetor.Module.MG646A
 
             ObservableCollection<Control> Collects = new ObservableCollection<Control>()
             {
-                MenuUtility.CreateSubmenu(Legion.Pelvevo.Internationalization.FindString("Legion.Mouse"), LoadMouse(deviceButtonAction, data_command_left)),
-                MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.BindKey"), deviceButtonAction, data_bind_key),
-                MenuUtility.CreateSubmenu(Legion.Pelvevo.Internationalization.FindString("Legion.Media"),LoadMedia(deviceButtonAction, data_command_left)),
-                MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.Action.Disable"), deviceButtonAction, data_command_disabale),
-                MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.RestoreToDefault"), deviceButtonAction, data_command),
+                MenuUtility.CreateSubmenu(Legion.Haller.Internationalization.FindString("Legion.Mouse"), LoadMouse(deviceButtonAction, data_command_left)),
+                MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.Keyboard.BindKey"), deviceButtonAction, data_bind_key),
+                MenuUtility.CreateSubmenu(Legion.Haller.Internationalization.FindString("Legion.Media"),LoadMedia(deviceButtonAction, data_command_left)),
+                MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.Action.Disable"), deviceButtonAction, data_command_disabale),
+                MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.RestoreToDefault"), deviceButtonAction, data_command),
             };
 
             return Collects;

@@ -1,4 +1,4 @@
-using Legion.Pelvevo;
+using Legion.Haller;
 using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
@@ -33,6 +33,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using DefaultProfile = Galbetor.Module.MG646A.Protocol.DefaultProfile;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG647A
 {
@@ -60,7 +62,7 @@ namespace Galbetor.Module.MG647A
 
         public int Stealth { get; protected set; } = 0;
         public override int ProfileCountLimitation { get => 268435455; }
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
         private int isLight_Change_Syc = 0;
         protected int LeftButton = 0;
         private LiteDatabase CurrentDatabase;
@@ -121,7 +123,7 @@ namespace Galbetor.Module.MG647A
             });
 
             CurrentDatabase = Locator.Current.GetService<LiteDatabase>(Device.ModelName);
-            LiteCollection<Configuration> con = CurrentDatabase.GetCollection<Configuration>();
+            ILiteCollection<Configuration> con = CurrentDatabase.GetCollection<Configuration>();
             // Only the first Configuration row is used. A new one is created when the collection
             // is empty.
             CurrentConfiguration = con.FindAll().FirstOrDefault();
@@ -408,7 +410,7 @@ namespace Galbetor.Module.MG647A
                 // Each loaded row is bound to the collection, as CreateProfile does for new ones,
                 // before it is wrapped in a view model.
                 BaseModel.EnableOpeartion(ProfilesCollection, p);
-                DeviceProfileItemViewModel item = new DeviceProfileItemViewModel(this, new ProfileViewModel(p, this, Device), p.ProfileName,
+                DeviceProfileItemViewModel item = new DeviceProfileItemViewModel(this, new ProfileViewModel(p, this, Device, 0), p.ProfileName,
                 DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
                 if (p.Id == CurrentConfiguration.ActivedProfile)
                 {
@@ -622,7 +624,7 @@ namespace Galbetor.Module.MG647A
         {
             //force remove
 
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
 
             CurrentConfiguration.Delete();
             // After this, members that read CurrentConfiguration must not run until a new client
@@ -792,7 +794,7 @@ namespace Galbetor.Module.MG647A
             };
             BaseModel.EnableOpeartion(ProfilesCollection, prof);
             prof.Upsert();
-            return new DeviceProfileItemViewModel(this, new ProfileViewModel(prof, this, Device), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
+            return new DeviceProfileItemViewModel(this, new ProfileViewModel(prof, this, Device, 0), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using Legion.Pelvevo;
+using Legion.Haller;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG647A.Protocol;
 using Galbetor.Service;

@@ -18,6 +18,9 @@ using Galbetor.UI.Macro;
 using NLog;
 using ReactiveUI;
 using Splat;
+using Galbetor.Module.Common.KeyboardMouse;
+using DPITable = Galbetor.Module.MG622AB.Protocol.DPITable;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG622A.Protocol
 {

@@ -6,6 +6,7 @@ using Legion.Haller;
 using Galbetor.Module.MG622A.Protocol.Layout.Mutation;
 using Galbetor.Service;
 using NLog;
+using Galbetor.Module.Common.KeyboardMouse;
 
 namespace Galbetor.Module.MG622A.Protocol
 {

@@ -6,6 +6,9 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
+using Galbetor.Module.Common.KeyboardMouse;
+using Splat;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG622AB.Protocol
 {
@@ -465,7 +468,7 @@ namespace Galbetor.Module.MG622AB.Protocol
 
                     var macroData = macroManager.FindByMacroActionSequence(act);
                     var tmp_row = new UI.KeyAction.MacroAction(CurrentDeviceClient.CurrentMacroManager as UI.Macro.MacroManager, rmb, macroData);
-                    var de = new UI.KeyAction.Keyboard.DeviceButtonAction(kp.DeviceOffset,
+                    var de = new UI.KeyAction.DeviceButtonAction(kp.DeviceOffset,
                         tmp_row,
                         kp.KeyAction);
                     DeviceMatrix.Add(de);
@@ -494,7 +497,7 @@ namespace Galbetor.Module.MG622AB.Protocol
                     {
                         LeftButtonCount++;
                     }
-                    var de = new UI.KeyAction.Keyboard.DeviceButtonAction(kp.DeviceOffset,
+                    var de = new UI.KeyAction.DeviceButtonAction(kp.DeviceOffset,
                         raw,
                         kp.KeyAction);
                     DeviceMatrix.Add(de);

@@ -20,6 +20,9 @@ using ReactiveUI;
 using Splat;
 using Color = System.Windows.Media.Color;
 using KeyboardActionTable = Galbetor.Module.KG828UR.Protocol.Layout.Mutation.KeyboardActionTable;
+using Galbetor.Module.Common.KeyboardMouse;
+using DPITable = Galbetor.Module.MG622AB.Protocol.DPITable;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG638.Protocol
 {
@@ -719,7 +722,7 @@ namespace Galbetor.Module.MG638.Protocol
                     new LegionMessageWindow(CurrentDeviceClient.Disposables)
                     {
                         Owner = Application.Current.MainWindow,
-                        MessageText = {Text = Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.LeftButtonMessage")}
+                        MessageText = {Text = Legion.Haller.Internationalization.FindString("Legion.Mouse.LeftButtonMessage")}
                     }.ShowDialog();
                     return;
                 }

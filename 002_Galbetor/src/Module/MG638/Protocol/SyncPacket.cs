@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using Galbetor.Module.MG638.Protocol.Layout.Mutation;   
 using Galbetor.Service;
-using Legion.Pelvevo;
+using Legion.Haller;
 using NLog;
+using Galbetor.Module.Common.KeyboardMouse;
 
 namespace Galbetor.Module.MG638.Protocol
 {

@@ -26,6 +26,7 @@ using Newtonsoft.Json.Linq;
 using NLog;
 using ReactiveUI;
 using Splat;
+using Galbetor.Module.Common.KeyboardMouse;
 
 namespace Galbetor.Module.MG638A.Protocol
 {

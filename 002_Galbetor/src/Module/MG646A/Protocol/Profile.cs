@@ -19,6 +19,8 @@ using Galbetor.Module.MG646A.Protocol.Layout.Mutation;
 using Galbetor.Module.KG828UR.Protocol.Layout.Mutation;
 using NLog;
 using Galbetor.UI.KeyAction.Interface;
+using Galbetor.Module.Common.KeyboardMouse;
+using DPITable = Galbetor.Module.MG622AB.Protocol.DPITable;
 
 namespace Galbetor.Module.MG646A.Protocol
 {
@@ -933,7 +935,7 @@ namespace Galbetor.Module.MG646A.Protocol
                     new LegionMessageWindow(CurrentDeviceClient.Disposables)
                     {
                         Owner = System.Windows.Application.Current.MainWindow,
-                        MessageText = { Text = Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.LeftButtonMessage") }
+                        MessageText = { Text = Legion.Haller.Internationalization.FindString("Legion.Mouse.LeftButtonMessage") }
                     }.ShowDialog();
                     return;
                 }

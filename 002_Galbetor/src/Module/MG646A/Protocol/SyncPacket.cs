@@ -6,7 +6,8 @@ using Galbetor.Service;
 using Galbetor.UI;
 using System.Collections.Concurrent;
 using Galbetor.Module.MG646A.Protocol.Layout.Mutation;
-using Legion.Pelvevo;
+using Legion.Haller;
+using Galbetor.Module.Common.KeyboardMouse;
 
 namespace Galbetor.Module.MG646A.Protocol
 {

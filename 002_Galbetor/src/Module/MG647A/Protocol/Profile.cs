@@ -26,6 +26,9 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using Galbetor.Module.Common.KeyboardMouse;
+using DPITable = Galbetor.Module.MG622AB.Protocol.DPITable;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG647A.Protocol {
 	/// <summary>
@@ -771,7 +774,7 @@ namespace Galbetor.Module.MG647A.Protocol {
 					LegionMessageWindow mw = new LegionMessageWindow(this.CurrentDeviceClient.Disposables) {
 						Owner = Application.Current.MainWindow,
 						MessageText = {
-							Text = Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.LeftButtonMessage")
+							Text = Legion.Haller.Internationalization.FindString("Legion.Mouse.LeftButtonMessage")
 						}
 					};
 					mw.ShowDialog();

@@ -5,8 +5,9 @@ using System.Linq;
 using System.IO;
 using NLog;
 using Galbetor.Module.MG647A.Protocol;
-using Legion.Pelvevo;
+using Legion.Haller;
 using Galbetor.Module.MG647A.Protocol.Layout.Mutation;
+using Galbetor.Module.Common.KeyboardMouse;
 
 namespace Galbetor.Module.MG647A.Protocol {
 	/// <summary>

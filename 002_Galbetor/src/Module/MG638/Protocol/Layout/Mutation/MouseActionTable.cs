@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Galbetor.UI.KeyAction.Mouse;
 using Galbetor.UI.KeyAction.Keyboard;
-using static Legion.Pelvevo.Internationalization;
+using static Legion.Haller.Internationalization;
 using BareAction = Galbetor.UI.KeyAction.Interface.IBareButtonAction;
 using Button = System.Windows.Input.MouseButton;
 
