@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -21,8 +22,8 @@ namespace DeviceService
     /// that session (not of the path: the receiver's mice use /rg66/ paths), whose family
     /// (Families/*.cs) answers what the device reads; any other request is a write the device keeps;</item>
     /// <item>every request gets one reply {path, session, status:0} on its own path, carrying the
-    /// content when the family answers on that path; the family's other answers follow on their
-    /// own paths.</item>
+    /// content when the family answers on that path; the family's other answers (the device's
+    /// events) follow on their own paths a second later, as a device's come after its reply.</item>
     /// </list>
     /// </summary>
     public class Server
@@ -101,8 +102,22 @@ namespace DeviceService
             }
             foreach (var reply in replies)
             {
-                Send(Message(prefix + "/" + reply.Verb, session, reply.Verb == verb ? 0 : (int?)null, reply.Content));
+                var message = Message(prefix + "/" + reply.Verb, session, reply.Verb == verb ? 0 : (int?)null, reply.Content);
+                if (reply.Verb == verb)
+                {
+                    Send(message);
+                }
+                else
+                {
+                    Task.Delay(1000).ContinueWith(_ => Send(message));
+                }
             }
+        }
+
+        /// <summary>Sends an event of the device of the session on the path, as the device would.</summary>
+        public void Push(string session, string path, JObject content)
+        {
+            Send(Message(path, session, null, content));
         }
 
         /// <summary>A listed device, or a mouse paired to a listed receiver (session "&lt;receiver session&gt;_&lt;slot&gt;").</summary>

@@ -331,13 +331,13 @@ namespace Galbetor.Module.MG622A
 
         /// <summary>
         /// Runs every 4 s, wireless only. When the window is active and the last status message
-        /// turned a disconnect into a connect, battery polling restarts in its fast phase.
-        /// LastConnected changes only when a new status message arrives.
+        /// turned a disconnect into a connect, battery polling restarts in its fast phase, once.
         /// </summary>
         private void CheckConnectionStatus(object sender, EventArgs e)
         {
             if (IsActive && Connected && !LastConnected)
             {
+                LastConnected = Connected;
                 batteryTimer.Stop();
                 batteryReadCount = 0;
                 batteryTimer.Interval = TimeSpan.FromMilliseconds(GetBatteryDelayMS());
@@ -650,6 +650,7 @@ namespace Galbetor.Module.MG622A
 
             if (batteryTimer != null)
                 batteryTimer.Stop();
+            connectionTimer?.Stop();
 
             Locator.CurrentMutable.UnregisterAll<ActiveDeviceButtonAction>(Device.DevicePath);
         }
@@ -699,7 +700,7 @@ namespace Galbetor.Module.MG622A
             });
             ReactiveCommand<IDeviceButtonAction, Unit> disableCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(delegate (IDeviceButtonAction param)
             {
-                Bus.SendMessage((param, new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
+                Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
                 ProfileView.SetButtonClick();
                 return Unit.Default;
             });
@@ -713,7 +714,7 @@ namespace Galbetor.Module.MG622A
             {
                 ReactiveCommand<IDeviceButtonAction, Unit> reactiveCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(delegate (IDeviceButtonAction param)
                 {
-                    Bus.SendMessage((param, new MouseButtonAction(buttonAction.Scancode)), "ChangeKeyAction");
+                    Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(buttonAction.Scancode)), "ChangeKeyAction");
                     ProfileView.SetButtonClick();
                     return Unit.Default;
                 });

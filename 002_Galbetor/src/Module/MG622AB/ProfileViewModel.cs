@@ -727,7 +727,7 @@ namespace Galbetor.Module.MG622AB
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(param =>
             {
-                if (param.Item1.Detail == this)
+                if (param.Item1.Detail == this && param.Item2 >= 0)
                 {
                     // The value is stored in Profile and read back, so SurfaceValue shows what
                     // Profile holds after its own handling.

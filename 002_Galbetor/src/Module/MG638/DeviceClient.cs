@@ -302,6 +302,7 @@ namespace Galbetor.Module.MG638
             // battery interval after a wireless link returns.
             if (IsActive && Connected && !LastConnected)
             {
+                LastConnected = Connected;
                 batteryTimer.Stop();
                 batteryReadCount = 0;
                 batteryTimer.Interval = TimeSpan.FromMilliseconds(GetBatteryDelayMS());
@@ -610,6 +611,7 @@ namespace Galbetor.Module.MG638
         {
             base.Dispose();
             batteryTimer?.Stop();
+            connectionTimer?.Stop();
             Locator.CurrentMutable.UnregisterAll<ActiveDeviceButtonAction>(Device.DevicePath);
         }
 
@@ -684,7 +686,7 @@ namespace Galbetor.Module.MG638
 
             var DisableFunctionCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
             {
-                Bus.SendMessage((param, new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
+                Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
                 ProfileView.SetButtonClick();
                 return Unit.Default;
             });
@@ -702,7 +704,7 @@ namespace Galbetor.Module.MG638
                 {
                     var MBQuickResetFunctionCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
                     {
-                        Bus.SendMessage((param, new MouseButtonAction(MB.Scancode)), "ChangeKeyAction");
+                        Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MB.Scancode)), "ChangeKeyAction");
                         ProfileView.SetButtonClick();
                         return Unit.Default;
                     });

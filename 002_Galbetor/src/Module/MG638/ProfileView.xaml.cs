@@ -152,7 +152,7 @@ namespace Galbetor.Module.MG638 {
                     a => ConvertReportRateVM2V_W(0, a), a => ConvertReportRateV2VM_W(0, a))
                     .DisposeWith(disposables);
 
-                // The wireless group has only indices 0 and 3, which match 125Hz and 1000Hz in the
+                // The wireless group has only indices 0 and 3, which match 1000Hz and 125Hz in the
                 // XAML. A ReportRate_W of 1 or 2 leaves both radios unchecked.
                 this.Bind(ViewModel, x => x.ReportRate_W, x => x.RadioReportRateW3.IsChecked,
                     a => ConvertReportRateVM2V_W(3, a), a => ConvertReportRateV2VM_W(3, a))

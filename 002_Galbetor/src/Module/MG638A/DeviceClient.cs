@@ -356,9 +356,7 @@ namespace Galbetor.Module.MG638A
 
         /// <summary>
         /// This acts only while the window is active and the last wireless status moved the state
-        /// to connected. It resets the read count so the fast battery reads start again.
-        /// LastConnected changes only when a wireless status message arrives, so the reset repeats
-        /// on each 4 s tick until the next such message.
+        /// to connected. It resets the read count so the fast battery reads start again, once.
         /// </summary>
         private void CheckConnectionStatus(object sender, EventArgs e)
         {
@@ -366,6 +364,7 @@ namespace Galbetor.Module.MG638A
             if (Connected)
                 if (LastConnected != Connected )
                 {
+                    LastConnected = Connected;
                     batteryTimer.Stop();
                     batteryReadCount = 0;
                     batteryTimer.Interval = TimeSpan.FromMilliseconds(GetBatteryDelayMS());
@@ -744,6 +743,7 @@ namespace Galbetor.Module.MG638A
         {
             base.Dispose();
             if (batteryTimer is not null) batteryTimer.Stop();
+            connectionTimer?.Stop();
             // Removes the per-device registration made in the constructor under the same device
             // path.
             Locator.CurrentMutable.UnregisterAll<ActiveDeviceButtonAction>(Device.DevicePath);
@@ -794,7 +794,7 @@ namespace Galbetor.Module.MG638A
             var DisableActionCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
             {
                 // Disabling always assigns Disable1, even for buttons whose default is Disable2.
-                Bus.SendMessage((param, new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
+                Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
                 ProfileView.SetButtonClick();
                 return Unit.Default;
             });
@@ -804,7 +804,7 @@ namespace Galbetor.Module.MG638A
                 {
                     var RestoreToDefaultCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
                     {
-                        Bus.SendMessage((param, new MouseButtonAction(mouseButtonAction.Scancode)), "ChangeKeyAction");
+                        Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(mouseButtonAction.Scancode)), "ChangeKeyAction");
                         ProfileView.SetButtonClick();
                         return Unit.Default;
                     });

@@ -813,7 +813,7 @@ namespace Galbetor.Module.MG638A
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe((param) =>
                 {
-                    if (param.Item1.Detail == this)
+                    if (param.Item1.Detail == this && param.Item2 >= 0)
                     {
                         // The raw result goes through Profile and is read back, so SurfaceValue
                         // shows what the profile holds. The SurfaceValue setter ignores input, so

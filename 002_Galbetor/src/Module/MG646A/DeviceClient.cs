@@ -390,6 +390,7 @@ namespace Galbetor.Module.MG646A
             // created only in wireless mode.
             if (this.IsActive && this.Connected && !this.LastConnected)
             {
+                LastConnected = Connected;
                 batteryTimer.Stop();
                 batteryReadCount = 0;
                 batteryTimer.Interval = TimeSpan.FromMilliseconds(GetBatteryDelayMS());
@@ -817,7 +818,7 @@ namespace Galbetor.Module.MG646A
 
             var data_command_disabale = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
             {
-                Bus.SendMessage((param, new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
+                Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
                 ProfileView.SetButtonClick();
                 return Unit.Default;
             });
@@ -834,7 +835,7 @@ namespace Galbetor.Module.MG646A
             {
                 var turn_off_macro = ReactiveCommand.Create<IDeviceButtonAction, Unit>((param) =>
                 {
-                    Bus.SendMessage((param, new MouseButtonAction(macro.Scancode)), "ChangeKeyAction");
+                    Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(macro.Scancode)), "ChangeKeyAction");
                     ProfileView.SetButtonClick();
                     return Unit.Default;
                 });

@@ -310,6 +310,7 @@ namespace Galbetor.Module.MG647A
             //Only when setting mouse to connected, let the battery show.
             if (IsActive && Connected && !LastConnected)
             {
+                LastConnected = Connected;
                 // Stop and Start restart the countdown from now with the interval recomputed for a
                 // count of zero.
                 batteryTimer.Stop();
@@ -618,6 +619,7 @@ namespace Galbetor.Module.MG647A
             {
                 batteryTimer.Stop();
             }
+            connectionTimer?.Stop();
             Locator.CurrentMutable.UnregisterAll<ActiveDeviceButtonAction>(Device.DevicePath);
         }
         public override void RestoreToFactory()
@@ -669,7 +671,7 @@ namespace Galbetor.Module.MG647A
 
             ReactiveCommand<IDeviceButtonAction, System.Reactive.Unit> DisableCommand = ReactiveCommand.Create<IDeviceButtonAction, System.Reactive.Unit>(param =>
             {
-                Bus.SendMessage((param, new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
+                Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
                 ProfileView.SetButtonClick();
                 return System.Reactive.Unit.Default;
             });
@@ -685,7 +687,7 @@ namespace Galbetor.Module.MG647A
             {
                 ReactiveCommand<IDeviceButtonAction, System.Reactive.Unit> EnableKeyCommand = ReactiveCommand.Create<IDeviceButtonAction,System.Reactive.Unit>(param =>
                 {
-                    Bus.SendMessage((param, new MouseButtonAction((actionKeys as MouseButtonAction).Scancode)), "ChangeKeyAction");
+                    Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction((actionKeys as MouseButtonAction).Scancode)), "ChangeKeyAction");
                     ProfileView.SetButtonClick();
                     return System.Reactive.Unit.Default;
                 });
