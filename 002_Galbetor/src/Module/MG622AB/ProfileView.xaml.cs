@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using Galbetor.UI.KeyLayout;
 using Legion.Haller;
 using ReactiveUI;
