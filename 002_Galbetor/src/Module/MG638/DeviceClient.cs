@@ -13,6 +13,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using LiteDB;
 using Galbetor;
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG638.Protocol;
@@ -35,6 +36,9 @@ using Splat;
 using System.Windows.Media.Imaging;
 using System.Threading.Tasks;
 using System.Linq;
+using Configuration = Galbetor.Module.MG646A.Configuration;
+using DefaultProfile = Galbetor.Module.MG646A.Protocol.DefaultProfile;
+using Lighting = Galbetor.Module.MG646A.Protocol.Lighting;
 
 namespace Galbetor.Module.MG638
 {
@@ -46,7 +50,7 @@ namespace Galbetor.Module.MG638
     {
         private static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
 
-        LiteCollection<ProfileRaw> ProfilesCollection;
+        ILiteCollection<ProfileRaw> ProfilesCollection;
         int isLight_Change_Syc;
         LiteDatabase CurrentDatabase;
         Configuration CurrentConfiguration;
@@ -298,6 +302,7 @@ namespace Galbetor.Module.MG638
             // battery interval after a wireless link returns.
             if (IsActive && Connected && !LastConnected)
             {
+                LastConnected = Connected;
                 batteryTimer.Stop();
                 batteryReadCount = 0;
                 batteryTimer.Interval = TimeSpan.FromMilliseconds(GetBatteryDelayMS());
@@ -398,7 +403,7 @@ namespace Galbetor.Module.MG638
             {
                 ProfilesCollection.EnableOpeartion(profile);
                 var ProfileItemViewModel = new DeviceProfileItemViewModel(this, new ProfileViewModel(
-                    profile, this, Device), profile.ProfileName,
+                    profile, this, Device, 0), profile.ProfileName,
                     DeviceViewModel.SelectProfileCommand,
                     DeviceViewModel.DeleteProfileCommand,
                     DeviceViewModel.RenameProfileCommand);
@@ -606,6 +611,7 @@ namespace Galbetor.Module.MG638
         {
             base.Dispose();
             batteryTimer?.Stop();
+            connectionTimer?.Stop();
             Locator.CurrentMutable.UnregisterAll<ActiveDeviceButtonAction>(Device.DevicePath);
         }
 
@@ -613,7 +619,7 @@ namespace Galbetor.Module.MG638
         {
             // Local profiles, configuration, macros and the color database are cleared before the
             // device is told to restore. After this, CurrentConfiguration is null.
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentConfiguration = default;
             CurrentMacroManager.Restory();
@@ -680,7 +686,7 @@ namespace Galbetor.Module.MG638
 
             var DisableFunctionCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
             {
-                Bus.SendMessage((param, new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
+                Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
                 ProfileView.SetButtonClick();
                 return Unit.Default;
             });
@@ -698,7 +704,7 @@ namespace Galbetor.Module.MG638
                 {
                     var MBQuickResetFunctionCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
                     {
-                        Bus.SendMessage((param, new MouseButtonAction(MB.Scancode)), "ChangeKeyAction");
+                        Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MB.Scancode)), "ChangeKeyAction");
                         ProfileView.SetButtonClick();
                         return Unit.Default;
                     });
@@ -774,7 +780,7 @@ namespace Galbetor.Module.MG638
             profile.Upsert();
             // The view model wraps the stored profile. The profile is already persisted by Upsert
             // before it is returned.
-            return new DeviceProfileItemViewModel(this, new ProfileViewModel(profile, this, Device), name,
+            return new DeviceProfileItemViewModel(this, new ProfileViewModel(profile, this, Device, 0), name,
                 DeviceViewModel.SelectProfileCommand,
                 DeviceViewModel.DeleteProfileCommand,
                 DeviceViewModel.RenameProfileCommand);

@@ -1,3 +1,4 @@
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Internationalization = Legion.Haller.Internationalization;
 using Galbetor.Module.Common.KeyboardMouse;
@@ -35,6 +36,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Color = System.Windows.Media.Color;
+using DefaultProfile = Galbetor.Module.MG646A.Protocol.DefaultProfile;
 
 namespace Galbetor.Module.MG638A
 {
@@ -50,7 +52,7 @@ namespace Galbetor.Module.MG638A
             // of this model shares it.
             Locator.CurrentMutable.RegisterLazySingleton(() => new LiteDB.LiteDatabase(DatabaseFilePath), SupportedDeviceModule());
         }
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
         /// <summary>
         /// Count of lighting writes still to be skipped after a light event from the device. It is
         /// only ever set to 1 and counted down to 0.
@@ -354,9 +356,7 @@ namespace Galbetor.Module.MG638A
 
         /// <summary>
         /// This acts only while the window is active and the last wireless status moved the state
-        /// to connected. It resets the read count so the fast battery reads start again.
-        /// LastConnected changes only when a wireless status message arrives, so the reset repeats
-        /// on each 4 s tick until the next such message.
+        /// to connected. It resets the read count so the fast battery reads start again, once.
         /// </summary>
         private void CheckConnectionStatus(object sender, EventArgs e)
         {
@@ -364,6 +364,7 @@ namespace Galbetor.Module.MG638A
             if (Connected)
                 if (LastConnected != Connected )
                 {
+                    LastConnected = Connected;
                     batteryTimer.Stop();
                     batteryReadCount = 0;
                     batteryTimer.Interval = TimeSpan.FromMilliseconds(GetBatteryDelayMS());
@@ -462,7 +463,7 @@ namespace Galbetor.Module.MG638A
             foreach (var PreferenceProfile in ProfilesCollection.FindAll())
             {
                 ProfilesCollection.EnableOpeartion(PreferenceProfile);
-                var ProfileDetail = new DeviceProfileItemViewModel(this, new ProfileViewModel(PreferenceProfile, this, Device), PreferenceProfile.ProfileName, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
+                var ProfileDetail = new DeviceProfileItemViewModel(this, new ProfileViewModel(PreferenceProfile, this, Device, 0), PreferenceProfile.ProfileName, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
                 if (PreferenceProfile.Id == CurrentConfiguration.ActivedProfile)
                 {
                     CurrentProfile = ProfileDetail;
@@ -742,6 +743,7 @@ namespace Galbetor.Module.MG638A
         {
             base.Dispose();
             if (batteryTimer is not null) batteryTimer.Stop();
+            connectionTimer?.Stop();
             // Removes the per-device registration made in the constructor under the same device
             // path.
             Locator.CurrentMutable.UnregisterAll<ActiveDeviceButtonAction>(Device.DevicePath);
@@ -752,7 +754,7 @@ namespace Galbetor.Module.MG638A
             // Wipes local state in this order: profiles, configuration, macros, then the colour
             // database file. Only after that is the device told to restore its factory state.
             // CurrentConfiguration is null afterwards.
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentConfiguration = null;
             CurrentMacroManager.Restory();
@@ -792,7 +794,7 @@ namespace Galbetor.Module.MG638A
             var DisableActionCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
             {
                 // Disabling always assigns Disable1, even for buttons whose default is Disable2.
-                Bus.SendMessage((param, new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
+                Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
                 ProfileView.SetButtonClick();
                 return Unit.Default;
             });
@@ -802,7 +804,7 @@ namespace Galbetor.Module.MG638A
                 {
                     var RestoreToDefaultCommand = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
                     {
-                        Bus.SendMessage((param, new MouseButtonAction(mouseButtonAction.Scancode)), "ChangeKeyAction");
+                        Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(mouseButtonAction.Scancode)), "ChangeKeyAction");
                         ProfileView.SetButtonClick();
                         return Unit.Default;
                     });
@@ -874,7 +876,7 @@ namespace Galbetor.Module.MG638A
             };
             ProfilesCollection.EnableOpeartion(raw_profile);
             raw_profile.Upsert();
-            return new DeviceProfileItemViewModel(this, new ProfileViewModel(raw_profile, this, Device), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
+            return new DeviceProfileItemViewModel(this, new ProfileViewModel(raw_profile, this, Device, 0), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
         }
         /// <summary>
         /// Number of whole 64-unit packages. For example, 130 gives 2 and 63 gives 0.

@@ -66,7 +66,7 @@ namespace Galbetor.Module.MG646A
         /// </summary>
         public override int ProfileCountLimitation => (1 << 28) - 1;
 
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
 
         private int isLight_Change_Syc = 0;
 
@@ -390,6 +390,7 @@ namespace Galbetor.Module.MG646A
             // created only in wireless mode.
             if (this.IsActive && this.Connected && !this.LastConnected)
             {
+                LastConnected = Connected;
                 batteryTimer.Stop();
                 batteryReadCount = 0;
                 batteryTimer.Interval = TimeSpan.FromMilliseconds(GetBatteryDelayMS());
@@ -455,7 +456,7 @@ namespace Galbetor.Module.MG646A
 
                     PendingProfile = new ProfileRaw()
                     {
-                        ProfileName = $"{Legion.Pelvevo.Internationalization.FindString("Legion.Profile")} 1",
+                        ProfileName = $"{Legion.Haller.Internationalization.FindString("Legion.Profile")} 1",
                         ProfileRawPacket = Protocol.DefaultProfile.Raw
                     };
                     ProfilesCollection.Insert(PendingProfile);
@@ -685,7 +686,7 @@ namespace Galbetor.Module.MG646A
 
                             if (!is_connected)
                             {
-                                message = $"(VM501){Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.Offline")} ";
+                                message = $"(VM501){Legion.Haller.Internationalization.FindString("Legion.Mouse.Offline")} ";
                                 MessageBus.Current.SendMessage((message,
                                        Color.FromRgb(255, 0, 0),
                                        8000),
@@ -772,7 +773,7 @@ namespace Galbetor.Module.MG646A
         {
             // Clears every stored profile and the configuration. The configuration is left null
             // afterwards.
-            ProfilesCollection.Delete(x => true);
+            ProfilesCollection.DeleteMany(x => true);
             CurrentConfiguration.Delete();
             CurrentConfiguration = null;
             CurrentMacroManager.Restory();
@@ -817,7 +818,7 @@ namespace Galbetor.Module.MG646A
 
             var data_command_disabale = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
             {
-                Bus.SendMessage((param, new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
+                Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(MouseButtonAction.Disable1)), "ChangeKeyAction");
                 ProfileView.SetButtonClick();
                 return Unit.Default;
             });
@@ -834,12 +835,12 @@ namespace Galbetor.Module.MG646A
             {
                 var turn_off_macro = ReactiveCommand.Create<IDeviceButtonAction, Unit>((param) =>
                 {
-                    Bus.SendMessage((param, new MouseButtonAction(macro.Scancode)), "ChangeKeyAction");
+                    Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(macro.Scancode)), "ChangeKeyAction");
                     ProfileView.SetButtonClick();
                     return Unit.Default;
                 });
 
-                MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.Action.Disable"), deviceButtonAction, turn_off_macro);
+                MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.Action.Disable"), deviceButtonAction, turn_off_macro);
             }
 
             var data_bind_key = ReactiveCommand.Create<IDeviceButtonAction, Unit>(param =>
@@ -892,11 +893,11 @@ namespace Galbetor.Module.MG646A
 
             ObservableCollection<Control> Collects = new ObservableCollection<Control>()
             {
-                MenuUtility.CreateSubmenu(Legion.Pelvevo.Internationalization.FindString("Legion.Mouse"), LoadMouse(deviceButtonAction, data_command_left)),
-                MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.BindKey"), deviceButtonAction, data_bind_key),
-                MenuUtility.CreateSubmenu(Legion.Pelvevo.Internationalization.FindString("Legion.Media"),LoadMedia(deviceButtonAction, data_command_left)),
-                MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.Action.Disable"), deviceButtonAction, data_command_disabale),
-                MenuUtility.Create(Legion.Pelvevo.Internationalization.FindString("Legion.RestoreToDefault"), deviceButtonAction, data_command),
+                MenuUtility.CreateSubmenu(Legion.Haller.Internationalization.FindString("Legion.Mouse"), LoadMouse(deviceButtonAction, data_command_left)),
+                MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.Keyboard.BindKey"), deviceButtonAction, data_bind_key),
+                MenuUtility.CreateSubmenu(Legion.Haller.Internationalization.FindString("Legion.Media"),LoadMedia(deviceButtonAction, data_command_left)),
+                MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.Action.Disable"), deviceButtonAction, data_command_disabale),
+                MenuUtility.Create(Legion.Haller.Internationalization.FindString("Legion.RestoreToDefault"), deviceButtonAction, data_command),
             };
 
             return Collects;
