@@ -473,10 +473,6 @@ namespace Galbetor.Module.KG839US
                     profileid_list.Add(p.Id);
                     profileType_list.Add(p.ProfileType);
                 }
-                // The type byte is lowered by one unless it is 0 (3 becomes 2, 1 becomes 0, 0
-                // stays 0). It is then looked up among the stored profile types.
-                if (profile_Type != 0) profile_Type -= 1;
-
                 int findIndex = profileType_list.IndexOf(profile_Type);
                 // With no matching type, the first stored profile is used. On an empty collection
                 // the indexer throws, and OnMessage reports that as device removal.

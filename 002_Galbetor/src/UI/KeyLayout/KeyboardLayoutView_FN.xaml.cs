@@ -127,13 +127,13 @@ namespace Galbetor.UI.KeyLayout {
                  // Clear last frame's pointer-selecting state
                     .DisposeWith(disposables);
                 var bus = Locator.Current.GetService<MessageBus>(ViewModel.Device.DevicePath);
-                // Each selected key not marked disabled gets its default action sent on the
+                // Each remapped key not marked disabled gets its default action sent on the
                 // device's message bus as an (action, default action) pair under
                 // "ChangeKeyAction_Fn".
                 ViewModel.ClearAllActionCommand
                     .Subscribe(_ => {
                         foreach (var control in mButtonView_Fn_list) {
-                            if(control.ViewModel.IsSelected && control.ViewModel.IsDisableSelected is false) {
+                            if(control.ViewModel.DeviceAction.IsModified() && control.ViewModel.IsDisableSelected is false) {
                                 var act = control.ViewModel.DeviceAction;
                                 bus.SendMessage((act, act.DefaultAction), "ChangeKeyAction_Fn");
                             }

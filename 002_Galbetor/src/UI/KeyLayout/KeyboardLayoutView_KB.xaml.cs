@@ -170,13 +170,13 @@ namespace Galbetor.UI.KeyLayout
                     .DisposeWith(disposables);
 
                 var bus = Locator.Current.GetService<MessageBus>(ViewModel.Device.DevicePath);
-                // Sends each selected key in mButtonView_list to the bus with its DefaultAction,
+                // Sends each remapped key in mButtonView_list to the bus with its DefaultAction,
                 // as a (action, default) tuple.
                 ViewModel.ClearAllActionCommand.Subscribe(_ =>
                     {
                         foreach (var n in mButtonView_list)
                         {
-                            if (n.ViewModel.IsSelected)
+                            if (n.ViewModel.DeviceAction.IsModified())
                             {
                                 var deviceAction = n.ViewModel.DeviceAction;
                                 bus.SendMessage((deviceAction, deviceAction.DefaultAction), "ChangeKeyAction");
