@@ -10,7 +10,8 @@ namespace DeviceService
     /// <summary>
     /// sync answers {"profiles":[{"profile": factory profile}, {"profile": current profile}]}: the
     /// profile_packet the file gives, and the one last sent with send_profile, else zero bytes of
-    /// the model's profile size. get_sn answers {"sn_packet"}.
+    /// the model's profile size. get_sn answers {"sn_packet"}. The 1408-byte keyboards keep their
+    /// profile whole instead (see AnswerImage).
     /// </summary>
     public class KeyboardSync : Family
     {
@@ -18,70 +19,80 @@ namespace DeviceService
         {
             ["KG828U"] = 448, ["KG829U"] = 448,
             ["KG828UR"] = 449, ["KG828URJP"] = 449, ["KG829UR"] = 449, ["KG829URJP"] = 449,
-            ["KG836URJP"] = 1408, ["KG839U"] = 1408, ["KG839US"] = 1408,
+            ["KG836URJP"] = 1408, ["KG837URJP"] = 1408, ["KG839U"] = 1408, ["KG839US"] = 1408,
         };
+
+        private static readonly string[] Image1408 = { "KG836URJP", "KG837URJP", "KG839U", "KG839US" };
 
         public override string[] Models => ProfileSize.Keys.ToArray();
 
         public override IEnumerable<(string Verb, JToken Content)> Answer(Device device, string verb, JObject content)
         {
-            if (device.Model == "KG836URJP" && verb != "sync" && verb != "get_sn")
-            {
-                return WriteKG836URJP(device, verb, content);
-            }
             var size = ProfileSize[device.Model];
-            switch (verb)
+            if (verb == "get_sn")
             {
-                case "sync":
-                    return Reply(verb, new JObject(new JProperty("profiles", new JArray(
-                        new JObject(new JProperty("profile", device.FactoryPacket("send_profile", "profile_packet", size))),
-                        new JObject(new JProperty("profile", device.Packet("send_profile", "profile_packet", size)))))));
-                case "get_sn":
-                    return Reply(verb, new JObject(new JProperty("sn_packet", device.Packet("get_sn", "sn_packet", 54))));
+                return Reply(verb, new JObject(new JProperty("sn_packet", device.Packet("get_sn", "sn_packet", 54))));
+            }
+            if (Image1408.Contains(device.Model))
+            {
+                return AnswerImage(device, verb, content);
+            }
+            if (verb == "sync")
+            {
+                return Reply(verb, new JObject(new JProperty("profiles", new JArray(
+                    new JObject(new JProperty("profile", device.FactoryPacket("send_profile", "profile_packet", size))),
+                    new JObject(new JProperty("profile", device.Packet("send_profile", "profile_packet", size)))))));
             }
             return null;
         }
-
+    
         /// <summary>
-        /// KG836URJP's writes land in its one 1408-byte profile, which sync answers as the current
-        /// profile: send_profile carries bytes 0-703 and 1088-1407, write_data a block named by its
-        /// first byte (19/1A points at 704/896, 1F the Fn layer at 1088, 1E one key set of
-        /// 448-703, 04 1A the serial number from byte 10), key_matrix, lighting and game_mode theirs,
-        /// usb_backlight byte 325, set_current_profile_index the slot in byte 396, which only it
-        /// changes. Points of FF read back as 28. Other writes are kept as they come.
+        /// The profile image is memory "sync"/"profile" (from the file, else zero bytes): sync
+        /// answers the file's one as factory profile and the image as current one. Each write lands
+        /// where its packet lies in the image: send_profile = bytes 0..703 and 1088..1407,
+        /// write_data = the block its first byte names (19 trigger points, 1A reset points, 1F Fn
+        /// matrix), for 1E a rapid-trigger key set, for 04 1A the serial number from byte 10 (which
+        /// get_sn answers); key_matrix, lighting and game_mode their blocks, usb_backlight byte 325.
+        /// Byte 396, the hardware slot, changes only with set_current_profile_index. Points of FF
+        /// read back as 28.
         /// </summary>
-        private static IEnumerable<(string Verb, JToken Content)> WriteKG836URJP(Device device, string verb, JObject content)
+        private static IEnumerable<(string Verb, JToken Content)> AnswerImage(Device device, string verb, JObject content)
         {
-            var profile = Convert.FromBase64String(device.Packet("send_profile", "profile_packet", 1408));
-            var slot = profile[396];
-            byte[] Bytes(string key) => Convert.FromBase64String((string)content[key]);
+            if (verb == "sync")
+            {
+                return Reply(verb, new JObject(new JProperty("profiles", new JArray(
+                    new JObject(new JProperty("profile", device.FactoryPacket("sync", "profile", 1408))),
+                    new JObject(new JProperty("profile", device.Packet("sync", "profile", 1408)))))));
+            }
+            var image = Convert.FromBase64String(device.Packet("sync", "profile", 1408));
+            var slot = image[396];
             switch (verb)
             {
                 case "send_profile":
-                    var packet = Bytes("profile_packet");
-                    Array.Copy(packet, 0, profile, 0, 704);
-                    Array.Copy(packet, 704, profile, 1088, 320);
+                    var packet = Bytes(content, "profile_packet");
+                    Array.Copy(packet, 0, image, 0, 704);
+                    Array.Copy(packet, 704, image, 1088, 320);
                     break;
                 case "write_data":
-                    var data = Bytes("data");
+                    var data = Bytes(content, "data");
                     if (data[0] == 0x04 && data[1] == 0x1A)
                         device.Memory["get_sn"] = new JObject(new JProperty("sn_packet", Convert.ToBase64String(data.Skip(10).ToArray())));
                     else if (data[0] == 0x1E)
-                        Array.Copy(data, 4, profile, 448 + (data[1] / 5 + 1) * 4 + data[1] * 12, 12);
-                    else
-                        Array.Copy(data, 0, profile, data[0] == 0x19 ? 704 : data[0] == 0x1A ? 896 : 1088, data.Length);
+                        Array.Copy(data, 4, image, 448 + data[1] / 5 * 64 + 4 + data[1] % 5 * 12, 12);
+                    else if (data.Length > 64)
+                        Array.Copy(data, 0, image, data[0] == 0x19 ? 704 : data[0] == 0x1A ? 896 : 1088, data.Length);
                     break;
                 case "key_matrix":
-                    Array.Copy(Bytes("matrix"), 0, profile, 0, 320);
+                    Array.Copy(Bytes(content, "matrix"), 0, image, 0, 320);
                     break;
                 case "lighting":
-                    Array.Copy(Bytes("lighting"), 0, profile, 320, 64);
+                    Array.Copy(Bytes(content, "lighting"), 0, image, 320, 64);
                     break;
                 case "game_mode":
-                    Array.Copy(Bytes("game_mode"), 0, profile, 384, 64);
+                    Array.Copy(Bytes(content, "game_mode"), 0, image, 384, 64);
                     break;
                 case "usb_backlight":
-                    profile[325] = (byte)(int)content["usb_backlight"];
+                    image[325] = (byte)(int)content["usb_backlight"];
                     break;
                 case "set_current_profile_index":
                     slot = (byte)(int)content["current_profile_index"];
@@ -89,14 +100,16 @@ namespace DeviceService
                 default:
                     return null;
             }
-            profile[396] = slot;
+            image[396] = slot;
             for (int i = 704; i < 1088; i++)
             {
-                if (profile[i] == 0xFF)
-                    profile[i] = 0x28;
+                if (image[i] == 0xFF)
+                    image[i] = 0x28;
             }
-            device.Memory["send_profile"] = new JObject(new JProperty("profile_packet", Convert.ToBase64String(profile)));
-            return verb == "send_profile" ? Enumerable.Empty<(string, JToken)>() : null;
+            device.Memory["sync"] = new JObject(new JProperty("profile", Convert.ToBase64String(image)));
+            return null;
         }
+
+        private static byte[] Bytes(JObject content, string key) => Convert.FromBase64String((string)content[key]);
     }
 }
