@@ -36,7 +36,7 @@ namespace Galbetor.Module.KG828U {
         public static int isLight_Change_Syc = 0;
 
         //LiteDB
-        LiteCollection<ProfileRaw> ProfilesCollection;
+        ILiteCollection<ProfileRaw> ProfilesCollection;
 
         //Protocol
         byte[] DefaultProfileData;
@@ -398,7 +398,7 @@ namespace Galbetor.Module.KG828U {
         /// device is told to reset. File.Delete does not throw when the file is absent.
         /// </summary>
         public override void RestoreToFactory() {
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentMacroManager.Restory();
             File.Delete(GetFilePath("legion_user_KG828U_color.db", null));

@@ -53,7 +53,7 @@ namespace Galbetor.Module.KG828UR
 
         #region Profile Properties
 
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
 
         /// <summary>
         /// Filled by ProcessProfile with the first 448 bytes of the device's default profile. It
@@ -137,7 +137,7 @@ namespace Galbetor.Module.KG828UR
 
             CurrentKeyQueue = new HashSet<ushort>();
 
-            CurrentMacroManager = new MacroManager(this, CurrentDatabase.GetCollection<MacroModel>(), eraseAble: true);
+            CurrentMacroManager = new MacroManager(this, CurrentDatabase.GetCollection<MacroModel>(), true, true);
 
             NotifyKeyActionContextMenuChange();
 
@@ -582,7 +582,7 @@ namespace Galbetor.Module.KG828UR
         /// </summary>
         public override void RestoreToFactory()
         {
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentMacroManager.Restory();
 

@@ -42,7 +42,7 @@ namespace Galbetor.Module.KG828URJP
 		private static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
 		public static int isLight_Change_Syc = 0;
 
-		private LiteCollection<ProfileRaw> ProfilesCollection;
+		private ILiteCollection<ProfileRaw> ProfilesCollection;
 		private byte[] DefaultProfileData;
 		private Configuration CurrentConfiguration;
 		protected LiteDatabase CurrentDatabase;
@@ -96,7 +96,7 @@ namespace Galbetor.Module.KG828URJP
 			NotifyKeyActionContextMenuChange();
 			// The configuration collection is named after the keyboard layout. Only its first
 			// document is used.
-			LiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>(KG828URJPExtra.GetKG828URJPKeyboardLayout(Device).ToString());
+			ILiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>(KG828URJPExtra.GetKG828URJPKeyboardLayout(Device).ToString());
 			CurrentConfiguration = configurationCollection.FindAll().FirstOrDefault();
 			// An empty collection gets a new configuration, which is inserted right away. Both
 			// branches bind the configuration to the collection.
@@ -416,7 +416,7 @@ namespace Galbetor.Module.KG828URJP
 		{
 			// Local profiles, configuration and macros are cleared before the device is told to
 			// restore its factory state.
-			ProfilesCollection.Delete(_ => true);
+			ProfilesCollection.DeleteMany(_ => true);
 			CurrentConfiguration.Delete();
 			CurrentMacroManager.Restory();
 			// File.Delete does not throw when the file is already gone.

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using ReactiveUI;
 
-using Legion.Pelvevo;
+using Legion.Haller;
 
 namespace Galbetor.Module.KG828URJP
 {

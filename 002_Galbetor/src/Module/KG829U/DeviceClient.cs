@@ -14,7 +14,7 @@ using Galbetor.UI.Macro;
 using Galbetor.UI.Menu;
 using Galbetor.UI.Navigation;
 using Galbetor.Utility;
-using Legion.Pelvevo;
+using Legion.Haller;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -38,7 +38,7 @@ namespace Galbetor.Module.KG829U
     {
 
         // LiteDatabase
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
         private byte[] DefaultProfileData;
         private Configuration CurrentConfiguration;
         protected LiteDatabase CurrentDatabase;
@@ -83,7 +83,7 @@ namespace Galbetor.Module.KG829U
             NotifyKeyActionContextMenuChange();
 
             // Current Configuration
-            LiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>(KG829UExtra.GetKG829UKeyboardLayout(Device).ToString());
+            ILiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>(KG829UExtra.GetKG829UKeyboardLayout(Device).ToString());
             // One configuration per keyboard layout, stored in a collection named after the
             // layout. Only the first document is used.
             CurrentConfiguration = configurationCollection.FindAll().FirstOrDefault();
@@ -485,7 +485,7 @@ namespace Galbetor.Module.KG829U
         public override void RestoreToFactory()
         {
             // Delete All profiles in current keyboard layout
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
 
             CurrentConfiguration.Delete();
 

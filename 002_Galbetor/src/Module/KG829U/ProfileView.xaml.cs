@@ -5,7 +5,7 @@ using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Legion.Pelvevo;
+using Legion.Haller;
 using ReactiveUI;
 
 using Galbetor.UI.KeyLayout;

@@ -20,6 +20,7 @@ using Galbetor.UI.KeyLayout;
 using LiteDB;
 using NLog;
 using ReactiveUI;
+using Splat;
 
 namespace Galbetor.Module.KG829U
 {
@@ -354,7 +355,7 @@ namespace Galbetor.Module.KG829U
                     // logged below.
                     if(location is KeyLayoutRectLocation rect)
                     {
-                        var kk = new KeyLayoutButtonViewModel_KB(rect, k, selected, deviceClient, null, right_click_enable:false);
+                        var kk = new KeyLayoutButtonViewModel_KB(rect, k, selected, deviceClient, null, false);
                         key_button_lists.Add(kk);
                     }
                     

@@ -12,6 +12,7 @@ using Galbetor.UI.Macro;
 using Galbetor.UI.Navigation;
 using Galbetor.UI.Menu;
 using Galbetor.Utility;
+using Legion.Haller;
 using NLog;
 using Newtonsoft.Json.Linq;
 using ReactiveUI;
@@ -37,7 +38,7 @@ namespace Galbetor.Module.KG829UR
     public class DeviceClient : BaseDeviceClient
     {
         static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        LiteCollection<ProfileRaw> ProfilesCollection;
+        ILiteCollection<ProfileRaw> ProfilesCollection;
         private byte[] DefaultProfileData;
         Configuration CurrentConfiguration;
         protected LiteDatabase CurrentDatabase;
@@ -466,7 +467,7 @@ namespace Galbetor.Module.KG829UR
         /// </summary>
         public override void RestoreToFactory()
         {
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentMacroManager.Restory();
             File.Delete(CommonPath.GetFilePath("legion_user_KG829UR_color.db"));

@@ -17,7 +17,7 @@ namespace Galbetor.Module.KG829UR
         /// box and then throws NotSupportedException, so callers get a mode or an exception, never
         /// a default.
         /// </summary>
-        public static int GetKG829URKeyboardLayout(PrimitiveDevice device)
+        public static int GetKG829URKeyboardLayout(this PrimitiveDevice device)
         {
             try
             {
@@ -31,7 +31,7 @@ namespace Galbetor.Module.KG829UR
             throw new NotSupportedException();
         }
 
-        public static string GetLayoutAwareableName(PrimitiveDevice device)
+        public static string GetLayoutAwareableName(this PrimitiveDevice device)
         {
             return $"KG829UR_{GetKG829URKeyboardLayout(device)}";
         }
@@ -40,13 +40,13 @@ namespace Galbetor.Module.KG829UR
         /// Mode 0 with name "Fn" gives "KG829UR_0_Fn"; a null name gives "KG829UR_0", the same as
         /// GetLayoutAwareableName.
         /// </summary>
-        public static string GetKG829URLayoutAwareableName(PrimitiveDevice device, string name = null)
+        public static string GetKG829URLayoutAwareableName(this PrimitiveDevice device, string name = null)
         {
             if (name == null) return $"KG829UR_{GetKG829URKeyboardLayout(device)}";
             return $"KG829UR_{GetKG829URKeyboardLayout(device)}_{name}";
         }
 
-        public static ISet<KeyPosition> GetDeviceMatrixOfLighting(PrimitiveDevice device)
+        public static ISet<KeyPosition> GetDeviceMatrixOfLighting(this PrimitiveDevice device)
         {
             int layout = GetKG829URKeyboardLayout(device);
             ISet<KeyPosition> KeyMatrix = null;
@@ -58,7 +58,7 @@ namespace Galbetor.Module.KG829UR
             return KeyMatrix;
         }
 
-        public static ISet<KeyPosition> GetDeviceMatrixOfAction(PrimitiveDevice device)
+        public static ISet<KeyPosition> GetDeviceMatrixOfAction(this PrimitiveDevice device)
         {
             int layout = GetKG829URKeyboardLayout(device);
             ISet<KeyPosition> KeyMatrix = null;
@@ -68,7 +68,7 @@ namespace Galbetor.Module.KG829UR
             return KeyMatrix;
         }
 
-        public static IList<IKeyLayoutLocation> GetLogicLayout(PrimitiveDevice device)
+        public static IList<IKeyLayoutLocation> GetLogicLayout(this PrimitiveDevice device)
         {
             int layout = GetKG829URKeyboardLayout(device);
             IList<IKeyLayoutLocation> Locations = null;
@@ -81,7 +81,7 @@ namespace Galbetor.Module.KG829UR
         /// <summary>
         /// Scancodes come from the lighting matrix, and only from keys whose action is a KBAction.
         /// </summary>
-        public static ISet<byte[]> GetAcceptPS2Set1Scancode(PrimitiveDevice device)
+        public static ISet<byte[]> GetAcceptPS2Set1Scancode(this PrimitiveDevice device)
         {
             HashSet<byte[]> Set = new HashSet<byte[]>();
 

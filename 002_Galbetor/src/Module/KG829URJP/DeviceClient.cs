@@ -40,7 +40,7 @@ namespace Galbetor.Module.KG829URJP
 
     {
         private static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
         private byte[] DefaultProfileData;
         private Configuration CurrentConfiguration;
         protected LiteDatabase CurrentDatabase;
@@ -99,7 +99,7 @@ namespace Galbetor.Module.KG829URJP
                 CurrentKeyQueue = new HashSet<ushort>();
                 CurrentMacroManager = new MacroManager(this, CurrentDatabase.GetCollection<MacroModel>(), true, true);
                 NotifyKeyActionContextMenuChange();
-                LiteCollection<Configuration> configurations = CurrentDatabase.GetCollection<Configuration>(Device.GetKG829URJPKeyboardLayout().ToString());
+                ILiteCollection<Configuration> configurations = CurrentDatabase.GetCollection<Configuration>(Device.GetKG829URJPKeyboardLayout().ToString());
                 // Only the first Configuration record is used. When none exists, one is created
                 // and stored at once so that it has an id for later Updata and Upsert calls.
                 CurrentConfiguration = configurations.FindAll().FirstOrDefault();
@@ -488,7 +488,7 @@ namespace Galbetor.Module.KG829URJP
             // All local state is cleared first: profiles, configuration, macros and the color
             // database file. Only then is the keyboard told to restore. File.Delete does not throw
             // when the file is absent.
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentMacroManager.Restory();
             File.Delete(CommonPath.GetFilePath("legion_user_KG829URJP_color.db", null));

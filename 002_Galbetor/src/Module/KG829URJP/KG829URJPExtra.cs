@@ -18,7 +18,7 @@ namespace Galbetor.Module.KG829URJP
         /// <summary>
         /// 获取当前连接KG829URJP设备的键盘配列（主要是用来确定 layoutAware）
         /// </summary>
-        public static int GetKG829URJPKeyboardLayout(PrimitiveDevice device)
+        public static int GetKG829URJPKeyboardLayout(this PrimitiveDevice device)
         {
             // Any failure here, such as a missing "deviceMode" entry or a value that will not
             // convert to int, shows the dialog and then falls through to the throw below.
@@ -35,7 +35,7 @@ namespace Galbetor.Module.KG829URJP
             throw new InvalidOperationException("KG829URJP device not connected");
         }
 
-        public static string GetLayoutAwareableName(PrimitiveDevice device)
+        public static string GetLayoutAwareableName(this PrimitiveDevice device)
         {
             return $"KG829URJP_{KG829URJPExtra.GetKG829URJPKeyboardLayout(device)}";
         }
@@ -43,7 +43,7 @@ namespace Galbetor.Module.KG829URJP
         /// <summary>
         /// 获取 SaveRepository 的名称 （已适配，取决于当前连接的是哪一个layout）
         /// </summary>
-        public static string GetKG829URJPLayoutAwareableName(PrimitiveDevice device, string name = null)
+        public static string GetKG829URJPLayoutAwareableName(this PrimitiveDevice device, string name = null)
         {
             if(name == null)
             {
@@ -59,7 +59,7 @@ namespace Galbetor.Module.KG829URJP
         /// <summary>
         /// 获取KG829URJP设备支持发光的所有键 (已适配，取决于当前连接的是哪一个layout) 
         /// </summary>
-        public static ISet<KeyPosition> GetDeviceMatrixOfLighting(PrimitiveDevice device)
+        public static ISet<KeyPosition> GetDeviceMatrixOfLighting(this PrimitiveDevice device)
         {
             int layout = GetKG829URJPKeyboardLayout(device);
            
@@ -72,7 +72,7 @@ namespace Galbetor.Module.KG829URJP
             return deviceMatrix;
         }
 
-        public static ISet<KeyPosition> GetDeviceMatrixOfAction(PrimitiveDevice device)
+        public static ISet<KeyPosition> GetDeviceMatrixOfAction(this PrimitiveDevice device)
         {
             int layout = GetKG829URJPKeyboardLayout(device);
 
@@ -88,7 +88,7 @@ namespace Galbetor.Module.KG829URJP
         /// <summary>
         /// 获取KG829URJP设备的逻辑布局，注: 因KG829URJP是自定义布局，不必区分操作系统 (已适配，取决于当前连接的是哪一个layout)
         /// </summary>
-        public static IList<IKeyLayoutLocation> GetLogicLayout(PrimitiveDevice device)
+        public static IList<IKeyLayoutLocation> GetLogicLayout(this PrimitiveDevice device)
         {
             int layout = GetKG829URJPKeyboardLayout(device);
 
@@ -99,7 +99,7 @@ namespace Galbetor.Module.KG829URJP
             return logicLayout;
         }
 
-        public static ISet<byte[]> GetAcceptPS2Set1Scancode(PrimitiveDevice device)
+        public static ISet<byte[]> GetAcceptPS2Set1Scancode(this PrimitiveDevice device)
         {
             // HashSet of byte arrays compares by reference, so equal scancodes held in separate
             // arrays are all kept.

@@ -96,10 +96,9 @@ namespace Galbetor.Module.KG829URJP
             {
                 // The colours are read for the new effect, not the old one. They go straight into
                 // the backing fields so the ColorPrimary and ColorAlt setters do not write them
-                // back under the previous effect. Unlike the constructor, a failed read does not
-                // throw here.
-                _ColorPrimary = Profile.LightingParam.GetColor(value, throw_exception: false);
-                _ColorAlt = Profile.LightingParam.GetColorAlt(value, throw_exception: false);
+                // back under the previous effect. Unlike the constructor, the saved colours are read.
+                _ColorPrimary = Profile.LightingParam.GetColor(value, init: false);
+                _ColorAlt = Profile.LightingParam.GetColorAlt(value, init: false);
                 // The effect is stored before the visibility checks below, which read the
                 // profile's current effect.
                 Profile.LightingParam.SetLightingEffect(value, _ColorPrimary, _ColorAlt);
@@ -410,10 +409,9 @@ namespace Galbetor.Module.KG829URJP
             });
             
 
-            // Unlike the LightingEffect setter, a colour that cannot be read for the stored effect
-            // throws here and stops construction.
-            _ColorPrimary = Profile.LightingParam.GetColor(_LightingEffect, throw_exception: true);
-            _ColorAlt = Profile.LightingParam.GetColorAlt(_LightingEffect, throw_exception: true);
+            // Unlike the LightingEffect setter, the colours are read from the profile's bytes.
+            _ColorPrimary = Profile.LightingParam.GetColor(_LightingEffect, init: true);
+            _ColorAlt = Profile.LightingParam.GetColorAlt(_LightingEffect, init: true);
 
             // Both clear-all commands are taken from the lighting layout view model.
             CommandCustomActionClearAll = LightingLayoutViewModel.ClearAllActionCommand;

@@ -10,7 +10,7 @@ using ReactiveUI;
 using Splat;
 using System;
 using System.Collections;
-using Legion.Pelvevo;
+using Legion.Haller;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -4,7 +4,7 @@ using Galbetor.UI.KeyAction;
 using Galbetor.UI.KeyAction.Keyboard;
 using Galbetor.UI.KeyLayout;
 using Galbetor.Utility;
-using Legion.Pelvevo;
+using Legion.Haller;
 using NLog;
 using ReactiveUI;
 using Splat;

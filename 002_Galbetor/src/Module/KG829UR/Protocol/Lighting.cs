@@ -36,15 +36,15 @@ namespace Galbetor.Module.KG829UR.Protocol
         /// </summary>
         private static List<(string, string, Action<Lighting,System.Windows.Media.Color,System.Windows.Media.Color>)> Effects { get; } = new List<(string, string,Action<Lighting, System.Windows.Media.Color, System.Windows.Media.Color>)>()
         {
-            ("surfing",Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Surfing"),(l,c,c_alt)=>l.SetEffectSurfing(c)),
-            ("drifting",Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Drifting"),(l,c,c_alt)=>l.SetEffectDrifting(c)),
-            ("breathing_rainbow",Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.BreathingRainbow"),(l,c,c_alt)=>l.SetEffectBreathingRainbow(c)),
-            ("breathing",Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Breathing"),(l,c,c_alt)=>l.SetEffectBreathing(c,c_alt)),
-            ("static",Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Static"),(l,c,c_alt)=>l.SetEffectStatic(c)),
-            ("customize",Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Customize"),(l,c,c_alt)=>l.SetEffectCustomize(c)),
-            ("fading_trace",Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.FadingTrace"),(l,c,c_alt)=>l.SetEffectFadingTrace(c)),
-            ("laser",Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Laser"),(l,c,c_alt)=>l.SetEffectLaser(c)),
-            ("off",Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.Lighting.Off"),(l,c,c_alt)=>l.SetEffectOff())
+            ("surfing",Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Surfing"),(l,c,c_alt)=>l.SetEffectSurfing(c)),
+            ("drifting",Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Drifting"),(l,c,c_alt)=>l.SetEffectDrifting(c)),
+            ("breathing_rainbow",Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.BreathingRainbow"),(l,c,c_alt)=>l.SetEffectBreathingRainbow(c)),
+            ("breathing",Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Breathing"),(l,c,c_alt)=>l.SetEffectBreathing(c,c_alt)),
+            ("static",Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Static"),(l,c,c_alt)=>l.SetEffectStatic(c)),
+            ("customize",Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Customize"),(l,c,c_alt)=>l.SetEffectCustomize(c)),
+            ("fading_trace",Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.FadingTrace"),(l,c,c_alt)=>l.SetEffectFadingTrace(c)),
+            ("laser",Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Laser"),(l,c,c_alt)=>l.SetEffectLaser(c)),
+            ("off",Legion.Haller.Internationalization.FindString("Legion.Mouse.Lighting.Off"),(l,c,c_alt)=>l.SetEffectOff())
         };
 
         public static List<string> EffectOptions { get; } =new List<string>();

@@ -35,15 +35,15 @@ namespace Galbetor.Module.KG829URJP.Protocol
         /// effect gets back.
         /// </summary>
         static List<(string, string, Action<Lighting, Color, Color>)> Effects { get; } = new List<(string, string, Action<Lighting, Color, Color>)> {
-            ("surfing", Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Surfing"), (Lighting l, Color c, Color c_alt) => { l.SetEffectSurfing(c); } ),
-            ("drifting", Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Drifting"), (Lighting l, Color c, Color c_alt) => { l.SetEffectDrifting(c); } ),            
-            ("breathing_rainbow", Haller.Internationalization.FindString("Legion.Keyboard.Lighting.BreathingRainbow"), (Lighting l, Color c, Color c_alt) => { l.SetEffectBreathingRainbow(c); } ),
-            ("breathing", Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Breathing"), (Lighting l, Color c, Color c_alt) => { l.SetEffectBreathing(c, c_alt); } ),            
-            ("static", Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Static"), (Lighting l, Color c, Color c_alt) => { l.SetEffectStatic(c); } ),
-            ("customize", Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Customize"), (Lighting l, Color c, Color c_alt) => { l.SetEffectCustomize(c); } ),
-            ("fading_trace", Haller.Internationalization.FindString("Legion.Keyboard.Lighting.FadingTrace"), (Lighting l, Color c, Color c_alt) => { l.SetEffectFadingTrace(c); } ),
-            ("laser", Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Laser"), (Lighting l, Color c, Color c_alt) => { l.SetEffectLaser(c); } ),
-            ("off", Haller.Internationalization.FindString("Legion.Mouse.Lighting.Off"), (Lighting l, Color c, Color c_alt) => { l.SetEffectOff(); } ),
+            ("surfing", Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Surfing"), (Lighting l, Color c, Color c_alt) => { l.SetEffectSurfing(c); } ),
+            ("drifting", Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Drifting"), (Lighting l, Color c, Color c_alt) => { l.SetEffectDrifting(c); } ),            
+            ("breathing_rainbow", Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.BreathingRainbow"), (Lighting l, Color c, Color c_alt) => { l.SetEffectBreathingRainbow(c); } ),
+            ("breathing", Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Breathing"), (Lighting l, Color c, Color c_alt) => { l.SetEffectBreathing(c, c_alt); } ),            
+            ("static", Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Static"), (Lighting l, Color c, Color c_alt) => { l.SetEffectStatic(c); } ),
+            ("customize", Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Customize"), (Lighting l, Color c, Color c_alt) => { l.SetEffectCustomize(c); } ),
+            ("fading_trace", Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.FadingTrace"), (Lighting l, Color c, Color c_alt) => { l.SetEffectFadingTrace(c); } ),
+            ("laser", Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Laser"), (Lighting l, Color c, Color c_alt) => { l.SetEffectLaser(c); } ),
+            ("off", Legion.Haller.Internationalization.FindString("Legion.Mouse.Lighting.Off"), (Lighting l, Color c, Color c_alt) => { l.SetEffectOff(); } ),
         };
 
         /// <summary>
@@ -545,7 +545,7 @@ namespace Galbetor.Module.KG829URJP.Protocol
         protected void SaveHistoryPrimaryColor(int effect, Color c)
         {
             using LiteDatabase db = new LiteDatabase(ColorHistoryDbPath);
-            LiteCollection<ColorHistory> ColorHistory = db.GetCollection<ColorHistory>("ColorHistory");
+            ILiteCollection<ColorHistory> ColorHistory = db.GetCollection<ColorHistory>("ColorHistory");
             ColorHistory item = ColorHistory.FindOne(o => o.Effect == effect);
             if (item == null)
             {
@@ -573,7 +573,7 @@ namespace Galbetor.Module.KG829URJP.Protocol
         protected void SaveHistoryAuxColor(int effect, Color c_alt)
         {
             using LiteDatabase db = new LiteDatabase(ColorHistoryDbPath);
-            LiteCollection<ColorHistory> ColorHistory = db.GetCollection<ColorHistory>("ColorHistory");
+            ILiteCollection<ColorHistory> ColorHistory = db.GetCollection<ColorHistory>("ColorHistory");
             ColorHistory item = ColorHistory.FindOne(o => o.Effect == effect);
             if (item == null)
             {
@@ -601,7 +601,7 @@ namespace Galbetor.Module.KG829URJP.Protocol
         protected void SaveHistoryColor(int effect, Color c, Color c_alt)
         {
             using LiteDatabase db = new LiteDatabase(ColorHistoryDbPath);
-            LiteCollection<ColorHistory> ColorHistory = db.GetCollection<ColorHistory>("ColorHistory");
+            ILiteCollection<ColorHistory> ColorHistory = db.GetCollection<ColorHistory>("ColorHistory");
             ColorHistory item = ColorHistory.FindOne(o => o.Effect == effect);
             if (item == null)
             {

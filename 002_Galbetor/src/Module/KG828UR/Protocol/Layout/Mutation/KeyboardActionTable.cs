@@ -25,6 +25,12 @@ namespace Galbetor.Module.KG828UR.Protocol.Layout.Mutation
         public static readonly IBareButtonAction LightingSwitch = new KBBaseAction(new byte[] { 0x02, 0x0C }, Internationalization.FindString("Legion.Mouse.LightingSwitch"));
         public static readonly IBareButtonAction LightingNoOff = new KBBaseAction(new byte[] { 0x05, 0x0C }, Internationalization.FindString("Legion.Mouse.LightingNoOff"));
         public static readonly IBareButtonAction GameModeNoOff = new KBBaseAction(new byte[] { 0x01, 0x0C }, "Gaming mode");
+        public static readonly IBareButtonAction Fn = new KBBaseAction(new byte[] { 0x00, 0x0C }, "Fn");
+        /// <summary>
+        /// The JIS conversion keys by name; the map holds their codes as the plain keys 0x8A and 0x8B.
+        /// </summary>
+        public static readonly IBareButtonAction Change = new KBBaseAction(new byte[] { 0x8A, 0x00 }, Internationalization.FindString("Legion.Keyboard.ChangeKey"));
+        public static readonly IBareButtonAction NoChange = new KBBaseAction(new byte[] { 0x8B, 0x00 }, Internationalization.FindString("Legion.Keyboard.NotChangeKey"));
 
         /// <summary>
         /// The actions above must stay declared before this map, as static fields are set in text
@@ -45,7 +51,7 @@ namespace Galbetor.Module.KG828UR.Protocol.Layout.Mutation
             {
                 map.Add(new KBAction(new byte[] { (byte)(0xE0 + bit) }, true), new byte[] { (byte)(1 << bit), 0x08 });
             }
-            foreach (var action in new[] { PlayPause, PrevTrack, NextTrack, VolUp, VolDown, VolMute, Disable, LightingSwitch, LightingNoOff, GameModeNoOff })
+            foreach (var action in new[] { PlayPause, PrevTrack, NextTrack, VolUp, VolDown, VolMute, Disable, LightingSwitch, LightingNoOff, GameModeNoOff, Fn })
             {
                 map.Add(action, ((KBBaseAction)action).Scancode);
             }

@@ -6,115 +6,115 @@ using Galbetor.UI.KeyAction.Keyboard;
 namespace Galbetor.Module.KG828UR.Protocol.Layout.Mutation
 {
     /// <summary>
-    /// Assignment-matrix positions for every key of the US 87-key layout. Raw is the key's index in
-    /// reading order and matches the Raw of the same key in US87LayoutLighting, so Raw carries a
-    /// key between the two tables while each table gives its own Offset.
+    /// Assignment-matrix positions for every key of the US 87-key layout. The layout id is the key's index in
+    /// reading order and matches the layout id of the same key in US87LayoutLighting, so the layout id carries a
+    /// key between the two tables while each table gives its own device offset.
     /// </summary>
     class US87LayoutKeyboard
     {
         /// <summary>
-        /// Offset packs eight slots per column: Offset = column * 8 + row. Esc is 0, F1 is 8
+        /// The device offset packs eight slots per column: device offset = column * 8 + row. Esc is 0, F1 is 8
         /// (column 1, row 0), Q is 10 (column 1, row 2) and Down is 125 (column 15, row 5), so
-        /// every value fits in 0..127 and rows 6 and 7 are never used. Raw runs 0..86 without gaps,
-        /// but Offset does not follow reading rows for the navigation and arrow keys: PageUp is in
+        /// every value fits in 0..127 and rows 6 and 7 are never used. The layout id runs 0..86 without gaps,
+        /// but device offset does not follow reading rows for the navigation and arrow keys: PageUp is in
         /// the number row yet sits at 115 (column 14, row 3), and Up and Left follow it at 116 and
-        /// 117. Each Raw and each Offset appears once, so a new key must take a free slot or two
+        /// 117. Each layout id and each device offset appears once, so a new key must take a free slot or two
         /// keys resolve to the same position. The Gaming mode key is the only entry built as a
         /// KBBaseAction from raw bytes rather than a keyboard code, so only an action equal to that
         /// one finds it.
         /// </summary>
         public static ISet<KeyPosition> KeyMatrix = new HashSet<KeyPosition>(new KeyPosition[]{
-        new KeyPosition{ Raw=0, Offset=0, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Esc },true) },
-        new KeyPosition{ Raw=1, Offset=8, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F1 },true) },
-        new KeyPosition{ Raw=2, Offset=16, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F2 },true) },
-        new KeyPosition{ Raw=3, Offset=24, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F3 },true) },
-        new KeyPosition{ Raw=4, Offset=32, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F4 },true) },
-        new KeyPosition{ Raw=5, Offset=40, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F5 },true) },
-        new KeyPosition{ Raw=6, Offset=48, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F6 },true) },
-        new KeyPosition{ Raw=7, Offset=56, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F7 },true) },
-        new KeyPosition{ Raw=8, Offset=64, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F8 },true) },
-        new KeyPosition{ Raw=9, Offset=72, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F9 },true) },
-        new KeyPosition{ Raw=10, Offset=80, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F10 },true) },
-        new KeyPosition{ Raw=11, Offset=88, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F11 },true) },
-        new KeyPosition{ Raw=12, Offset=96, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F12 },true) },
-        new KeyPosition{ Raw=13, Offset=104, KeyAction=new KBAction(new byte[]{KBKeyboardCode.PrintScreen},true) },
-        new KeyPosition{ Raw=14, Offset=112, KeyAction=new KBAction(new byte[]{KBKeyboardCode.ScrollLock },true) },
-        new KeyPosition{ Raw=15, Offset=120, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Pause },true) },
-        new KeyPosition{ Raw=16, Offset=1, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Grave},true) },
-        new KeyPosition{ Raw=17, Offset=9, KeyAction=new KBAction(new byte[]{KBKeyboardCode.One },true) },
-        new KeyPosition{ Raw=18, Offset=17, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Two },true) },
-        new KeyPosition{ Raw=19, Offset=25, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Three },true) },
-        new KeyPosition{ Raw=20, Offset=33, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Four },true) },
-        new KeyPosition{ Raw=21, Offset=41, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Five },true) },
-        new KeyPosition{ Raw=22, Offset=49, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Six },true) },
-        new KeyPosition{ Raw=23, Offset=57, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Seven },true) },
-        new KeyPosition{ Raw=24, Offset=65, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Eight},true) },
-        new KeyPosition{ Raw=25, Offset=73, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Nine },true) },
-        new KeyPosition{ Raw=26, Offset=81, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Zero},true) },
-        new KeyPosition{ Raw=27, Offset=89, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Minus},true) },
-        new KeyPosition{ Raw=28, Offset=97, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Equal},true) },
-        new KeyPosition{ Raw=29, Offset=105, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Backspace},true) },
-        new KeyPosition{ Raw=30, Offset=113, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Insert},true) },
-        new KeyPosition{ Raw=31, Offset=121, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Home },true) },
-        new KeyPosition{ Raw=32, Offset=115, KeyAction=new KBAction(new byte[]{KBKeyboardCode.PageUp},true) },
-        new KeyPosition{ Raw=33, Offset=2, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Tab },true) },
-        new KeyPosition{ Raw=34, Offset=10, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Q},true) },
-        new KeyPosition{ Raw=35, Offset=18, KeyAction=new KBAction(new byte[]{KBKeyboardCode.W},true) },
-        new KeyPosition{ Raw=36, Offset=26, KeyAction=new KBAction(new byte[]{KBKeyboardCode.E},true) },
-        new KeyPosition{ Raw=37, Offset=34, KeyAction=new KBAction(new byte[]{KBKeyboardCode.R},true) },
-        new KeyPosition{ Raw=38, Offset=42, KeyAction=new KBAction(new byte[]{KBKeyboardCode.T},true) },
-        new KeyPosition{ Raw=39, Offset=50, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Y},true) },
-        new KeyPosition{ Raw=40, Offset=58, KeyAction=new KBAction(new byte[]{KBKeyboardCode.U},true) },
-        new KeyPosition{ Raw=41, Offset=66, KeyAction=new KBAction(new byte[]{KBKeyboardCode.I},true) },
-        new KeyPosition{ Raw=42, Offset=74, KeyAction=new KBAction(new byte[]{KBKeyboardCode.O},true) },
-        new KeyPosition{ Raw=43, Offset=82, KeyAction=new KBAction(new byte[]{KBKeyboardCode.P},true) },
-        new KeyPosition{ Raw=44, Offset=90, KeyAction=new KBAction(new byte[]{KBKeyboardCode.OpenSquareBracke},true) },
-        new KeyPosition{ Raw=45, Offset=98, KeyAction=new KBAction(new byte[]{KBKeyboardCode.CloseSquareBracket},true) },
-        new KeyPosition{ Raw=46, Offset=106, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Backslash},true) },
-        new KeyPosition{ Raw=47, Offset=114, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Delete },true) },
-        new KeyPosition{ Raw=48, Offset=122, KeyAction=new KBAction(new byte[]{KBKeyboardCode.End },true) },
-        new KeyPosition{ Raw=49, Offset=123, KeyAction=new KBAction(new byte[]{KBKeyboardCode.PageDown},true) },
-        new KeyPosition{ Raw=50, Offset=3, KeyAction=new KBAction(new byte[]{KBKeyboardCode.CapsLock},true) },
-        new KeyPosition{ Raw=51, Offset=11, KeyAction=new KBAction(new byte[]{KBKeyboardCode.A},true) },
-        new KeyPosition{ Raw=52, Offset=19, KeyAction=new KBAction(new byte[]{KBKeyboardCode.S},true) },
-        new KeyPosition{ Raw=53, Offset=27, KeyAction=new KBAction(new byte[]{KBKeyboardCode.D},true) },
-        new KeyPosition{ Raw=54, Offset=35, KeyAction=new KBAction(new byte[]{KBKeyboardCode.F},true) },
-        new KeyPosition{ Raw=55, Offset=43, KeyAction=new KBAction(new byte[]{KBKeyboardCode.G},true) },
-        new KeyPosition{ Raw=56, Offset=51, KeyAction=new KBAction(new byte[]{KBKeyboardCode.H},true) },
-        new KeyPosition{ Raw=57, Offset=59, KeyAction=new KBAction(new byte[]{KBKeyboardCode.J},true) },
-        new KeyPosition{ Raw=58, Offset=67, KeyAction=new KBAction(new byte[]{KBKeyboardCode.K},true) },
-        new KeyPosition{ Raw=59, Offset=75, KeyAction=new KBAction(new byte[]{KBKeyboardCode.L},true) },
-        new KeyPosition{ Raw=60, Offset=83, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Semicolon},true) },
-        new KeyPosition{ Raw=61, Offset=91, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Quote},true) },
-        new KeyPosition{ Raw=62, Offset=99, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Enter},true) },
-        new KeyPosition{ Raw=63, Offset=4, KeyAction=new KBAction(new byte[]{KBKeyboardCode.LeftShift                 },true) },
-        new KeyPosition{ Raw=64, Offset=12, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Z},true) },
-        new KeyPosition{ Raw=65, Offset=20, KeyAction=new KBAction(new byte[]{KBKeyboardCode.X},true) },
-        new KeyPosition{ Raw=66, Offset=28, KeyAction=new KBAction(new byte[]{KBKeyboardCode.C},true) },
-        new KeyPosition{ Raw=67, Offset=36, KeyAction=new KBAction(new byte[]{KBKeyboardCode.V},true) },
-        new KeyPosition{ Raw=68, Offset=44, KeyAction=new KBAction(new byte[]{KBKeyboardCode.B },true) },
-        new KeyPosition{ Raw=69, Offset=52, KeyAction=new KBAction(new byte[]{KBKeyboardCode.N},true) },
-        new KeyPosition{ Raw=70, Offset=60, KeyAction=new KBAction(new byte[]{KBKeyboardCode.M             },true) },
-        new KeyPosition{ Raw=71, Offset=68, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Comma},true) },
-        new KeyPosition{ Raw=72, Offset=76, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Period },true) },
-        new KeyPosition{ Raw=73, Offset=84, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Slash},true) },
-        new KeyPosition{ Raw=74, Offset=92, KeyAction=new KBAction(new byte[]{KBKeyboardCode.RightShift  },true) },
-        new KeyPosition{ Raw=75, Offset=116, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Up},true) },
-        new KeyPosition{ Raw=76, Offset=5, KeyAction=new KBAction(new byte[]{KBKeyboardCode.LeftControl  },true) },
-        new KeyPosition{ Raw=77, Offset=13, KeyAction=new KBAction(new byte[]{KBKeyboardCode.LeftGui},true) },
-        new KeyPosition{ Raw=78, Offset=21, KeyAction=new KBAction(new byte[]{KBKeyboardCode.LeftAlt  },true) },
-        new KeyPosition{ Raw=79, Offset=45, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Space     },true) },
-        new KeyPosition{ Raw=80, Offset=69, KeyAction=new KBAction(new byte[]{KBKeyboardCode.RightAlt  },true) },
-        new KeyPosition{ Raw=81, Offset=77, KeyAction=new KBBaseAction(new byte[]{0x1,0x0C},"Gaming mode"  ) },
-        new KeyPosition{ Raw=82, Offset=85, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Application },true) },
-        new KeyPosition{ Raw=83, Offset=93, KeyAction=new KBAction(new byte[]{KBKeyboardCode.RightControl },true) },
-        new KeyPosition{ Raw=84, Offset=117, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Left },true) },
-        new KeyPosition{ Raw=85, Offset=125, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Down  },true) },
-        new KeyPosition{ Raw=86, Offset=124, KeyAction=new KBAction(new byte[]{KBKeyboardCode.Right },true) }
+        new KeyPosition(0, 0, new KBAction(new byte[]{KBKeyboardCode.Esc },true)),
+        new KeyPosition(1, 8, new KBAction(new byte[]{KBKeyboardCode.F1 },true)),
+        new KeyPosition(2, 16, new KBAction(new byte[]{KBKeyboardCode.F2 },true)),
+        new KeyPosition(3, 24, new KBAction(new byte[]{KBKeyboardCode.F3 },true)),
+        new KeyPosition(4, 32, new KBAction(new byte[]{KBKeyboardCode.F4 },true)),
+        new KeyPosition(5, 40, new KBAction(new byte[]{KBKeyboardCode.F5 },true)),
+        new KeyPosition(6, 48, new KBAction(new byte[]{KBKeyboardCode.F6 },true)),
+        new KeyPosition(7, 56, new KBAction(new byte[]{KBKeyboardCode.F7 },true)),
+        new KeyPosition(8, 64, new KBAction(new byte[]{KBKeyboardCode.F8 },true)),
+        new KeyPosition(9, 72, new KBAction(new byte[]{KBKeyboardCode.F9 },true)),
+        new KeyPosition(10, 80, new KBAction(new byte[]{KBKeyboardCode.F10 },true)),
+        new KeyPosition(11, 88, new KBAction(new byte[]{KBKeyboardCode.F11 },true)),
+        new KeyPosition(12, 96, new KBAction(new byte[]{KBKeyboardCode.F12 },true)),
+        new KeyPosition(13, 104, new KBAction(new byte[]{KBKeyboardCode.PrintScreen},true)),
+        new KeyPosition(14, 112, new KBAction(new byte[]{KBKeyboardCode.ScrollLock },true)),
+        new KeyPosition(15, 120, new KBAction(new byte[]{KBKeyboardCode.Pause },true)),
+        new KeyPosition(16, 1, new KBAction(new byte[]{KBKeyboardCode.Grave},true)),
+        new KeyPosition(17, 9, new KBAction(new byte[]{KBKeyboardCode.One },true)),
+        new KeyPosition(18, 17, new KBAction(new byte[]{KBKeyboardCode.Two },true)),
+        new KeyPosition(19, 25, new KBAction(new byte[]{KBKeyboardCode.Three },true)),
+        new KeyPosition(20, 33, new KBAction(new byte[]{KBKeyboardCode.Four },true)),
+        new KeyPosition(21, 41, new KBAction(new byte[]{KBKeyboardCode.Five },true)),
+        new KeyPosition(22, 49, new KBAction(new byte[]{KBKeyboardCode.Six },true)),
+        new KeyPosition(23, 57, new KBAction(new byte[]{KBKeyboardCode.Seven },true)),
+        new KeyPosition(24, 65, new KBAction(new byte[]{KBKeyboardCode.Eight},true)),
+        new KeyPosition(25, 73, new KBAction(new byte[]{KBKeyboardCode.Nine },true)),
+        new KeyPosition(26, 81, new KBAction(new byte[]{KBKeyboardCode.Zero},true)),
+        new KeyPosition(27, 89, new KBAction(new byte[]{KBKeyboardCode.Minus},true)),
+        new KeyPosition(28, 97, new KBAction(new byte[]{KBKeyboardCode.Equal},true)),
+        new KeyPosition(29, 105, new KBAction(new byte[]{KBKeyboardCode.Backspace},true)),
+        new KeyPosition(30, 113, new KBAction(new byte[]{KBKeyboardCode.Insert},true)),
+        new KeyPosition(31, 121, new KBAction(new byte[]{KBKeyboardCode.Home },true)),
+        new KeyPosition(32, 115, new KBAction(new byte[]{KBKeyboardCode.PageUp},true)),
+        new KeyPosition(33, 2, new KBAction(new byte[]{KBKeyboardCode.Tab },true)),
+        new KeyPosition(34, 10, new KBAction(new byte[]{KBKeyboardCode.Q},true)),
+        new KeyPosition(35, 18, new KBAction(new byte[]{KBKeyboardCode.W},true)),
+        new KeyPosition(36, 26, new KBAction(new byte[]{KBKeyboardCode.E},true)),
+        new KeyPosition(37, 34, new KBAction(new byte[]{KBKeyboardCode.R},true)),
+        new KeyPosition(38, 42, new KBAction(new byte[]{KBKeyboardCode.T},true)),
+        new KeyPosition(39, 50, new KBAction(new byte[]{KBKeyboardCode.Y},true)),
+        new KeyPosition(40, 58, new KBAction(new byte[]{KBKeyboardCode.U},true)),
+        new KeyPosition(41, 66, new KBAction(new byte[]{KBKeyboardCode.I},true)),
+        new KeyPosition(42, 74, new KBAction(new byte[]{KBKeyboardCode.O},true)),
+        new KeyPosition(43, 82, new KBAction(new byte[]{KBKeyboardCode.P},true)),
+        new KeyPosition(44, 90, new KBAction(new byte[]{KBKeyboardCode.OpenSquareBracke},true)),
+        new KeyPosition(45, 98, new KBAction(new byte[]{KBKeyboardCode.CloseSquareBracket},true)),
+        new KeyPosition(46, 106, new KBAction(new byte[]{KBKeyboardCode.Backslash},true)),
+        new KeyPosition(47, 114, new KBAction(new byte[]{KBKeyboardCode.Delete },true)),
+        new KeyPosition(48, 122, new KBAction(new byte[]{KBKeyboardCode.End },true)),
+        new KeyPosition(49, 123, new KBAction(new byte[]{KBKeyboardCode.PageDown},true)),
+        new KeyPosition(50, 3, new KBAction(new byte[]{KBKeyboardCode.CapsLock},true)),
+        new KeyPosition(51, 11, new KBAction(new byte[]{KBKeyboardCode.A},true)),
+        new KeyPosition(52, 19, new KBAction(new byte[]{KBKeyboardCode.S},true)),
+        new KeyPosition(53, 27, new KBAction(new byte[]{KBKeyboardCode.D},true)),
+        new KeyPosition(54, 35, new KBAction(new byte[]{KBKeyboardCode.F},true)),
+        new KeyPosition(55, 43, new KBAction(new byte[]{KBKeyboardCode.G},true)),
+        new KeyPosition(56, 51, new KBAction(new byte[]{KBKeyboardCode.H},true)),
+        new KeyPosition(57, 59, new KBAction(new byte[]{KBKeyboardCode.J},true)),
+        new KeyPosition(58, 67, new KBAction(new byte[]{KBKeyboardCode.K},true)),
+        new KeyPosition(59, 75, new KBAction(new byte[]{KBKeyboardCode.L},true)),
+        new KeyPosition(60, 83, new KBAction(new byte[]{KBKeyboardCode.Semicolon},true)),
+        new KeyPosition(61, 91, new KBAction(new byte[]{KBKeyboardCode.Quote},true)),
+        new KeyPosition(62, 99, new KBAction(new byte[]{KBKeyboardCode.Enter},true)),
+        new KeyPosition(63, 4, new KBAction(new byte[]{KBKeyboardCode.LeftShift                 },true)),
+        new KeyPosition(64, 12, new KBAction(new byte[]{KBKeyboardCode.Z},true)),
+        new KeyPosition(65, 20, new KBAction(new byte[]{KBKeyboardCode.X},true)),
+        new KeyPosition(66, 28, new KBAction(new byte[]{KBKeyboardCode.C},true)),
+        new KeyPosition(67, 36, new KBAction(new byte[]{KBKeyboardCode.V},true)),
+        new KeyPosition(68, 44, new KBAction(new byte[]{KBKeyboardCode.B },true)),
+        new KeyPosition(69, 52, new KBAction(new byte[]{KBKeyboardCode.N},true)),
+        new KeyPosition(70, 60, new KBAction(new byte[]{KBKeyboardCode.M             },true)),
+        new KeyPosition(71, 68, new KBAction(new byte[]{KBKeyboardCode.Comma},true)),
+        new KeyPosition(72, 76, new KBAction(new byte[]{KBKeyboardCode.Period },true)),
+        new KeyPosition(73, 84, new KBAction(new byte[]{KBKeyboardCode.Slash},true)),
+        new KeyPosition(74, 92, new KBAction(new byte[]{KBKeyboardCode.RightShift  },true)),
+        new KeyPosition(75, 116, new KBAction(new byte[]{KBKeyboardCode.Up},true)),
+        new KeyPosition(76, 5, new KBAction(new byte[]{KBKeyboardCode.LeftControl  },true)),
+        new KeyPosition(77, 13, new KBAction(new byte[]{KBKeyboardCode.LeftGui},true)),
+        new KeyPosition(78, 21, new KBAction(new byte[]{KBKeyboardCode.LeftAlt  },true)),
+        new KeyPosition(79, 45, new KBAction(new byte[]{KBKeyboardCode.Space     },true)),
+        new KeyPosition(80, 69, new KBAction(new byte[]{KBKeyboardCode.RightAlt  },true)),
+        new KeyPosition(81, 77, new KBBaseAction(new byte[]{0x1,0x0C},"Gaming mode"  )),
+        new KeyPosition(82, 85, new KBAction(new byte[]{KBKeyboardCode.Application },true)),
+        new KeyPosition(83, 93, new KBAction(new byte[]{KBKeyboardCode.RightControl },true)),
+        new KeyPosition(84, 117, new KBAction(new byte[]{KBKeyboardCode.Left },true)),
+        new KeyPosition(85, 125, new KBAction(new byte[]{KBKeyboardCode.Down  },true)),
+        new KeyPosition(86, 124, new KBAction(new byte[]{KBKeyboardCode.Right },true)),
         });
 
         /// <summary>
-        /// Returns the assignment-matrix Offset of the entry whose KeyAction equals bk, or -1 when
+        /// Returns the layout id of the entry whose KeyAction equals bk, or -1 when
         /// no entry matches. Equality is decided by bk's own Equals, so the passed action must
         /// compare equal to the stored KBAction or KBBaseAction. A null bk throws
         /// NullReferenceException.
@@ -122,7 +122,7 @@ namespace Galbetor.Module.KG828UR.Protocol.Layout.Mutation
         public static int GetKeyMatrixRaw(IBareButtonAction bk)
         {
             // Linear scan of all 87 entries. HashSet order is unspecified, so if two entries ever
-            // held equal actions, which Offset comes back would not be defined.
+            // held equal actions, which layout id comes back would not be defined.
             foreach (var item in KeyMatrix)
                 if (bk.Equals(item.KeyAction))
                     return item.Offset;

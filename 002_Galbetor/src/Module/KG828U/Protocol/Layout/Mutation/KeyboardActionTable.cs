@@ -1,0 +1,9 @@
+namespace Galbetor.Module.KG828U.Protocol.Layout.Mutation
+{
+    /// <summary>
+    /// The KG828U sends the codes of the whole KG828 and KG829 family.
+    /// </summary>
+    public class KeyboardActionTable : KG828UR.Protocol.Layout.Mutation.KeyboardActionTable
+    {
+    }
+}
