@@ -3,6 +3,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 
 namespace DeviceService
 {
@@ -11,7 +12,8 @@ namespace DeviceService
         /// <summary>
         /// Serves the pipe named in DeviceService.exe.config with the devices of devices.json beside
         /// the program. Each line typed on the console is a device's session: it unplugs that
-        /// device, or plugs it in again.
+        /// device, or plugs it in again. A session followed by a verb and a JSON content is what
+        /// the device reports on its own, e.g. "s-kg828u event/gamemode {"current_gamemode":"225"}".
         /// </summary>
         public static void Main()
         {
@@ -22,7 +24,15 @@ namespace DeviceService
                 string line;
                 while ((line = Console.ReadLine()) != null)
                 {
-                    server.Toggle(line.Trim());
+                    var words = line.Trim().Split(new[] { ' ' }, 3);
+                    if (words.Length == 3)
+                    {
+                        server.Report(words[0], words[1], JObject.Parse(words[2]));
+                    }
+                    else
+                    {
+                        server.Toggle(line.Trim());
+                    }
                 }
             }) { IsBackground = true }.Start();
             server.Run();

@@ -142,6 +142,18 @@ namespace DeviceService
             }
         }
 
+        /// <summary>Sends what the device of the session reports on its own, on /&lt;model&gt;/&lt;verb&gt;.</summary>
+        public void Report(string session, string verb, JObject content)
+        {
+            var device = Find(session);
+            if (device == null)
+            {
+                Console.WriteLine("No device has the session " + session);
+                return;
+            }
+            Send(Message("/" + device.Model.ToLowerInvariant() + "/" + verb, session, null, content));
+        }
+
         private static JObject Message(string path, string session, int? status, JToken content)
         {
             var message = new JObject(new JProperty("path", path));

@@ -97,7 +97,7 @@ namespace Galbetor.Module.KG828UR
                 if (wndres == true && wndBindKey.mKBAction != null)
                 {
                     if (!wndBindKey.TextKeyName.Text.Equals(param.CurrentAction.Name))
-                        Bus.SendMessage((param, wndBindKey.mKBAction), "ChangeKeyAction");
+                        Bus.SendMessage((param, (IBareButtonAction)wndBindKey.mKBAction), "ChangeKeyAction");
                 }
                 ProfileView.SetButtonClick();
                 return Unit.Default;
