@@ -10,7 +10,8 @@ namespace DeviceService
     /// <summary>
     /// sync answers {"profiles":[{"profile": factory profile}, {"profile": current profile}]}: the
     /// profile_packet the file gives, and the one last sent with send_profile, else zero bytes of
-    /// the model's profile size. get_sn answers {"sn_packet"}. KG837URJP, KG839U and KG839US keep
+    /// the model's profile size, which the 448/449-byte keyboards' key_matrix, lighting, game_mode
+    /// and usb_backlight writes change. get_sn answers {"sn_packet"}. KG837URJP, KG839U and KG839US keep
     /// their 1408-byte profile whole instead (see AnswerImage).
     /// </summary>
     public class KeyboardSync : Family
@@ -41,6 +42,21 @@ namespace DeviceService
                         new JObject(new JProperty("profile", device.Packet("send_profile", "profile_packet", size)))))));
                 case "get_sn":
                     return Reply(verb, new JObject(new JProperty("sn_packet", device.Packet("get_sn", "sn_packet", 54))));
+                case "key_matrix":
+                case "lighting":
+                case "game_mode":
+                case "usb_backlight":
+                    // The 448/449-byte keyboards apply the write to their current profile: matrix
+                    // bytes 64..319, lighting 320..383, game mode 384..447, USB backlight 448.
+                    if (size > 449)
+                        break;
+                    var profile = Convert.FromBase64String(device.Packet("send_profile", "profile_packet", size));
+                    if (verb == "usb_backlight")
+                        profile[448] = (byte)(int)content["usb_backlight"];
+                    else
+                        Array.Copy(Bytes(content, verb), 0, profile, verb == "key_matrix" ? 64 : verb == "lighting" ? 320 : 384, verb == "key_matrix" ? 256 : 64);
+                    device.Memory["send_profile"] = new JObject(new JProperty("profile_packet", Convert.ToBase64String(profile)));
+                    break;
             }
             return null;
         }
