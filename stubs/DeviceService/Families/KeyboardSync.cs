@@ -54,7 +54,8 @@ namespace DeviceService
                     if (verb == "usb_backlight")
                         profile[448] = (byte)(int)content["usb_backlight"];
                     else
-                        Array.Copy(Bytes(content, verb), 0, profile, verb == "key_matrix" ? 64 : verb == "lighting" ? 320 : 384, verb == "key_matrix" ? 256 : 64);
+                        Array.Copy(Bytes(content, verb == "key_matrix" ? "matrix" : verb), 0, profile,
+                            verb == "key_matrix" ? 64 : verb == "lighting" ? 320 : 384, verb == "key_matrix" ? 256 : 64);
                     device.Memory["send_profile"] = new JObject(new JProperty("profile_packet", Convert.ToBase64String(profile)));
                     break;
             }
