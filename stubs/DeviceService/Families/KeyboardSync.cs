@@ -50,7 +50,9 @@ namespace DeviceService
                     // bytes 64..319, lighting 320..383, game mode 384..447, USB backlight 448.
                     if (size > 449)
                         break;
+                    // A 449-byte model may have been sent a 448-byte profile, one not yet saved.
                     var profile = Convert.FromBase64String(device.Packet("send_profile", "profile_packet", size));
+                    Array.Resize(ref profile, size);
                     if (verb == "usb_backlight")
                         profile[448] = (byte)(int)content["usb_backlight"];
                     else
