@@ -10,8 +10,9 @@ namespace DeviceService
     /// <summary>
     /// sync answers {"profiles":[{"profile": factory profile}, {"profile": current profile}]}: the
     /// profile_packet the file gives, and the one last sent with send_profile, else zero bytes of
-    /// the model's profile size. get_sn answers {"sn_packet"}. The 1408-byte keyboards keep their
-    /// profile whole instead (see AnswerImage).
+    /// the model's profile size, which the 448/449-byte keyboards' key_matrix, lighting, game_mode
+    /// and usb_backlight writes change. get_sn answers {"sn_packet"}. The 1408-byte keyboards keep
+    /// their profile whole instead (see AnswerImage).
     /// </summary>
     public class KeyboardSync : Family
     {
@@ -37,11 +38,28 @@ namespace DeviceService
             {
                 return AnswerImage(device, verb, content);
             }
-            if (verb == "sync")
+            switch (verb)
             {
-                return Reply(verb, new JObject(new JProperty("profiles", new JArray(
-                    new JObject(new JProperty("profile", device.FactoryPacket("send_profile", "profile_packet", size))),
-                    new JObject(new JProperty("profile", device.Packet("send_profile", "profile_packet", size)))))));
+                case "sync":
+                    return Reply(verb, new JObject(new JProperty("profiles", new JArray(
+                        new JObject(new JProperty("profile", device.FactoryPacket("send_profile", "profile_packet", size))),
+                        new JObject(new JProperty("profile", device.Packet("send_profile", "profile_packet", size)))))));
+                case "key_matrix":
+                case "lighting":
+                case "game_mode":
+                case "usb_backlight":
+                    // The 448/449-byte keyboards apply the write to their current profile: matrix
+                    // bytes 64..319, lighting 320..383, game mode 384..447, USB backlight 448.
+                    // A 449-byte model may have been sent a 448-byte profile, one not yet saved.
+                    var profile = Convert.FromBase64String(device.Packet("send_profile", "profile_packet", size));
+                    Array.Resize(ref profile, size);
+                    if (verb == "usb_backlight")
+                        profile[448] = (byte)(int)content["usb_backlight"];
+                    else
+                        Array.Copy(Bytes(content, verb == "key_matrix" ? "matrix" : verb), 0, profile,
+                            verb == "key_matrix" ? 64 : verb == "lighting" ? 320 : 384, verb == "key_matrix" ? 256 : 64);
+                    device.Memory["send_profile"] = new JObject(new JProperty("profile_packet", Convert.ToBase64String(profile)));
+                    break;
             }
             return null;
         }

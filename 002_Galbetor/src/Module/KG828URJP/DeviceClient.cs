@@ -42,7 +42,7 @@ namespace Galbetor.Module.KG828URJP
 		private static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
 		public static int isLight_Change_Syc = 0;
 
-		private LiteCollection<ProfileRaw> ProfilesCollection;
+		private ILiteCollection<ProfileRaw> ProfilesCollection;
 		private byte[] DefaultProfileData;
 		private Configuration CurrentConfiguration;
 		protected LiteDatabase CurrentDatabase;
@@ -96,7 +96,7 @@ namespace Galbetor.Module.KG828URJP
 			NotifyKeyActionContextMenuChange();
 			// The configuration collection is named after the keyboard layout. Only its first
 			// document is used.
-			LiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>(KG828URJPExtra.GetKG828URJPKeyboardLayout(Device).ToString());
+			ILiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>(KG828URJPExtra.GetKG828URJPKeyboardLayout(Device).ToString());
 			CurrentConfiguration = configurationCollection.FindAll().FirstOrDefault();
 			// An empty collection gets a new configuration, which is inserted right away. Both
 			// branches bind the configuration to the collection.
@@ -249,6 +249,9 @@ namespace Galbetor.Module.KG828URJP
 			});
 			// Byte 0xc0 * 2 (384) holds the game mode state. Only 0 and 1 trigger a sync, and
 			// shorter packets are skipped by the length check.
+			// Replayed on the UI thread after the current profile is set, so the game mode reaches it.
+			RxApp.MainThreadScheduler.Schedule(() =>
+			{
 			int gs_pos = 0xc0 * 2;
 			if (profileRawPacket.Length > gs_pos)
 			{
@@ -258,6 +261,7 @@ namespace Galbetor.Module.KG828URJP
 				else if(gs == "1")
 					SyncGameMode("225");
 			}
+			});
 		}
 
 		protected override void OnMessage(PrimitiveMessage response)
@@ -357,9 +361,9 @@ namespace Galbetor.Module.KG828URJP
 			// database, seeded from the built-in packet when the active profile is missing.
 			if (Device.DevicePath.Contains("vid_056e&pid_10b7"))
 			{
+				var bytes = DefaultProfileData = Convert.FromBase64String("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACkANQArADkAAggBCAAAAAA6AB4AFAAEAB0ACAgAAAAAOwAfABoAFgAbAAQIAAAAADwAIAAIAAcABgAAAAAAAAA9ACEAFQAJABkAAAAAAAAAPgAiABcACgAFACwAAAAAAD8AIwAcAAsAEQCIAAAAAABAACQAGAANABAAAAwAAAAAQQAlAAwADgA2AEAIAAAAAEIAJgASAA8ANwABDAAAAABDACcAEwAzADgAZQAAAAAARAAtAC8ANAAgCBAIAAAAAEUALgAwACgAiQAAAAAAAABGACoAMQAyAIcAAAAAAAAARwBJAEwASwBSAFAAAAAAAEgASgBNAE4ATwBRAAAAAAABBQIAAAAAAAAAAAAAAAAA////AP8AAAAA/wAAAAD/AP8A/wD//wAAAP//AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==");
 				if (CurrentConfiguration.ActivedProfile == null || ProfilesCollection.FindById(CurrentConfiguration.ActivedProfile) == null)
 				{
-					var bytes = Convert.FromBase64String("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACkANQArADkAAggBCAAAAAA6AB4AFAAEAB0ACAgAAAAAOwAfABoAFgAbAAQIAAAAADwAIAAIAAcABgAAAAAAAAA9ACEAFQAJABkAAAAAAAAAPgAiABcACgAFACwAAAAAAD8AIwAcAAsAEQCIAAAAAABAACQAGAANABAAAAwAAAAAQQAlAAwADgA2AEAIAAAAAEIAJgASAA8ANwABDAAAAABDACcAEwAzADgAZQAAAAAARAAtAC8ANAAgCBAIAAAAAEUALgAwACgAiQAAAAAAAABGACoAMQAyAIcAAAAAAAAARwBJAEwASwBSAFAAAAAAAEgASgBNAE4ATwBRAAAAAAABBQIAAAAAAAAAAAAAAAAA////AP8AAAAA/wAAAAD/AP8A/wD//wAAAP//AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==");
 					ProfileRaw profile = new ProfileRaw()
 					{
 						ProfileName = $"{Internationalization.FindString("Legion.Profile")} 1",
@@ -416,7 +420,7 @@ namespace Galbetor.Module.KG828URJP
 		{
 			// Local profiles, configuration and macros are cleared before the device is told to
 			// restore its factory state.
-			ProfilesCollection.Delete(_ => true);
+			ProfilesCollection.DeleteMany(_ => true);
 			CurrentConfiguration.Delete();
 			CurrentMacroManager.Restory();
 			// File.Delete does not throw when the file is already gone.

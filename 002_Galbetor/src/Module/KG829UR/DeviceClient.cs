@@ -12,6 +12,7 @@ using Galbetor.UI.Macro;
 using Galbetor.UI.Navigation;
 using Galbetor.UI.Menu;
 using Galbetor.Utility;
+using Legion.Haller;
 using NLog;
 using Newtonsoft.Json.Linq;
 using ReactiveUI;
@@ -37,7 +38,7 @@ namespace Galbetor.Module.KG829UR
     public class DeviceClient : BaseDeviceClient
     {
         static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        LiteCollection<ProfileRaw> ProfilesCollection;
+        ILiteCollection<ProfileRaw> ProfilesCollection;
         private byte[] DefaultProfileData;
         Configuration CurrentConfiguration;
         protected LiteDatabase CurrentDatabase;
@@ -271,6 +272,9 @@ namespace Galbetor.Module.KG829UR
             });
             // 2 * 192 = 384. This byte is read only when the packet is longer than 384 bytes.
             // Values 0 and 1 each send a game-mode code, and any other value sends nothing.
+            // Replayed on the UI thread after the current profile is set, so the game mode reaches it.
+            RxApp.MainThreadScheduler.Schedule(() =>
+            {
             int LightingNoOffIndex = 2 * 192;
             if (dataRecv.Length > LightingNoOffIndex)
             {
@@ -284,6 +288,7 @@ namespace Galbetor.Module.KG829UR
                         break;
                 }
             }
+            });
 
         }
 
@@ -392,10 +397,10 @@ namespace Galbetor.Module.KG829UR
             {
                 // With no usable active profile, a profile is seeded from the built-in packet and
                 // made active, so CurrentProfile below can be found.
+                var KG829UR_Default = @"AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACkANQArADkAAggBCAAAAAA6AB4AFAAEAB0ACAgAAAAAOwAfABoAFgAbAAQIAAAAADwAIAAIAAcABgAAAAAAAAA9ACEAFQAJABkAAAAAAAAAPgAiABcACgAFACwAAAAAAD8AIwAcAAsAEQCIAAAAAABAACQAGAANABAAAAwAAAAAQQAlAAwADgA2AEAIAAAAAEIAJgASAA8ANwABDAAAAABDACcAEwAzADgAZQAAAAAARAAtAC8ANAAgCBAIAAAAAEUALgAwACgAiQAAAAAAAABGACoAMQAyAIcAAAAAAAAARwBJAEwASwBSAFAAAAAAAEgASgBNAE4ATwBRAAAAAAABAAIAAAAAAAAAAAAAAAAA////AP8AAAAA/wAAAAD/AP8A/wD//wAAAP//AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==";
+                byte[] KG829UR_DefaultData = DefaultProfileData = Convert.FromBase64String(KG829UR_Default);
                 if (CurrentConfiguration.ActivedProfile == null || ProfilesCollection.FindById(CurrentConfiguration.ActivedProfile) == null)
                 {
-                    var KG829UR_Default = @"AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACkANQArADkAAggBCAAAAAA6AB4AFAAEAB0ACAgAAAAAOwAfABoAFgAbAAQIAAAAADwAIAAIAAcABgAAAAAAAAA9ACEAFQAJABkAAAAAAAAAPgAiABcACgAFACwAAAAAAD8AIwAcAAsAEQCIAAAAAABAACQAGAANABAAAAwAAAAAQQAlAAwADgA2AEAIAAAAAEIAJgASAA8ANwABDAAAAABDACcAEwAzADgAZQAAAAAARAAtAC8ANAAgCBAIAAAAAEUALgAwACgAiQAAAAAAAABGACoAMQAyAIcAAAAAAAAARwBJAEwASwBSAFAAAAAAAEgASgBNAE4ATwBRAAAAAAABAAIAAAAAAAAAAAAAAAAA////AP8AAAAA/wAAAAD/AP8A/wD//wAAAP//AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==";
-                    byte[] KG829UR_DefaultData = Convert.FromBase64String(KG829UR_Default);
 
                     ProfileRaw profilekg82ur = new ProfileRaw()
                     {
@@ -466,7 +471,7 @@ namespace Galbetor.Module.KG829UR
         /// </summary>
         public override void RestoreToFactory()
         {
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentMacroManager.Restory();
             File.Delete(CommonPath.GetFilePath("legion_user_KG829UR_color.db"));
