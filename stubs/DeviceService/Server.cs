@@ -142,6 +142,21 @@ namespace DeviceService
             }
         }
 
+        /// <summary>
+        /// Sends what the device of the session reports by itself (a key pressed, a mode switched)
+        /// on /&lt;model&gt;/&lt;verb&gt;.
+        /// </summary>
+        public void Report(string session, string verb, JObject content)
+        {
+            var device = _devices.FirstOrDefault(d => d.Session == session);
+            if (device == null)
+            {
+                Console.WriteLine("No device has the session " + session);
+                return;
+            }
+            Send(Message("/" + device.Model.ToLowerInvariant() + "/" + verb, session, null, content));
+        }
+
         private static JObject Message(string path, string session, int? status, JToken content)
         {
             var message = new JObject(new JProperty("path", path));

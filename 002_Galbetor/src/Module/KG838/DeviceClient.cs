@@ -1,6 +1,6 @@
 using LiteDB;
 using NLog;
-using Legion.Pelvevo;
+using Legion.Haller;
 using Newtonsoft.Json.Linq;
 using ReactiveUI;
 using Splat;
@@ -47,7 +47,7 @@ namespace Galbetor.Module.KG838
     {
         static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
 
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
         private byte[] DefaultProfileData;
 
         static public string SupportedDeviceModule()
@@ -210,8 +210,8 @@ namespace Galbetor.Module.KG838
             {
                 if (!ChenckProfileType())
                     return;
-                // This is the active profile's position in the local list, not its hardware slot.
-                int profile_index = profileid_list.IndexOf(CurrentConfiguration.ActivedProfile);
+                // The active profile's hardware slot, 0 to 2 for types 1 to 3.
+                int profile_index = profileType_list[profileid_list.IndexOf(CurrentConfiguration.ActivedProfile)] - 1;
                 var content = new JObject(
                     new JProperty("profile_index", profile_index),
                     new JProperty("key_index", act.index),
@@ -507,8 +507,7 @@ namespace Galbetor.Module.KG838
         private void EventKey_Light(PrimitiveMessage response)
         {
             var key_packet = Convert.FromBase64String(((response.Content) as JObject)["lighteffect_packet"].ToString());
-            // Only element 3 of the decoded effect is passed to the view.
-            var lightingEffectValue = Protocol.Lighting.GetEffect(key_packet)[3];
+            var lightingEffectValue = Protocol.Lighting.GetEffect(key_packet[3]);
             ProfileView.SetLightingEffect(lightingEffectValue);
         }
 
@@ -648,7 +647,7 @@ namespace Galbetor.Module.KG838
         public override void RestoreToFactory()
         {
             // Every local profile is removed; the next load recreates the three slot profiles.
-            ProfilesCollection.Delete(x => true);
+            ProfilesCollection.DeleteMany(x => true);
             CurrentConfiguration.Delete();
             CurrentMacroManager.Restory();
 

@@ -458,7 +458,7 @@ namespace Galbetor.Module.KG838
 
                         SaveProfileToDatabase();
 
-                        string deviceStr = base.DeviceClient.SupportedDeviceModule();
+                        string deviceStr = DeviceClient.SupportedDeviceModule();
 
                         // change ButtonView
                         KeyLayoutButtonView_KB.KeyButton_Change_UI(oldstr, newstr, retval, deviceStr);
@@ -545,7 +545,7 @@ namespace Galbetor.Module.KG838
                         }
 
                         SaveProfileToDatabase();
-                        KeyLayoutButtonView_FN.KeyButton_Change_UI(oldstr, newstr, retval, base.DeviceClient.SupportedDeviceModule());
+                        KeyLayoutButtonView_FN.KeyButton_Change_UI(oldstr, newstr, retval, DeviceClient.SupportedDeviceModule());
                         Profile.WriteWriteActionPoint(Profile.Fn_Matrix);
                     }
                 })

@@ -36,7 +36,7 @@ namespace Galbetor.Module.KG839F
         private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
         public static int isLight_Change_Syc = 0;
         public static int isLight_Change_Syc2 = 0;
-        private LiteDB.LiteCollection<ProfileRaw> ProfilesCollection;
+        private LiteDB.ILiteCollection<ProfileRaw> ProfilesCollection;
         private byte[] DefaultProfileData;
         private Configuration CurrentConfiguration;
         private List<ObjectId> profileid_list = new List<ObjectId>();
@@ -138,7 +138,7 @@ namespace Galbetor.Module.KG839F
             NotifyKeyActionContextMenuChange();
             // One Configuration per keyboard layout, stored in a collection named after the
             // layout. The first record wins, or a new one is created.
-            LiteCollection<Configuration> collection = CurrentDatabase.GetCollection<Configuration>(KG839FExtra.GetKG839FKeyboardLayout(Device).ToString());
+            ILiteCollection<Configuration> collection = CurrentDatabase.GetCollection<Configuration>(KG839FExtra.GetKG839FKeyboardLayout(Device).ToString());
             CurrentConfiguration = collection.FindAll().FirstOrDefault<Configuration>();
             if (CurrentConfiguration == null)
             {
@@ -276,9 +276,8 @@ namespace Galbetor.Module.KG839F
                     {
                         return;
                     }
-                    // profile_index is the active profile's position in profileid_list, not its
-                    // ProfileType.
-                    int profile_index = profileid_list.IndexOf(CurrentConfiguration.ActivedProfile);
+                    // The active profile's hardware slot, 0 to 2 for types 1 to 3.
+                    int profile_index = profileType_list[profileid_list.IndexOf(CurrentConfiguration.ActivedProfile)] - 1;
                     JObject content = new JObject(new JProperty("profile_index", profile_index),new JProperty("key_index", act.keyindex), new JProperty("key_data", act.act));
                     int timeout = 1000;
                     // Longer key data gets 2000 ms instead of 1000. The test is on the string
@@ -670,7 +669,7 @@ namespace Galbetor.Module.KG839F
         /// </summary>
         public override void RestoreToFactory()
         {
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentMacroManager.Restory();
 

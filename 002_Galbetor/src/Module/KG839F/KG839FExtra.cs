@@ -40,20 +40,20 @@ namespace Galbetor.Module.KG839F
             if (name == null) return $"KG839F_{GetKG839FKeyboardLayout(device)}"; return $"KG839F_{GetKG839FKeyboardLayout(device)}_{name}";
         }
 
-        public static ISet<KeyPosition> GetDeviceMatrixOfLighting(PrimitiveDevice device)
+        public static ISet<KeyPosition> GetDeviceMatrixOfLighting(this PrimitiveDevice device)
         {
             return US86LayoutLighting.KeyMatrix;
         }
-        public static ISet<KeyPosition> GetDeviceMatrixOfAction(PrimitiveDevice device)
+        public static ISet<KeyPosition> GetDeviceMatrixOfAction(this PrimitiveDevice device)
         {
             return US86LayoutKeyboard.KeyMatrix;
         }
 
-        public static IList<IKeyLayoutLocation> GetLogicLayout(PrimitiveDevice device)
+        public static IList<IKeyLayoutLocation> GetLogicLayout(this PrimitiveDevice device)
         {
             return Standard88_JP_838.Locations;
         }
-        public static IList<IKeyLayoutLocation> GetLogicLayout_Light(PrimitiveDevice device)
+        public static IList<IKeyLayoutLocation> GetLogicLayout_Light(this PrimitiveDevice device)
         {
             return Standard85_JP_838.Locations;
         }

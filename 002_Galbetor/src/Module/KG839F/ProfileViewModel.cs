@@ -571,7 +571,7 @@ namespace Galbetor.Module.KG839F
 									byte[] tempArray = new byte[] { fnArray[_offset], fnArray[_offset + 1] };
 									if ((newRaw[0] != tempArray[0]) || (newRaw[1] != tempArray[1]))
 									{
-										keyAction = KeyboardActionTable.GetKeyMatrixAction(tempArray);
+										keyAction = (KBBaseAction)KeyboardActionTable.GetKeyMatrixAction(tempArray);
 									}
 								}
 
@@ -592,7 +592,7 @@ namespace Galbetor.Module.KG839F
 								else if(KeyChangeViewModel.KeyLayoutButtonViewModels_KB[key_button_lists.Count].DeviceAction.CurrentAction.Name == KeyboardActionTable.Fn.Name)
 								{
 									disable = true;
-									keyAction = KeyboardActionTable.GetKeyMatrixAction(new byte[] { 0x00 , 0x00 });
+									keyAction = (KBBaseAction)KeyboardActionTable.GetKeyMatrixAction(new byte[] { 0x00 , 0x00 });
 								}
 								var deviceAction = new DeviceButtonAction(key.Offset, keyAction, key.KeyAction);
 

@@ -167,7 +167,7 @@ namespace Galbetor.Module.KG838.Protocol {
             UsbBackLight = packet;
             // Payload is LightSwitch then UsbBackLight, Base64-encoded, e.g. {0, 1} becomes
             // "AAE=".
-            string usb_back_light = Convert.ToBase64String(new byte[] { LightSwitch, UsbBackLight });
+            string usb_back_light = Convert.ToBase64String(new byte[] { (byte)LightingParam.LightSwitch, UsbBackLight });
 
             WriteUsbLightingPacket(usb_back_light);
         }
@@ -191,8 +191,8 @@ namespace Galbetor.Module.KG838.Protocol {
 
         internal void WriteWriteActionPoint(byte[] mdata) {
            string point = Convert.ToBase64String(mdata);
-
-            Locator.Current.GetService<MessageBus>(CurrentDeviceClient.Device.DevicePath).SendMessage<string>(point, "WriteWriteActionPoint");
+            // The whole matrix from key index 0; the client writes it with set_keyaction.
+            Locator.Current.GetService<MessageBus>(CurrentDeviceClient.Device.DevicePath).SendMessage((point, 0), "WriteActionPacket");
         }
 
         /// <summary>

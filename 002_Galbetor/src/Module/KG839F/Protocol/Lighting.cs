@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows.Media;
 
 using ReactiveUI;
+using Splat;
 
 using LiteDB;
 using System.Windows;
@@ -29,16 +30,16 @@ namespace Galbetor.Module.KG839F.Protocol
         /// history and UI selections.
         /// </summary>
         private static List<(string id, string option , Action<Lighting , Color, Color > act)> Effects { get; } = new List<(string, string, Action<Lighting,Color,Color>)> {
-                ("surfing"          , Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Surfing")        , (Lighting l, Color c, Color c_alt) => l.SetEffectSurfing(c) ),
-                ("drifting"         , Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Drifting")        , (Lighting l, Color c, Color c_alt) => l.SetEffectDrifting(c) ),
-                ("breathing_rainbow", Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.BreathingRainbow"), (Lighting l, Color c, Color c_alt) => l.SetEffectBreathingRainbow(c) ),
-                ("breathing"        , Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Breathing")       , (Lighting l, Color c, Color c_alt) => l.SetEffectBreathing(c)  ),
-                ("static"           , Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Static")          , (Lighting l, Color c, Color c_alt) => l.SetEffectStatic(c) ),
-                ("customize"        , Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Customize")       , (Lighting l, Color c, Color c_alt) => l.SetEffectCustomize(c) ),
-                ("laser"            , Legion.Pelvevo.Internationalization.FindString("Legion.Keyboard.Lighting.Laser")           , (Lighting l, Color c, Color c_alt) => l.SetEffectLaser(c) ),
-                ("rotate"           , Legion.Pelvevo.Internationalization.FindString("sytemex.Keyboard.Lighting.Rotate")          , (Lighting l, Color c, Color c_alt) => l.SetEffectRotate(c) ),
-                ("colorful_cycle"   , Legion.Pelvevo.Internationalization.FindString("sytemex.Keyboard.Lighting.ColorfulCycle")   , (Lighting l, Color c, Color c_alt) => l.SetEffectColorfulCycle(c) ),
-                ("off"              , Legion.Pelvevo.Internationalization.FindString("Legion.Mouse.Lighting.Off")                , (Lighting l, Color c, Color c_alt) => l.SetEffectOff() )
+                ("surfing"          , Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Surfing")        , (Lighting l, Color c, Color c_alt) => l.SetEffectSurfing(c) ),
+                ("drifting"         , Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Drifting")        , (Lighting l, Color c, Color c_alt) => l.SetEffectDrifting(c) ),
+                ("breathing_rainbow", Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.BreathingRainbow"), (Lighting l, Color c, Color c_alt) => l.SetEffectBreathingRainbow(c) ),
+                ("breathing"        , Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Breathing")       , (Lighting l, Color c, Color c_alt) => l.SetEffectBreathing(c)  ),
+                ("static"           , Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Static")          , (Lighting l, Color c, Color c_alt) => l.SetEffectStatic(c) ),
+                ("customize"        , Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Customize")       , (Lighting l, Color c, Color c_alt) => l.SetEffectCustomize(c) ),
+                ("laser"            , Legion.Haller.Internationalization.FindString("Legion.Keyboard.Lighting.Laser")           , (Lighting l, Color c, Color c_alt) => l.SetEffectLaser(c) ),
+                ("rotate"           , Legion.Haller.Internationalization.FindString("sytemex.Keyboard.Lighting.Rotate")          , (Lighting l, Color c, Color c_alt) => l.SetEffectRotate(c) ),
+                ("colorful_cycle"   , Legion.Haller.Internationalization.FindString("sytemex.Keyboard.Lighting.ColorfulCycle")   , (Lighting l, Color c, Color c_alt) => l.SetEffectColorfulCycle(c) ),
+                ("off"              , Legion.Haller.Internationalization.FindString("Legion.Mouse.Lighting.Off")                , (Lighting l, Color c, Color c_alt) => l.SetEffectOff() )
             };
     
         public static List<string> EffectOptions { get; } = new List<string>();

@@ -121,7 +121,7 @@ namespace Galbetor.Module.KG839F.Protocol.Layout.Mutation
                 // SequenceEqual compares byte content, so a separate array with equal bytes still
                 // matches. A null bk throws NullReferenceException, and a null Scancode throws
                 // ArgumentNullException.
-                if(bk.Scancode.SequenceEqual(item.KeyAction.Scancode))
+                if(bk.Scancode.SequenceEqual(((KBBaseAction)item.KeyAction).Scancode))
                 {
                     return item.DeviceOffset;
                 }
