@@ -9,6 +9,7 @@ using System.Text;
 using LiteDB;
 using System.Collections.Generic;
 using Legion.Haller;
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.KG839US.Protocol;
@@ -44,7 +45,7 @@ namespace Galbetor.Module.KG839US
     /// </summary>
     public class DeviceClient : BaseDeviceClient
     {
-        LiteCollection<ProfileRaw> ProfilesCollection;
+        ILiteCollection<ProfileRaw> ProfilesCollection;
         /// <summary>
         /// First 1408 bytes of the default profile, also copied into Profile.pDefaultData. Used to
         /// seed new profiles and attached to key edits.
@@ -472,10 +473,6 @@ namespace Galbetor.Module.KG839US
                     profileid_list.Add(p.Id);
                     profileType_list.Add(p.ProfileType);
                 }
-                // The type byte is lowered by one unless it is 0 (3 becomes 2, 1 becomes 0, 0
-                // stays 0). It is then looked up among the stored profile types.
-                if (profile_Type != 0) profile_Type -= 1;
-
                 int findIndex = profileType_list.IndexOf(profile_Type);
                 // With no matching type, the first stored profile is used. On an empty collection
                 // the indexer throws, and OnMessage reports that as device removal.
@@ -935,7 +932,7 @@ namespace Galbetor.Module.KG839US
         public override void RestoreToFactory()
         {
             // Delete all profile
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
 
             // Clean up macro manager
             CurrentConfiguration.Delete();
