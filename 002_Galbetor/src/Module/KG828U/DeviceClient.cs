@@ -96,7 +96,7 @@ namespace Galbetor.Module.KG828U {
             NotifyKeyActionContextMenuChange();
 
             // Each layout has its own configuration collection. Only its first record is used.
-            var CurrentConfigurationCollection = CurrentDatabase.GetCollection<Configuration>(KG828UExtra.GetKG828UKeyboardLayout(Device).ToString());
+            var CurrentConfigurationCollection = CurrentDatabase.GetCollection<Configuration>("Configuration_" + KG828UExtra.GetKG828UKeyboardLayout(Device).ToString());
             CurrentConfiguration = CurrentConfigurationCollection.FindAll().FirstOrDefault();
             if (CurrentConfiguration == null) {
                 CurrentConfiguration = new Configuration();

@@ -143,7 +143,7 @@ namespace Galbetor.Module.KG828UR
 
             // The configuration collection is named after the keyboard layout, and only its first
             // document is used.
-            var ConfigurationCollection = CurrentDatabase.GetCollection<Configuration>($"{KG828URExtra.GetKG828URKeyboardLayout(Device).ToString()}");
+            var ConfigurationCollection = CurrentDatabase.GetCollection<Configuration>($"Configuration_{KG828URExtra.GetKG828URKeyboardLayout(Device).ToString()}");
             CurrentConfiguration = ConfigurationCollection.FindAll().FirstOrDefault();
 
             // ProcessProfile, WriteCurrentProfileToDevice and RestoreToFactory later call Updata,

@@ -96,7 +96,7 @@ namespace Galbetor.Module.KG828URJP
 			NotifyKeyActionContextMenuChange();
 			// The configuration collection is named after the keyboard layout. Only its first
 			// document is used.
-			ILiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>(KG828URJPExtra.GetKG828URJPKeyboardLayout(Device).ToString());
+			ILiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>("Configuration_" + KG828URJPExtra.GetKG828URJPKeyboardLayout(Device).ToString());
 			CurrentConfiguration = configurationCollection.FindAll().FirstOrDefault();
 			// An empty collection gets a new configuration, which is inserted right away. Both
 			// branches bind the configuration to the collection.

@@ -83,7 +83,7 @@ namespace Galbetor.Module.KG829U
             NotifyKeyActionContextMenuChange();
 
             // Current Configuration
-            ILiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>(KG829UExtra.GetKG829UKeyboardLayout(Device).ToString());
+            ILiteCollection<Configuration> configurationCollection = CurrentDatabase.GetCollection<Configuration>("Configuration_" + KG829UExtra.GetKG829UKeyboardLayout(Device).ToString());
             // One configuration per keyboard layout, stored in a collection named after the
             // layout. Only the first document is used.
             CurrentConfiguration = configurationCollection.FindAll().FirstOrDefault();

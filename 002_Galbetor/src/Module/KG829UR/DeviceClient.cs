@@ -84,7 +84,7 @@ namespace Galbetor.Module.KG829UR
             CurrentKeyQueue = new HashSet<ushort>();
             CurrentMacroManager = new MacroManager(this, CurrentDatabase.GetCollection<MacroModel>(), true, true);
             NotifyKeyActionContextMenuChange();
-            var collection = CurrentDatabase.GetCollection<Configuration>(Device.GetKG829URKeyboardLayout().ToString());
+            var collection = CurrentDatabase.GetCollection<Configuration>("Configuration_" + Device.GetKG829URKeyboardLayout().ToString());
             // Only the first Configuration document is used. When the collection is empty, one is
             // created and stored at once, so later Updata and Upsert calls have a record to work
             // on.

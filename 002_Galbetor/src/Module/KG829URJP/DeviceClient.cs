@@ -99,7 +99,7 @@ namespace Galbetor.Module.KG829URJP
                 CurrentKeyQueue = new HashSet<ushort>();
                 CurrentMacroManager = new MacroManager(this, CurrentDatabase.GetCollection<MacroModel>(), true, true);
                 NotifyKeyActionContextMenuChange();
-                ILiteCollection<Configuration> configurations = CurrentDatabase.GetCollection<Configuration>(Device.GetKG829URJPKeyboardLayout().ToString());
+                ILiteCollection<Configuration> configurations = CurrentDatabase.GetCollection<Configuration>("Configuration_" + Device.GetKG829URJPKeyboardLayout().ToString());
                 // Only the first Configuration record is used. When none exists, one is created
                 // and stored at once so that it has an id for later Updata and Upsert calls.
                 CurrentConfiguration = configurations.FindAll().FirstOrDefault();

@@ -70,7 +70,7 @@ namespace Galbetor.Module.KG836URJP
             NotifyKeyActionContextMenuChange(); // Important !! Make json context funtion change
             // The configuration collection is named after the keyboard layout, so each layout
             // keeps its own active-profile setting.
-            var cf = CurrentDatabase.GetCollection<Configuration>(KG836URJPExtra.GetKG836URJPKeyboardLayout(Device).ToString());
+            var cf = CurrentDatabase.GetCollection<Configuration>("Configuration_" + KG836URJPExtra.GetKG836URJPKeyboardLayout(Device).ToString());
             CurrentConfiguration = cf.FindAll().FirstOrDefault();
             // On the first run a new configuration is stored. Either way, EnableOpeartion binds it
             // to the collection so that later Updata and Upsert calls persist it.

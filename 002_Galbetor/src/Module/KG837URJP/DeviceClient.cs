@@ -171,7 +171,7 @@ namespace Galbetor.Module.KG837URJP
             NotifyKeyActionContextMenuChange();
 
             var configurationCollection =
-                CurrentDatabase.GetCollection<Configuration>($"{KG837URJPExtra.GetKG837URJPKeyboardLayout(Device)}");
+                CurrentDatabase.GetCollection<Configuration>($"Configuration_{KG837URJPExtra.GetKG837URJPKeyboardLayout(Device)}");
 
             CurrentConfiguration = configurationCollection.FindAll().FirstOrDefault();
             if (CurrentConfiguration == null)

@@ -77,7 +77,7 @@ namespace Galbetor.Module.KG838
 
             // Configuration lives in a collection named after the keyboard layout, so each layout
             // keeps its own active profile.
-            var configurationCollection = CurrentDatabase.GetCollection<Configuration>(KG838Extra.GetKG838KeyboardLayout(Device).ToString());
+            var configurationCollection = CurrentDatabase.GetCollection<Configuration>("Configuration_" + KG838Extra.GetKG838KeyboardLayout(Device).ToString());
             CurrentConfiguration = configurationCollection.FindAll().FirstOrDefault();
             if (CurrentConfiguration == null)
             {

@@ -138,7 +138,7 @@ namespace Galbetor.Module.KG839F
             NotifyKeyActionContextMenuChange();
             // One Configuration per keyboard layout, stored in a collection named after the
             // layout. The first record wins, or a new one is created.
-            ILiteCollection<Configuration> collection = CurrentDatabase.GetCollection<Configuration>(KG839FExtra.GetKG839FKeyboardLayout(Device).ToString());
+            ILiteCollection<Configuration> collection = CurrentDatabase.GetCollection<Configuration>("Configuration_" + KG839FExtra.GetKG839FKeyboardLayout(Device).ToString());
             CurrentConfiguration = collection.FindAll().FirstOrDefault<Configuration>();
             if (CurrentConfiguration == null)
             {

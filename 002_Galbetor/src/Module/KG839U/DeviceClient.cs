@@ -188,7 +188,7 @@ namespace Galbetor.Module.KG839U
             NotifyKeyActionContextMenuChange();
 
             var configurationCollection =
-                CurrentDatabase.GetCollection<Configuration>($"{KG839UExtra.GetKG839UKeyboardLayout(Device)}");
+                CurrentDatabase.GetCollection<Configuration>($"Configuration_{KG839UExtra.GetKG839UKeyboardLayout(Device)}");
 
             // Only the first stored configuration is used. EnableOpeartion binds the model to its
             // collection, so it comes before Upsert.

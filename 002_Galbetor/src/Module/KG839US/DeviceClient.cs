@@ -199,7 +199,7 @@ namespace Galbetor.Module.KG839US
 
             // Settings are kept in a collection named after the layout, and only its first
             // document is used.
-            var settingCollection = CurrentDatabase.GetCollection<Configuration>(KG839USExtra.GetKG839USKeyboardLayout(Device).ToString());
+            var settingCollection = CurrentDatabase.GetCollection<Configuration>("Configuration_" + KG839USExtra.GetKG839USKeyboardLayout(Device).ToString());
             CurrentConfiguration = settingCollection.FindAll().FirstOrDefault();
 
             // First run: a default Configuration is created and stored. EnableOpeartion is called
