@@ -6,10 +6,8 @@ using Xunit;
 namespace JalnoVia.Tests
 {
     /// <summary>
-    /// KG836URJP's WPF-free tables. Its Profile, KeyMatrix and Lighting do not load under Mono:
-    /// Lighting's effects name System.Windows.Media.Color and the module's KeyboardActionTable keys
-    /// its macro map by System.Windows.Input.MouseButton (PresentationCore), and DeviceClient is a
-    /// BaseDeviceClient.
+    /// KG836URJP's own layout tables. Its profile, key matrix and lighting keep the code of the
+    /// other 1408-byte keyboards, tested through the KG839US (KG83xTests).
     /// </summary>
     public class KG836URJPTests
     {

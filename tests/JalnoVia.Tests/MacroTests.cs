@@ -1,10 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Input;
 using Galbetor.Database.Macro;
 using Galbetor.Database.Macro.Interface;
 using Galbetor.UI.KeyAction;
 using Galbetor.UI.Macro;
+using Galbetor.UI.Macro.Actions;
 using LiteDB;
+using ReactiveUI;
 using Xunit;
 
 namespace JalnoVia.Tests
@@ -54,6 +57,25 @@ namespace JalnoVia.Tests
                 manager.Restory();
                 Assert.Equal(0, macros.Count());
             }
+        }
+    
+        [Fact]
+        public void ConvertorTurnsARecordedSequenceIntoRowsAndBack()
+        {
+            var recorded = PressAWaitRelease().Concat(new IMacroAction[]
+            {
+                new MacroPressMouseButtonAction { Scancode = MouseButton.Right },
+                new MacroReleaseMouseButtonAction { Scancode = MouseButton.Right },
+                new MacroMouseWheelUpAction(),
+                new MacroMouseWheelDownAction(),
+            }).ToList();
+            var list = new MacroListBoxViewModel { CommandDelete = ReactiveCommand.Create<MacroItemBaseViewModel>(_ => { }) };
+
+            var rows = MacroConvertor.ConvertToUIMacroData(recorded, list);
+
+            Assert.Equal(new[] { typeof(MacroKeyItemViewModel), typeof(MacroIntervalItemViewModel), typeof(MacroKeyItemViewModel), typeof(MacroMouseItemViewModel), typeof(MacroMouseItemViewModel), typeof(MacroMouseRollerItemViewModel), typeof(MacroMouseRollerItemViewModel) }, rows.Select(row => row.GetType()));
+            Assert.Same(list.CommandDelete, rows[6].CommandDelete);
+            Assert.Equal(recorded, MacroConvertor.ConvertToDatebase(rows));
         }
     }
 }

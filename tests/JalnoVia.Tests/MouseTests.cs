@@ -1,15 +1,20 @@
 using System;
 using System.Linq;
+using System.Windows.Input;
+using Galbetor.UI.KeyAction.Keyboard;
+using Galbetor.UI.KeyAction.Mouse;
 using Xunit;
 using DefaultProfile = Galbetor.Module.MG646A.Protocol.DefaultProfile;
 using DPITable = Galbetor.Module.MG622AB.Protocol.DPITable;
+using MouseActionTable = Galbetor.Module.MG622A.Protocol.Layout.Mutation.MouseActionTable;
 
 namespace JalnoVia.Tests
 {
     /// <summary>
-    /// The mice's WPF-free code. Their Profile, button-code and layout tables name MouseButton
-    /// (PresentationCore), which Mono lacks, so the packet parse, the remap and the macro's device
-    /// form do not load here; what they rest on does.
+    /// The mice's tables and default packet. Their Profile takes the module's DeviceClient, whose
+    /// constructor reads the WPF main window through Application.Current.Dispatcher and starts
+    /// DispatcherTimers, so under Mono the packet parse, the remap and the macro's device form
+    /// are reached only through the tables they rest on.
     /// </summary>
     public class MouseTests
     {
@@ -48,6 +53,18 @@ namespace JalnoVia.Tests
             Assert.Equal(Enumerable.Range(9, 8), offsets.Select(o => (int)Galbetor.Module.MG638A.Protocol.Layout.Mutation.MacroIdMap.GetMacroId(1, o)));
             Assert.Equal(255, Galbetor.Module.MG622AB.Protocol.Layout.Mutation.MacroIdMap.GetMacroId(0, 3));
             Assert.Contains(12, Galbetor.Module.MG622AB.Protocol.Layout.Mutation.MacroIdMap.GetProfileMacroIdSet(1));
+        }
+    
+        [Fact]
+        public void AButtonsSetKeyActionCodeLeadsBackToItAndMacroButtonsTakeTheirByte()
+        {
+            var right = new MouseButtonAction(MouseButton.Right);
+
+            Assert.Equal(new byte[] { 0xB1, 0, 0, 0, 0 }, MouseActionTable.GetKeyMatrixRaw(right));
+            Assert.Equal(right, MouseActionTable.GetKeyMatrixAction(MouseActionTable.GetKeyMatrixRaw(right)));
+            Assert.Same(MouseActionTable.VolUp, MouseActionTable.GetKeyMatrixAction(MouseActionTable.GetKeyMatrixRaw(new KBBaseAction(new byte[] { 0x07, 0x06 }))));
+            Assert.Equal(4, MouseActionTable.ConvertMacroMouseButton(MouseButton.XButton1));
+            Assert.Equal(MouseButton.XButton1, MouseActionTable.ConvertMacroMouseButton((byte)4));
         }
     }
 }

@@ -3,3 +3,13 @@ namespace System.Windows.Controls
 {
     public class Control { }
 }
+
+namespace System.Windows
+{
+    public enum MessageBoxResult { None }
+
+    public static class MessageBox
+    {
+        public static MessageBoxResult Show(string messageBoxText) => MessageBoxResult.None;
+    }
+}
