@@ -31,3 +31,16 @@ namespace System.Windows.Media
 {
     public abstract class ImageSource { }
 }
+
+namespace System.Windows
+{
+    public enum Visibility { Visible, Hidden, Collapsed }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public class BitmapImage : ImageSource
+    {
+        public BitmapImage(Uri uriSource) { }
+    }
+}

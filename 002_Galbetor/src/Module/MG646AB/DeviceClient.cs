@@ -1,3 +1,4 @@
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG646AB.Protocol;
@@ -14,7 +15,7 @@ using Galbetor.UI.Mouse;
 using Galbetor.UI.Navigation;
 using Galbetor.Utility;
 using LiteDB;
-using Legion.Pelvevo;
+using Legion.Haller;
 using Newtonsoft.Json.Linq;
 using NLog;
 using ReactiveUI;
@@ -47,7 +48,7 @@ namespace Galbetor.Module.MG646AB
     /// </summary>
     public class DeviceClient : BaseDeviceClient
     {
-        private LiteCollection<ProfileRaw> ProfilesCollection
+        private ILiteCollection<ProfileRaw> ProfilesCollection
         {
             get; set;
         }
@@ -517,7 +518,7 @@ namespace Galbetor.Module.MG646AB
                 {
                     ProfilesCollection.EnableOpeartion(each);
 
-                    var item = new DeviceProfileItemViewModel(this, new ProfileViewModel(each, this, Device), each.ProfileName, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
+                    var item = new DeviceProfileItemViewModel(this, new ProfileViewModel(each, this, Device, 0), each.ProfileName, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
                     if (each.Id == CurrentConfiguration.ActivedProfile)
                     {
                         CurrentProfile = item;
@@ -887,7 +888,7 @@ namespace Galbetor.Module.MG646AB
         {
             // Profiles, configuration and macros are cleared locally before the device is told to
             // restore. CurrentConfiguration stays null until a new DeviceClient is constructed.
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentConfiguration = null;
             CurrentMacroManager.Restory();
@@ -947,7 +948,7 @@ namespace Galbetor.Module.MG646AB
                 {
                     var EnableActionCommand = ReactiveCommand.Create((IDeviceButtonAction param) =>
                     {
-                        Bus.SendMessage((param, new MouseButtonAction(defaultAction.Scancode)), "ChangeKeyAction");
+                        Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(defaultAction.Scancode)), "ChangeKeyAction");
                         ProfileView.SetButtonClick();
                         return Unit.Default;
                     });
@@ -1068,7 +1069,7 @@ namespace Galbetor.Module.MG646AB
             ProfilesCollection.EnableOpeartion(profileRaw);
             profileRaw.Upsert();
 
-            return new DeviceProfileItemViewModel(this, new ProfileViewModel(profileRaw, this, Device), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
+            return new DeviceProfileItemViewModel(this, new ProfileViewModel(profileRaw, this, Device, 0), name, DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
         }
 
         protected int PackageCount(int count)

@@ -74,7 +74,7 @@ namespace Galbetor.Module.MG646AB
                 DPI3.Title.Text = string.Format("{0} 4", Internationalization.FindString("Legion.Mouse.DPIText"));
                 DPI4.Title.Text = string.Format("{0} 5", Internationalization.FindString("Legion.Mouse.DPIText"));
 
-                int maxDPI = 30000;
+                int maxDPI = 26000;
                 DPI0.SliderDPI.Maximum = maxDPI;
                 DPI1.SliderDPI.Maximum = maxDPI;
                 DPI2.SliderDPI.Maximum = maxDPI;

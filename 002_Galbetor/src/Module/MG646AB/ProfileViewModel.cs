@@ -22,7 +22,7 @@ using Galbetor.UI.KeyLayout.Mutation;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.Navigation;
-using Legion.Pelvevo;
+using Legion.Haller;
 using Newtonsoft.Json;
 using System.IO;
 using Galbetor.Module.Common.KeyboardMouse;

@@ -1,4 +1,5 @@
 using DynamicData;
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG647AB.Protocol;
@@ -16,7 +17,7 @@ using Galbetor.UI.Navigation;
 using Galbetor.Utility;
 using LiteDB;
 using Newtonsoft.Json.Linq;
-using Legion.Pelvevo;
+using Legion.Haller;
 using NLog;
 using ReactiveUI;
 using Splat;
@@ -36,6 +37,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using DefaultProfile = Galbetor.Module.MG646AB.Protocol.DefaultProfile;
 namespace Galbetor.Module.MG647AB
 {
     public class DeviceClient : BaseDeviceClient
@@ -56,7 +58,7 @@ namespace Galbetor.Module.MG647AB
             Locator.CurrentMutable.RegisterLazySingleton<LiteDatabase>(() => new LiteDatabase(Path), SupportedDeviceModule());
         }
 
-        private LiteCollection<ProfileRaw> ProfilesCollection;
+        private ILiteCollection<ProfileRaw> ProfilesCollection;
 
         private LiteDatabase CurrentDatabase;
         protected bool Connected = true;
@@ -525,7 +527,7 @@ namespace Galbetor.Module.MG647AB
                 {
                     ProfilesCollection.EnableOpeartion(item);
                     var profile = new DeviceProfileItemViewModel(this,
-                        new ProfileViewModel(item, this, Device), item.ProfileName,
+                        new ProfileViewModel(item, this, Device, 0), item.ProfileName,
                         DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
                     if (item.Id == CurrentConfiguration.ActivedProfile)
                     {
@@ -894,7 +896,7 @@ namespace Galbetor.Module.MG647AB
         /// </summary>
         public override void RestoreToFactory()
         {
-            ProfilesCollection.Delete(_ => true);
+            ProfilesCollection.DeleteMany(_ => true);
             CurrentConfiguration.Delete();
             CurrentConfiguration = null;
             CurrentMacroManager.Restory();
@@ -914,7 +916,7 @@ namespace Galbetor.Module.MG647AB
 
         public override ImageSource GetDeviceIcon()
         {
-            return new BitmapImage(new Uri(@"\Module\mg646ab\Media\DeviceIcon.png", UriKind.Relative));
+            return new BitmapImage(new Uri(@"\Module\mg647ab\Media\DeviceIcon.png", UriKind.Relative));
         }
 
         protected ObservableCollection<Control> LoadMedia(IDeviceButtonAction deviceButtonAction,
@@ -991,7 +993,7 @@ namespace Galbetor.Module.MG647AB
                 {
                     var DisableTiedReceiveCommand = ReactiveCommand.Create((IDeviceButtonAction param) =>
                     {
-                        Bus.SendMessage((param, new MouseButtonAction(mouseButton.Scancode)), "ChangeKeyAction");
+                        Bus.SendMessage((param, (IBareButtonAction)new MouseButtonAction(mouseButton.Scancode)), "ChangeKeyAction");
 
                         ProfileView.SetButtonClick();
                         return Unit.Default;
@@ -1104,7 +1106,7 @@ namespace Galbetor.Module.MG647AB
             };
             ProfilesCollection.EnableOpeartion(rawProfile);
             rawProfile.Upsert();
-            return new DeviceProfileItemViewModel(this, new ProfileViewModel(rawProfile, this, Device), name,
+            return new DeviceProfileItemViewModel(this, new ProfileViewModel(rawProfile, this, Device, 0), name,
                 DeviceViewModel.SelectProfileCommand, DeviceViewModel.DeleteProfileCommand, DeviceViewModel.RenameProfileCommand);
         }
 

@@ -1,5 +1,5 @@
 using DynamicData;
-using Legion.Pelvevo;
+using Legion.Haller;
 using Galbetor.UI;
 using Galbetor.UI.KeyLayout;
 using NLog;
@@ -83,7 +83,7 @@ namespace Galbetor.Module.MG647AB
 		this.DPI3.Title.Text = string.Format("{0} 4", Internationalization.FindString("Legion.Mouse.DPIText"));
 		this.DPI4.Title.Text = string.Format("{0} 5", Internationalization.FindString("Legion.Mouse.DPIText"));
 		//////DPI初始值
-		int DPImaxvalue = 30000;
+		int DPImaxvalue = 26000;
 		this.DPI0.SliderDPI.Maximum = DPImaxvalue;
 		this.DPI1.SliderDPI.Maximum = DPImaxvalue;
 		this.DPI2.SliderDPI.Maximum = DPImaxvalue;

@@ -7,7 +7,7 @@ using Galbetor.UI.KeyAction.Interface;
 using Galbetor.UI.KeyAction.Mouse;
 using Galbetor.UI.KeyLayout;
 using Galbetor.UI.KeyLayout.Mutation;
-using Legion.Pelvevo;
+using Legion.Haller;
 using NLog;
 using ReactiveUI;
 using Splat;

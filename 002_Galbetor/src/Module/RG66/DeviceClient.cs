@@ -37,6 +37,7 @@ using Newtonsoft.Json.Linq;
 using NLog;
 using ReactiveUI;
 using Splat;
+using Configuration = Galbetor.Module.MG646A.Configuration;
 
 namespace Galbetor.Module.RG66
 {
@@ -44,7 +45,7 @@ namespace Galbetor.Module.RG66
 	{
 		private static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
 
-		private LiteCollection<ProfileRaw> ProfilesCollection;
+		private ILiteCollection<ProfileRaw> ProfilesCollection;
 
 		private LiteDatabase CurrentDatabase;
 
@@ -69,7 +70,7 @@ namespace Galbetor.Module.RG66
 			Logger.Trace("rg66 database file at: {0}", Path);
 			// The singleton is registered under the contract "RG66". The constructor resolves it
 			// by Device.ModelName, so the two names must match.
-			Locator.CurrentMutable.RegisterLazySingleton(() => new LiteDatabase(Path, null, null), "RG66");
+			Locator.CurrentMutable.RegisterLazySingleton(() => new LiteDatabase(Path), "RG66");
 		}
 
 		public int Stealth { get; protected set; }
@@ -121,7 +122,7 @@ namespace Galbetor.Module.RG66
 				IsActive = Application.Current.MainWindow.IsActive;
 			});
 			CurrentDatabase = Locator.Current.GetService<LiteDatabase>(Device.ModelName);
-			LiteCollection<Configuration> CurrentConfigurationCollection = CurrentDatabase.GetCollection<Configuration>();
+			ILiteCollection<Configuration> CurrentConfigurationCollection = CurrentDatabase.GetCollection<Configuration>();
 			// Only the first Configuration row is used. If none exists, a new one is created, and
 			// Upsert makes sure a row is stored.
 			CurrentConfiguration = CurrentConfigurationCollection.FindAll().FirstOrDefault();
@@ -334,7 +335,7 @@ namespace Galbetor.Module.RG66
 						}
 					}
 					// The device list is forwarded whether or not a pairing is in progress.
-					Bus.SendMessage((DeviceViewModel.GetSelectedProfile(), content), "OnDeviceListChanged");
+					MessageBus.Current.SendMessage((Device.DevicePath, (JArray)content), Device.Session);
 					return;
 				}
 				case "/rg66/get_light_info":
@@ -417,7 +418,7 @@ namespace Galbetor.Module.RG66
 				{
 					try
 					{
-						Bus.SendMessage((DeviceViewModel.GetSelectedProfile(), content), "OnDeviceOnlineChanged");
+						MessageBus.Current.SendMessage((Device.DevicePath, (JArray)content), Device.Session + "_driver");
 					}
 					catch (Exception exception)
 					{
@@ -543,7 +544,7 @@ namespace Galbetor.Module.RG66
 			MessageBus.Current.SendMessage(Device.Session + "_1", "OnDeviceRemove");
 			// Every profile row is removed, along with the configuration and macros, before the
 			// factory-restore command goes to the device.
-			ProfilesCollection.Delete(_ => true);
+			ProfilesCollection.DeleteMany(_ => true);
 			CurrentConfiguration.Delete();
 			// CurrentConfiguration is null from here on.
 			CurrentConfiguration = null;

@@ -1,6 +1,6 @@
 namespace Galbetor.Module.RG66
 {
-    using Legion.Pelvevo;
+    using Legion.Haller;
     using Galbetor.Module.Common.KeyboardMouse;
     using Galbetor.Module.RG66.Protocol;
     using Galbetor.Module.RG66.Protocol.Layout.Mutation;
@@ -678,16 +678,24 @@ namespace Galbetor.Module.RG66
         }
 
         public DeviceClient CurrentDeviceClient { get; }
-        public ProfileViewModel(PrimitiveDevice device, ProfileRaw profileRaw, IList<ProfileRaw.Key> dp_g_keyboardMouse_k, IList<ProfileRaw.DriverInfoData> dp_s_driver, IList<ProfileRaw.LightingEffect> dp_g_LightControl, IList<ProfileRaw.PerformanceSetting> dp_s_performance_num, bool dp_s_lightCtrl, ProfileRaw.LightSetting_New_Item dp_g_LightCtrl, bool fw_msg, IDeviceProfileModelKeyboardMouseClient client, Func<IDeviceButtonAction, IEnumerable> menuItemsGetter, DeviceClient currentDeviceClient) : base(layout => { })
+        public Profile ProfileRendering { get; set; }
+        public Action<IList<KeyLayoutButtonViewModel>> KeyLayoutGetter { get; set; }
+
+        public ProfileViewModel(ProfileRaw profileRaw, DeviceClient client, PrimitiveDevice device, int profile_device_index)
+            : this(device, profileRaw, null, null, null, null, false, null, false, client, null, client)
+        {
+        }
+
+        public ProfileViewModel(PrimitiveDevice device, ProfileRaw profileRaw, IList<ProfileRaw.Key> dp_g_keyboardMouse_k, IList<ProfileRaw.DriverInfoData> dp_s_driver, IList<ProfileRaw.LightingEffect> dp_g_LightControl, IList<ProfileRaw.PerformanceSetting> dp_s_performance_num, bool dp_s_lightCtrl, ProfileRaw.LightSetting_New_Item dp_g_LightCtrl, bool fw_msg, IDeviceProfileModelKeyboardMouseClient client, Func<IDeviceButtonAction, IEnumerable> menuItemsGetter, DeviceClient currentDeviceClient) : base(currentDeviceClient)
         {
             CurrentDeviceClient = currentDeviceClient;
             this.Device = device;
             this.Device_Path = device;
-            this.Profile = new Profile();
+            this.ProfileRaw = profileRaw;
+            this.Profile = new Profile(currentDeviceClient, profileRaw, 0);
 
-            this.Profile.InitWithProfile(profileRaw, dp_g_keyboardMouse_k, dp_s_driver, dp_g_LightControl, dp_s_performance_num, dp_s_lightCtrl, dp_g_LightCtrl, fw_msg);
-
-            this.ButtonIndicator = new List<CircularIndicatorViewModel> { };
+            // One indicator per button of the Mouse8 layout the key layout hands them to.
+            this.ButtonIndicator = Enumerable.Range(0, 8).Select(_ => new CircularIndicatorViewModel()).ToList();
 
             this.ProfileRendering = this.Profile;
 
@@ -728,9 +736,26 @@ namespace Galbetor.Module.RG66
                 }
             };
 
-            // Type 0 skips the pid check, so PowerLow starts at 1 (binary "01") before any session
-            // message has arrived.
+            // Type 0 skips the pid check, so PowerLow is 1 (binary "01"); the stored lighting below
+            // then gives its own.
             this.GetLowBatteryData(0, true);
+
+            // The view starts from the stored lighting, which every setter sends whole.
+            var lighting = this.Profile.LightingChannelParam;
+            this._LightingEffect0 = lighting.GetEffect(0);
+            this._Color0 = lighting.GetColor(0, this._LightingEffect0, true);
+            this._Color0Alt = lighting.GetColorAlt(0, this._LightingEffect0, true);
+            this._LightingEffect1 = lighting.GetEffect(1);
+            this._Color1 = lighting.GetColor(1, this._LightingEffect1, true);
+            this._Color1Alt = lighting.GetColorAlt(1, this._LightingEffect1, true);
+            this._Frequency = lighting.GetFrequency();
+            this._RandomColor = lighting.IsRandomColor();
+            this._SelectedMouseBtns = lighting.GetMouseButtons();
+            this._UsbBackLight = lighting.IsUsbBackLight();
+            this._LowBatteryColor1 = lighting.GetLowBatteryColor(1);
+            this._LowBatteryColor2 = lighting.GetLowBatteryColor(2);
+            this.PowerLow = lighting.GetPowerLow();
+            this.SetLowBatteryControl();
 
             // 彈出視窗按鈕
             this.CommandColor0 = ReactiveCommand.Create(() =>

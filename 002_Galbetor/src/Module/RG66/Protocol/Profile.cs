@@ -19,6 +19,7 @@ using Galbetor.Database.Macro;
 using Galbetor.Database.Macro.Interface;
 using Galbetor.Module.KG828UR.Protocol.Layout.Mutation;
 using Galbetor.Module.RG66.Protocol.Layout.Mutation;
+using DPITable = Galbetor.Module.MG622AB.Protocol.DPITable;
 using Galbetor.Service;
 using Galbetor.UI;
 using Galbetor.UI.KeyAction;
@@ -28,7 +29,7 @@ using Galbetor.UI.KeyAction.Mouse;
 using Galbetor.UI.KeyLayout;
 using Galbetor.UI.Macro;
 
-using Legion.Pelvevo;
+using Legion.Haller;
 
 namespace Galbetor.Module.RG66.Protocol
 {

@@ -1,4 +1,4 @@
-using Legion.Pelvevo;
+using Legion.Haller;
 
 using NLog;
 

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using Legion.Pelvevo;
+using Legion.Haller;
 
 namespace Galbetor.Module.MG647AB.Protocol.Layout.Mutation
 {
