@@ -27,7 +27,7 @@ namespace DeviceService
                     var parts = line.Trim().Split(new[] { ' ' }, 3);
                     if (parts.Length == 3)
                     {
-                        server.Push(parts[0], parts[1], JObject.Parse(parts[2]));
+                        server.Push(parts[0], parts[1], JToken.Parse(parts[2]));
                     }
                     else
                     {

@@ -115,7 +115,7 @@ namespace DeviceService
         }
 
         /// <summary>Sends an event of the device of the session on the path, as the device would.</summary>
-        public void Push(string session, string path, JObject content)
+        public void Push(string session, string path, JToken content)
         {
             Send(Message(path, session, null, content));
         }

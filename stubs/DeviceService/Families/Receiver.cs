@@ -9,10 +9,12 @@ namespace DeviceService
     /// <summary>
     /// The receiver's paired list is its "get_dev_info" memory, an array of {sub_dev_id,
     /// sub_dev_pid (403 or 407), sub_dev_online, sub_dev_enable, sub_dev_battery}; a paired mouse
-    /// has the session "&lt;receiver session&gt;_&lt;sub_dev_id&gt;". get_dev_info answers that array,
-    /// get_light_info {"light_data"} last written by set_light_info; delete_paired_device unpairs a
-    /// mouse (kept in "unpaired"), and pair_mode 1 pairs the last unpaired one again
-    /// (Paired_result 1), else finds none (Paired_result 0).
+    /// has the session "&lt;receiver session&gt;_&lt;sub_dev_id&gt;" and starts with the memory its
+    /// slot has in the receiver's "mice". get_dev_info answers that array, get_light_info
+    /// {"light_data"} last written by set_light_info (else the 25 bytes of a lighting block);
+    /// delete_paired_device unpairs a mouse (kept in "unpaired"), which then goes offline
+    /// (device_online [{status false, sub_dev_id, sub_dev_pid}]), and pair_mode 1 pairs the last
+    /// unpaired one again (Paired_result 1), else finds none (Paired_result 0).
     /// </summary>
     public class Receiver : Family
     {
@@ -29,7 +31,7 @@ namespace DeviceService
                 case "get_dev_info":
                     return Reply(verb, paired);
                 case "get_light_info":
-                    return Reply(verb, new JObject(new JProperty("light_data", device.Packet("set_light_info", "light_data", 64))));
+                    return Reply(verb, new JObject(new JProperty("light_data", device.Packet("set_light_info", "light_data", 25))));
                 case "delete_paired_device":
                     var mouse = paired.FirstOrDefault(m => (int)m["sub_dev_id"] == (int)content["delete_paired_device_id"]);
                     if (mouse != null)
@@ -37,7 +39,9 @@ namespace DeviceService
                         mouse.Remove();
                         unpaired.Add(mouse);
                     }
-                    return Reply(verb, new JObject(new JProperty("status", mouse != null ? 1 : 0)));
+                    var answer = Reply(verb, new JObject(new JProperty("status", mouse != null ? 1 : 0)));
+                    return mouse == null ? answer : answer.Concat(Reply("device_online", new JArray(new JObject(
+                        new JProperty("status", false), new JProperty("sub_dev_id", mouse["sub_dev_id"]), new JProperty("sub_dev_pid", mouse["sub_dev_pid"])))));
                 case "pair_mode":
                     device.Memory[verb] = content;
                     if ((int)content["pair_mode"] != 1)
@@ -61,7 +65,8 @@ namespace DeviceService
             return mouse == null ? null : new Device(new JObject(
                 new JProperty("modelName", Mice[(int)mouse["sub_dev_pid"]]),
                 new JProperty("devicePath", parent.Path + "_Attach_" + slot),
-                new JProperty("session", parent.Session + "_" + slot)));
+                new JProperty("session", parent.Session + "_" + slot),
+                new JProperty("memory", parent.Memory["mice"]?[slot] ?? new JObject())));
         }
     }
 }
