@@ -16,8 +16,9 @@ namespace JalnoVia.Tests
 {
     /// <summary>
     /// The receiver and its mice. Their clients' constructors need WPF's application, so each test
-    /// stands a client up without running it: only its device and its bus, as the program's own
-    /// classes read them.
+    /// stands a client up without running its constructor: its device and the device's bus, which
+    /// the Profile, the view model and the client's OnMessage use, and the bus writes the client
+    /// turns into requests are read where they are posted.
     /// </summary>
     public class RG66Tests
     {
@@ -88,12 +89,13 @@ namespace JalnoVia.Tests
             var viewModel = new Galbetor.Module.RG66.ProfileViewModel(raw, client, client.Device, 0);
             var arrived = new List<PrimitiveDevice>();
             var removed = new List<string>();
+            var onMessage = typeof(BaseDeviceClient).GetMethod("OnMessage", BindingFlags.NonPublic | BindingFlags.Instance);
             using (MessageBus.Current.Listen<PrimitiveDevice>("OnDeviceArrival").Subscribe(arrived.Add))
             using (MessageBus.Current.Listen<string>("OnDeviceRemove").Subscribe(removed.Add))
             {
-                MessageBus.Current.SendMessage(("rg66", JArray.Parse(
-                    "[{sub_dev_id:1,sub_dev_pid:403,sub_dev_online:1,sub_dev_enable:1,sub_dev_battery:90},{sub_dev_id:2,sub_dev_pid:407,sub_dev_online:0,sub_dev_enable:1,sub_dev_battery:0}]")), "s-rg66");
-                MessageBus.Current.SendMessage(("rg66", JArray.Parse("[{status:false,sub_dev_id:1,sub_dev_pid:403}]")), "s-rg66_driver");
+                onMessage.Invoke(client, new object[] { new PrimitiveMessage { Path = "/rg66/get_dev_info", Session = "s-rg66", Content = JArray.Parse(
+                    "[{sub_dev_id:1,sub_dev_pid:403,sub_dev_online:1,sub_dev_enable:1,sub_dev_battery:90},{sub_dev_id:2,sub_dev_pid:407,sub_dev_online:0,sub_dev_enable:1,sub_dev_battery:0}]") } });
+                onMessage.Invoke(client, new object[] { new PrimitiveMessage { Path = "/rg66/device_online", Session = "s-rg66", Content = JArray.Parse("[{status:false,sub_dev_id:1,sub_dev_pid:403}]") } });
             }
 
             Assert.Equal(new[] { ("MG646AB", "rg66_Attach_1", "s-rg66_1") }, arrived.Select(d => (d.ModelName, d.DevicePath, d.Session)));
