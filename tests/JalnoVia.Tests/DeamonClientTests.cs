@@ -19,6 +19,7 @@ namespace JalnoVia.Tests
     /// BaseDeviceClient does not load under Mono (its members name WPF types), so a device's
     /// messages are taken as it takes them: IDeamonClient.Messages filtered by its session.
     /// </summary>
+    [Collection("MessageBus.Current")]
     public class DeamonClientTests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);

@@ -20,6 +20,7 @@ namespace JalnoVia.Tests
     /// the Profile, the view model and the client's OnMessage use, and the bus writes the client
     /// turns into requests are read where they are posted.
     /// </summary>
+    [Collection("MessageBus.Current")]
     public class RG66Tests
     {
         private static (T Client, List<object> Sent) Client<T>(string path, string session) where T : BaseDeviceClient
