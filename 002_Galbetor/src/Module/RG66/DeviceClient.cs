@@ -335,7 +335,8 @@ namespace Galbetor.Module.RG66
 						}
 					}
 					// The device list is forwarded whether or not a pairing is in progress.
-					MessageBus.Current.SendMessage((Device.DevicePath, (JArray)content), Device.Session);
+					// The view model shows the list and announces the mice on the UI thread.
+					RxApp.MainThreadScheduler.Schedule(() => MessageBus.Current.SendMessage((Device.DevicePath, (JArray)content), Device.Session));
 					return;
 				}
 				case "/rg66/get_light_info":
@@ -418,7 +419,7 @@ namespace Galbetor.Module.RG66
 				{
 					try
 					{
-						MessageBus.Current.SendMessage((Device.DevicePath, (JArray)content), Device.Session + "_driver");
+						RxApp.MainThreadScheduler.Schedule(() => MessageBus.Current.SendMessage((Device.DevicePath, (JArray)content), Device.Session + "_driver"));
 					}
 					catch (Exception exception)
 					{
