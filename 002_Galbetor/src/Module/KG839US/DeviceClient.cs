@@ -1046,7 +1046,7 @@ namespace Galbetor.Module.KG839US
                     // Nothing is sent when the picked key has the same name as the current action.
                     if(dialog.TextKeyName.Text != param.CurrentAction.Name)
                     {
-                        Bus.SendMessage((param, dialog.mKBAction), strSend);
+                        Bus.SendMessage((param, (IBareButtonAction)dialog.mKBAction), strSend);
                     }
                 }
 
