@@ -1,16 +1,38 @@
+using System;
+using System.IO;
 using System.Linq;
 using Galbetor.Module.KG836URJP.Protocol.Layout.Mutation;
+using ReactiveUI;
 using Galbetor.UI.KeyAction.Keyboard;
+using Splat;
 using Xunit;
+using KG836URJPProfile = Galbetor.Module.KG836URJP.Protocol.Profile;
+using WindowTable = Galbetor.Module.KG837URJP.Protocol.Layout.Mutation.KeyboardActionTable;
 
 namespace JalnoVia.Tests
 {
     /// <summary>
-    /// KG836URJP's own layout tables. Its profile, key matrix and lighting keep the code of the
-    /// other 1408-byte keyboards, tested through the KG839US (KG83xTests).
+    /// KG836URJP's own layout tables, and its key matrix where it differs from the other
+    /// 1408-byte keyboards (tested through the KG839US in KG83xTests).
     /// </summary>
     public class KG836URJPTests
     {
+        [Fact]
+        public void ActionOfTheBindKeyWindowThatTheTableLacksIsWrittenAsItsOwnCode()
+        {
+            var packet = ConnectedDevice.StandInProfile("KG836URJP");
+            var device = ConnectedDevice.Of("KG836URJP", "KG836URJP_0");
+            var profile = new KG836URJPProfile(new Galbetor.Module.KG836URJP.DeviceClient(device), new BinaryReader(new MemoryStream(packet)));
+            string sent = null;
+            Locator.Current.GetService<MessageBus>(device.DevicePath).Listen<(string, int)>("WriteKeyMatrixPacket").Subscribe(matrix => sent = matrix.Item1);
+            var capsLock = profile.KeyActions.GetKeyMatrix().Single(key => key.DefaultAction.Equals(new KBAction(new byte[] { KBKeyboardCode.CapsLock })));
+
+            Assert.True(profile.KeyActions.SetAction(capsLock, WindowTable.Disable, packet) >= 0);
+
+            Assert.Equal(new byte[] { 0x00, 0xFF }, profile.KeyActions.Matrix.Skip(132).Take(2));
+            Assert.Equal(profile.KeyActions.Matrix, Convert.FromBase64String(sent));
+        }
+
         [Fact]
         public void EveryKeyHasItsOwnDepthByteInsideThePointBlocks()
         {

@@ -72,7 +72,7 @@ namespace Galbetor.Module.KG836URJP.Protocol
             if (f is KBBaseAction key)
             {
                 offset = US71LayoutKeyboard.GetKeyMatrixRaw(current.DefaultAction);
-                byte[] newScancode = KeyboardActionTable.GetKeyMatrixRaw(key);
+                byte[] newScancode = KeyboardActionTable.GetKeyMatrixRaw(key) ?? key.Scancode;
                 var foffset = GetKeyCell(defaultProfileData, current.DefaultAction);
                 if (foffset < 0) return -1;
 
