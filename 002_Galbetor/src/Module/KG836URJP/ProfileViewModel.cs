@@ -200,6 +200,8 @@ namespace Galbetor.Module.KG836URJP
             set
             {
                 Profile.SetUsbBackLight(value);
+                // Lighting keeps its own copy of the flag and stamps it on every packet it sends.
+                Profile.LightingParam.UsbBackLight = value;
                 SaveProfileToDatabase();
                 this.RaiseAndSetIfChanged(ref _UsbBackLight, value);
             }
