@@ -564,6 +564,7 @@ namespace Galbetor.Module.MG638.Protocol
             UnusedSleep = reader.ReadByte();
 
             LightingChannelParam = new Lighting(Device, reader, ProfileRaw);
+            PerformanceLightingSpeed = (byte)LightingChannelParam.GetFrequency();
             // The check is on total length, not on position: the trailing rates are read only when
             // the packet is longer than 0x81 or 0x82 bytes. A 0x8E-byte packet has both.
             if (reader.BaseStream.Length > 0x81)

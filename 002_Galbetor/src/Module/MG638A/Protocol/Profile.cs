@@ -570,6 +570,7 @@ namespace Galbetor.Module.MG638A.Protocol
             this.UnusedLightness = reader.ReadByte();
             this.UnusedSleep = reader.ReadByte();
             this.LightingChannelParam = new Lighting(Device, reader, this.ProfileRaw);
+            this.PerformanceLightingSpeed = (byte)this.LightingChannelParam.GetFrequency();
             if (reader.BaseStream.Length > 129)
             {
                 this.PerformanceReportRate_W = reader.ReadByte();
