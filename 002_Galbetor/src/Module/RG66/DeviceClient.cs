@@ -313,9 +313,9 @@ namespace Galbetor.Module.RG66
 							var tmp_dev_id = content.SelectToken($"[{i}].sub_dev_id").ToObject<int>();
 							var tmp_dev_ppid = content.SelectToken($"[{i}].sub_dev_pid").ToObject<int>();
 							var tmp_dev_onlie = content.SelectToken($"[{i}].sub_dev_online").ToObject<int>();
-							// Only these two sub-device pids open the result dialog. Clearing
-							// isPaired first means later get_dev_info replies in the same pairing
-							// round do not open it again.
+							// Only these two sub-device pids open the result dialog, once: the
+							// loop stops at the first of them, and clearing isPaired means later
+							// get_dev_info replies in the same pairing round do not open it again.
 							if (tmp_dev_ppid == 403 || tmp_dev_ppid == 407)
 							{
 								this.isPaired = false;
@@ -331,6 +331,7 @@ namespace Galbetor.Module.RG66
 									dongleNewDriverStep.Owner = Application.Current.MainWindow;
 									dongleNewDriverStep.ShowDialog();
 								});
+								break;
 							}
 						}
 					}
