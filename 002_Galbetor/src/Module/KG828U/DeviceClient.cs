@@ -177,9 +177,8 @@ namespace Galbetor.Module.KG828U {
             // profiles[1] holds what the device currently has. A missing entry throws, and
             // OnMessage turns that into a device removal.
             var ProfileBuffer = (string)json["profiles"][1]["profile"];
-            // Only the first 448 bytes of profiles[0] are kept, or fewer if it is shorter. This
-            // stays null until a sync reply has been processed. New profiles and ChangeKeyAction
-            // messages use it.
+            // Only the first 448 bytes of profiles[0] are kept, or fewer if it is shorter. New
+            // profiles and ChangeKeyAction messages use it.
             DefaultProfileData = Convert.FromBase64String(BackupBuffer).Take(448).ToArray();
             byte[] ProfileRawPacket = Convert.FromBase64String(ProfileBuffer);
 
@@ -340,8 +339,8 @@ namespace Galbetor.Module.KG828U {
             JObject content = new JObject(new JProperty("profileId", -1));
 
             // Device paths containing this USB vendor/product pair skip the device sync. Their
-            // profiles come only from the database, and a built-in packet seeds profile 1 when
-            // there is no valid active profile.
+            // profiles come only from the database; a built-in packet is their default profile
+            // data and seeds profile 1 when there is no valid active profile.
             if (Device.DevicePath.Contains("vid_056e&pid_10b3")) {
                 byte[] ProfileRawPacket = DefaultProfileData = Convert.FromBase64String("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACkANQArADkAAggBCAAAAAA6AB4AFAAEAB0ACAgAAAAAOwAfABoAFgAbAAQIAAAAADwAIAAIAAcABgAAAAAAAAA9ACEAFQAJABkAAAAAAAAAPgAiABcACgAFACwAAAAAAD8AIwAcAAsAEQCIAAAAAABAACQAGAANABAAAAwAAAAAQQAlAAwADgA2AEAIAAAAAEIAJgASAA8ANwABDAAAAABDACcAEwAzADgAZQAAAAAARAAtAC8ANAAgCBAIAAAAAEUALgAwACgAiQAAAAAAAABGACoAMQAyAIcAAAAAAAAARwBJAEwASwBSAFAAAAAAAEgASgBNAE4ATwBRAAAAAAABBQIAAAAAAAAAAAAAAAAA////AP8AAAAA/wAAAAD/AP8A/wD//wAAAP//AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==");
                 if (CurrentConfiguration.ActivedProfile == null || ProfilesCollection.FindById(CurrentConfiguration.ActivedProfile) == null) {
@@ -500,7 +499,8 @@ namespace Galbetor.Module.KG828U {
         }
 
         /// <summary>
-        /// New profiles start from the default data read during the last sync.
+        /// New profiles start from the default data: read during the last sync, or the built-in
+        /// packet on the local-only path.
         /// </summary>
         public override IRoutableDeviceProfile CreateProfile(string name) {
             var raw = new ProfileRaw {

@@ -29,7 +29,8 @@ namespace Galbetor.Module.KG828UR
 
         /// <summary>
         /// A new profile starts from DefaultProfileData, the first 448 bytes of the device default
-        /// taken at the last sync. The item is returned, not added to DeviceViewModel.Profiles.
+        /// taken at the last sync, or the built-in packet on the local-only path. The item is
+        /// returned, not added to DeviceViewModel.Profiles.
         /// </summary>
         public override IRoutableDeviceProfile CreateProfile(string name)
         {

@@ -56,8 +56,8 @@ namespace Galbetor.Module.KG828UR
         private ILiteCollection<ProfileRaw> ProfilesCollection;
 
         /// <summary>
-        /// Filled by ProcessProfile with the first 448 bytes of the device's default profile. It
-        /// stays null until a sync reply has been processed.
+        /// Filled by ProcessProfile with the first 448 bytes of the device's default profile, or
+        /// on the local-only path with the built-in packet.
         /// </summary>
         private byte[] DefaultProfileData;
 
@@ -162,7 +162,7 @@ namespace Galbetor.Module.KG828UR
             Locator.CurrentMutable.RegisterLazySingleton(() => CurrentConfiguration, KG828URExtra.GetKG828URLayoutAwareableName(Device));
 
             // Adds the selected profile and DefaultProfileData to a key-action change and forwards
-            // it as ProfileChangeKeyAction. DefaultProfileData is null before the first sync.
+            // it as ProfileChangeKeyAction.
             Bus.Listen<(IDeviceButtonAction deviceButtonAction, IBareButtonAction bareButtonAction)>("ChangeKeyAction").Subscribe(param =>
             {
                 Bus.SendMessage((DeviceViewModel.GetSelectedProfile(), param.deviceButtonAction, param.bareButtonAction, DefaultProfileData), "ProfileChangeKeyAction");
@@ -511,8 +511,8 @@ namespace Galbetor.Module.KG828UR
             JObject content = new JObject(new JProperty("profileId", -1));
 
             // Devices whose path contains this vid/pid send no sync request. Their profiles are
-            // loaded from the local database only, with a built-in packet stored when no active
-            // profile exists.
+            // loaded from the local database only; a built-in packet is their default profile
+            // data, stored when no active profile exists.
             if (Device.DevicePath.Contains("vid_056e&pid_10b5"))
             {
 

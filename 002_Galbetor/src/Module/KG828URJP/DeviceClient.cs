@@ -111,7 +111,6 @@ namespace Galbetor.Module.KG828URJP
 			Locator.CurrentMutable.RegisterLazySingleton(() => { return CurrentConfiguration; }, KG828URJPExtra.GetKG828URJPLayoutAwareableName(Device));
 			Bus.Listen<(IDeviceButtonAction, IBareButtonAction)>("ChangeKeyAction").Subscribe(param =>
 			{
-				// DefaultProfileData stays null until the first sync response has been processed.
 				Bus.SendMessage<(IRoutableDeviceProfile, IDeviceButtonAction, IBareButtonAction, byte[])>((DeviceViewModel.GetSelectedProfile(), param.Item1, param.Item2, DefaultProfileData), "ProfileChangeKeyAction");
 			}).DisposeWith(Disposables);
 			IDeamonClient Client = Locator.Current.GetService<IDeamonClient>();
@@ -358,7 +357,8 @@ namespace Galbetor.Module.KG828URJP
 			var obj = new JObject(new JProperty("profileId", -1));
 
 			// For this device path no sync is requested. Profiles come only from the local
-			// database, seeded from the built-in packet when the active profile is missing.
+			// database, seeded from the built-in packet when the active profile is missing; the
+			// same packet is the default profile data.
 			if (Device.DevicePath.Contains("vid_056e&pid_10b7"))
 			{
 				var bytes = DefaultProfileData = Convert.FromBase64String("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACkANQArADkAAggBCAAAAAA6AB4AFAAEAB0ACAgAAAAAOwAfABoAFgAbAAQIAAAAADwAIAAIAAcABgAAAAAAAAA9ACEAFQAJABkAAAAAAAAAPgAiABcACgAFACwAAAAAAD8AIwAcAAsAEQCIAAAAAABAACQAGAANABAAAAwAAAAAQQAlAAwADgA2AEAIAAAAAEIAJgASAA8ANwABDAAAAABDACcAEwAzADgAZQAAAAAARAAtAC8ANAAgCBAIAAAAAEUALgAwACgAiQAAAAAAAABGACoAMQAyAIcAAAAAAAAARwBJAEwASwBSAFAAAAAAAEgASgBNAE4ATwBRAAAAAAABBQIAAAAAAAAAAAAAAAAA////AP8AAAAA/wAAAAD/AP8A/wD//wAAAP//AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==");

@@ -106,7 +106,6 @@ namespace Galbetor.Module.KG829U
             Bus.Listen<(IDeviceButtonAction, IBareButtonAction)>("ChangeKeyAction").Subscribe((param) =>
             {
                 // Relays a context-menu change with the selected profile attached.
-                // DefaultProfileData is null until a /kg829u/sync response has been processed.
                 Bus.SendMessage<(IRoutableDeviceProfile, IDeviceButtonAction, IBareButtonAction, byte[])>((DeviceViewModel.GetSelectedProfile(), param.Item1, param.Item2, DefaultProfileData), "ProfileChangeKeyAction");
             }).DisposeWith(Disposables);
 
@@ -420,8 +419,8 @@ namespace Galbetor.Module.KG829U
             // built only from the local database.
             if (Device.DevicePath.Contains("vid_056e&pid_10b4"))
             {
-                // Seed profile 1 from the built-in packet when there is no active profile or it no
-                // longer exists in the collection.
+                // The built-in packet is the default profile data, and seeds profile 1 when there
+                // is no active profile or it no longer exists in the collection.
                 byte[] defaultLegionProfile = DefaultProfileData = Convert.FromBase64String("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACkANQArADkAAggBCAAAAAA6AB4AFAAEAB0ACAgAAAAAOwAfABoAFgAbAAQIAAAAADwAIAAIAAcABgAAAAAAAAA9ACEAFQAJABkAAAAAAAAAPgAiABcACgAFACwAAAAAAD8AIwAcAAsAEQCIAAAAAABAACQAGAANABAAAAwAAAAAQQAlAAwADgA2AEAIAAAAAEIAJgASAA8ANwABDAAAAABDACcAEwAzADgAZQAAAAAARAAtAC8ANAAgCBAIAAAAAEUALgAwACgAiQAAAAAAAABGACoAMQAyAIcAAAAAAAAARwBJAEwASwBSAFAAAAAAAEgASgBNAE4ATwBRAAAAAAABAAIAAAAAAAAAAAAAAAAA////AP8AAAAA/wAAAAD/AP8A/wD//wAAAP//AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==");
                 if (CurrentConfiguration.ActivedProfile == null || ProfilesCollection.FindById(CurrentConfiguration.ActivedProfile) == null)
                 {

@@ -104,7 +104,7 @@ namespace Galbetor.Module.KG829UR
             Locator.CurrentMutable.RegisterLazySingleton(() => CurrentConfiguration, Device.GetKG829URLayoutAwareableName());
 
             // Forwards key changes made in the UI, adding the selected profile and the default
-            // packet captured at the last sync.
+            // packet.
             Bus.Listen<(IDeviceButtonAction, IBareButtonAction)>("ChangeKeyAction")
                 .Subscribe(param => {
                     Bus.SendMessage((DeviceViewModel.GetSelectedProfile(), param.Item1, param.Item2, DefaultProfileData), "ProfileChangeKeyAction");
@@ -395,8 +395,8 @@ namespace Galbetor.Module.KG829UR
             var content = new JObject(new JProperty("profileId", -1));
             if (Device.DevicePath.Contains(@"vid_056e&pid_10b6"))
             {
-                // With no usable active profile, a profile is seeded from the built-in packet and
-                // made active, so CurrentProfile below can be found.
+                // The built-in packet is the default profile data. With no usable active profile,
+                // a profile is seeded from it and made active, so CurrentProfile below can be found.
                 var KG829UR_Default = @"AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACkANQArADkAAggBCAAAAAA6AB4AFAAEAB0ACAgAAAAAOwAfABoAFgAbAAQIAAAAADwAIAAIAAcABgAAAAAAAAA9ACEAFQAJABkAAAAAAAAAPgAiABcACgAFACwAAAAAAD8AIwAcAAsAEQCIAAAAAABAACQAGAANABAAAAwAAAAAQQAlAAwADgA2AEAIAAAAAEIAJgASAA8ANwABDAAAAABDACcAEwAzADgAZQAAAAAARAAtAC8ANAAgCBAIAAAAAEUALgAwACgAiQAAAAAAAABGACoAMQAyAIcAAAAAAAAARwBJAEwASwBSAFAAAAAAAEgASgBNAE4ATwBRAAAAAAABAAIAAAAAAAAAAAAAAAAA////AP8AAAAA/wAAAAD/AP8A/wD//wAAAP//AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==";
                 byte[] KG829UR_DefaultData = DefaultProfileData = Convert.FromBase64String(KG829UR_Default);
                 if (CurrentConfiguration.ActivedProfile == null || ProfilesCollection.FindById(CurrentConfiguration.ActivedProfile) == null)
@@ -594,8 +594,8 @@ namespace Galbetor.Module.KG829UR
         }
 
         /// <summary>
-        /// DefaultProfileData is set only in ProcessProfile. Until a sync reply arrives, and on the
-        /// local-only path, a new profile gets a null packet.
+        /// A new profile gets DefaultProfileData: set in ProcessProfile, or on the local-only path
+        /// from the built-in packet.
         /// </summary>
         public override IRoutableDeviceProfile CreateProfile(string name)
         {

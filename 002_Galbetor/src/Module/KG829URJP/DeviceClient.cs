@@ -126,8 +126,7 @@ namespace Galbetor.Module.KG829URJP
                         param =>
                         {
                             // Every key-action change is forwarded together with
-                            // DefaultProfileData, which is null until a sync reply has been
-                            // processed.
+                            // DefaultProfileData.
                             Bus
                                 .SendMessage((DeviceViewModel.GetSelectedProfile(), param.wrapper, param.action, DefaultProfileData), "ProfileChangeKeyAction");
                         }).DisposeWith(Disposables);
@@ -419,8 +418,7 @@ namespace Galbetor.Module.KG829URJP
             // A profileId of -1 goes with every sync request sent from here.
             JObject dises = new JObject(new JProperty("profileId", -1));
             // For this device path, the profile list is built locally from the embedded packet and
-            // no sync is requested. DefaultProfileData then stays null, because only
-            // ProcessProfile sets it.
+            // no sync is requested. The same packet is DefaultProfileData.
             if (Device.DevicePath.Contains("vid_056e&pid_10b8"))
             {
                 byte[] ProfileRawDataPacket = DefaultProfileData = Convert.FromBase64String("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAACkANQArADkAAggBCAAAAAA6AB4AFAAEAB0ACAgAAAAAOwAfABoAFgAbAAQIAAAAADwAIAAIAAcABgAAAAAAAAA9ACEAFQAJABkAAAAAAAAAPgAiABcACgAFACwAAAAAAD8AIwAcAAsAEQCIAAAAAABAACQAGAANABAAAAwAAAAAQQAlAAwADgA2AEAIAAAAAEIAJgASAA8ANwABDAAAAABDACcAEwAzADgAZQAAAAAARAAtAC8ANAAgCBAIAAAAAEUALgAwACgAiQAAAAAAAABGACoAMQAyAIcAAAAAAAAARwBJAEwASwBSAFAAAAAAAEgASgBNAE4ATwBRAAAAAAABAAIAAAAAAAAAAAAAAAAA////AP8AAAAA/wAAAAD/AP8A/wD//wAAAP//AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==");
@@ -613,8 +611,8 @@ namespace Galbetor.Module.KG829URJP
         }
 
         /// <summary>
-        /// New profiles start from the device default packet captured during sync, not from the
-        /// current profile.
+        /// New profiles start from the device default packet (captured during sync, or the embedded
+        /// packet on the local-only path), not from the current profile.
         /// </summary>
         public override IRoutableDeviceProfile CreateProfile(string name)
         {
