@@ -592,7 +592,7 @@ namespace Galbetor.Module.KG836URJP
                         byte[] keyCode = action_KB.Scancode;
                         byte[] keydata = new byte[2];
                         // A one-byte scancode is turned into its two-byte matrix form so it can be
-                        // searched in the default matrix; two-byte codes are used as they are.
+                        // compared with the stored pair; two-byte codes are used as they are.
                         if (keyCode.Length == 1)
                         {
                             keydata = KeyboardActionTable.GetKeyMatrixRaw(action_KB);
