@@ -1,7 +1,7 @@
 using DynamicData.Binding;
 using LiteDB;
-using Galbetor.Database;
 using Legion.Haller;
+using Galbetor.Database;
 using Galbetor.Database.Macro;
 using Galbetor.Module.Common.KeyboardMouse;
 using Galbetor.Module.MG622AB.Protocol;
