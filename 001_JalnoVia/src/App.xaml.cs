@@ -12,6 +12,8 @@ namespace JalnoVia
     {
         public EventWaitHandle ProgramStarted { get; set; }
 
+        private static Mutex useMutex;
+
         /// <summary>
         ///  起動処理
         /// </summary>
@@ -58,7 +60,7 @@ namespace JalnoVia
             // 多重起動防止
             bool createdNew;
             string mutexName = "JalnoVia";
-            Mutex useMutex = new Mutex(true, mutexName, out createdNew);
+            useMutex = new Mutex(true, mutexName, out createdNew);
             // Owning the mutex from construction makes this wait succeed at once; it fails only
             // while another process holds it.
             if (useMutex.WaitOne(0, false) == false)
