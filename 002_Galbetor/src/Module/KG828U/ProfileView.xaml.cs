@@ -73,6 +73,7 @@ namespace Galbetor.Module.KG828U
                     // keeps this view reachable while it is subscribed.
                     MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                     MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                    Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                     CheckStatus();
                 }
 
