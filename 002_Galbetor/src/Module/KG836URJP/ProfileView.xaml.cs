@@ -318,6 +318,8 @@ namespace Galbetor.Module.KG836URJP
                 const string strexe = @"DeviceUpdate\DeviceVersion.exe";
                 Process proc = CreateProcessTasks(strexe, param, true);
                 proc.Start();
+                proc.BeginOutputReadLine();
+                proc.BeginErrorReadLine();
                 proc.WaitForExit();
                 // Only the low byte of the exit code is read. Bit 0 marks an update as available,
                 // but bits 4 to 7 still turn the button off. Only bit 0 with none of bits 4 to 7
