@@ -104,7 +104,7 @@ namespace Galbetor.Module.KG836URJP.Protocol.Layout.Mutation
                 // Both bytes must match. For example, 0x3A, 0x00 does not match slot 17, which
                 // holds 0x3A, 0x02. When several slots share a code, the one returned is whichever
                 // the set enumerates first.
-                if (bytes[0] == ((KBBaseAction)key.KeyAction).Scancode[0] && bytes[1] == ((KBBaseAction)key.KeyAction).Scancode[1]) { return key.DeviceOffset; }
+                if (bytes[0] == ((KBBaseAction)key.KeyAction).Scancode[0] && ((KBBaseAction)key.KeyAction).Scancode.Length > 1 && bytes[1] == ((KBBaseAction)key.KeyAction).Scancode[1]) { return key.DeviceOffset; }
             }
 
             // -1 means no slot holds this code. It is not a valid slot number, so callers must
