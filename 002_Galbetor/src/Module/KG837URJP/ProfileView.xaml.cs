@@ -222,17 +222,17 @@ public partial class ProfileView : ReactiveUserControl<ProfileViewModel>
     private int ConvertKeyBoardModeV2VM(int v, bool? a)
     {
         // An unchecked radio returns the current KeyBoardMode unchanged. Visibility follows
-        // KeyBoardMode as it is at the moment of this call: 1 shows the action layout and its
-        // clear button, and any other value shows the function layout.
+        // the mode being switched to, the one that v (the radio turning off) is not: 1 shows the
+        // action layout and its clear button, and any other value shows the function layout.
         if (a == true)
         {
             return v;
         }
-        this.Canvas_ViewAction.Visibility = ViewModel.KeyBoardMode == 1 ? Visibility.Visible : Visibility.Hidden;
-        this.Canvas_ViewFunction.Visibility = ViewModel.KeyBoardMode == 1 ? Visibility.Hidden : Visibility.Visible;
+        this.Canvas_ViewAction.Visibility = v != 1 ? Visibility.Visible : Visibility.Hidden;
+        this.Canvas_ViewFunction.Visibility = v != 1 ? Visibility.Hidden : Visibility.Visible;
 
-        this.ButtonClearAllAction.Visibility = ViewModel.KeyBoardMode == 1 ? Visibility.Visible : Visibility.Hidden;
-        this.ButtonClearAllActionFn.Visibility = ViewModel.KeyBoardMode == 1 ? Visibility.Hidden : Visibility.Visible;
+        this.ButtonClearAllAction.Visibility = v != 1 ? Visibility.Visible : Visibility.Hidden;
+        this.ButtonClearAllActionFn.Visibility = v != 1 ? Visibility.Hidden : Visibility.Visible;
 
         return ViewModel.KeyBoardMode;
     }
