@@ -100,7 +100,7 @@ namespace Galbetor.Module.KG837URJP.Protocol.Layout.Mutation
             , new KeyPosition(76, 156, new KBAction(new byte[] { 0x8b }, true))
             , new KeyPosition(77, 159, new KBAction(new byte[] { 0x2c }, true))
             , new KeyPosition(78, 160, new KBAction(new byte[] { 0x2c }, true))
-            , new KeyPosition(78, 162, new KBAction(new byte[] { 0x8a }, true))
+            , new KeyPosition(79, 162, new KBAction(new byte[] { 0x8a }, true))
             , new KeyPosition(80, 163, new KBAction(new byte[] { 0xe6 }, true))
             , new KeyPosition(81, 164, new KBBaseAction(new byte[] { 0xfc, 0xc }, "Fn")) // Keyboard Fn
             , new KeyPosition(82, 165, new KBAction(new byte[] { 0xe4 }, true))
