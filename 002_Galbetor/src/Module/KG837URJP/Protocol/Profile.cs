@@ -165,7 +165,7 @@ namespace Galbetor.Module.KG837URJP.Protocol
             // The record block and the LongSpace byte are optional. Shorter data leaves
             // Action_KeySet_Curr all zero, so every record reads as empty. LongSpace is read only
             // when one more byte follows the records.
-            long len = reader.BaseStream.Length - 1280;
+            long len = reader.BaseStream.Length - reader.BaseStream.Position;
             long bufferlen = 1704;
             if (len >= bufferlen)
                 Action_KeySet_Curr = reader.ReadBytes((int)bufferlen);
@@ -270,6 +270,7 @@ namespace Galbetor.Module.KG837URJP.Protocol
 
             WriteWriteActionPoint(this.Action_ResetPoint_All);
             pResetPoint = SetPointData(resetPoint);
+            this.ResetPoint = pResetPoint;
 
         }
         internal void SetResetPoint_Curr(int index, string resetPoint)
@@ -290,6 +291,7 @@ namespace Galbetor.Module.KG837URJP.Protocol
             this.Action_TriggerPoint1_All = SetArrayData(Action_TriggerPoint1_All, SetPointData(triggerPoint1), mTriggerPoint_ChangeList);
             WriteWriteActionPoint(this.Action_TriggerPoint1_All);
             pTriggerPoint = SetPointData(triggerPoint1);
+            this.TriggerPoint1 = pTriggerPoint;
         }
         internal void SetTriggerPoint1(int index, string point1)
         {
