@@ -772,7 +772,7 @@ namespace Galbetor.Module.KG839U
 
                     var get_sn = Convert.ToBase64String(snpacket);
 
-                    var builder = new StringBuilder();
+                    var builder = new StringBuilder(0xff);
                     var str = "setting.ini";
                     var current_path = CommonPath.GetFilePath(str, null);
                     // setting.ini is seeded from the copy next to the executable on first use;
@@ -874,6 +874,7 @@ namespace Galbetor.Module.KG839U
 
                 IRoutableDeviceProfile CurrentProfile = null;
                 profileid_list.Clear();
+                profileType_list.Clear();
                 foreach (var elem in ProfilesCollection.FindAll())
                 {
                     BaseModel.EnableOpeartion(ProfilesCollection, elem);
@@ -882,6 +883,7 @@ namespace Galbetor.Module.KG839U
 
                     if (elem.Id == CurrentConfiguration.ActivedProfile) CurrentProfile = item;
                     profileid_list.Add(elem.Id);
+                    profileType_list.Add(elem.ProfileType);
 
                     RxApp.MainThreadScheduler.Schedule(() => { DeviceViewModel.Profiles.Add(item); });
                 }
