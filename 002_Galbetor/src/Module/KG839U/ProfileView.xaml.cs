@@ -6,6 +6,7 @@ using ReactiveUI;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Text.RegularExpressions;
@@ -497,7 +498,7 @@ namespace Galbetor.Module.KG839U
                 double val1 = 0;
                 try
                 {
-                    val1 = Convert.ToDouble(val);
+                    val1 = Convert.ToDouble(val, CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {
