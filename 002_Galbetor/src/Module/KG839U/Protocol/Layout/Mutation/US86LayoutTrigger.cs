@@ -98,7 +98,7 @@ namespace Galbetor.Module.KG839U.Protocol.Layout.Mutation
             new KeyPosition(76,156,new KBAction(new byte[] {0x8b}, true)),//Muhenkan
             new KeyPosition(77,159,new KBAction(new byte[] {0x2c}, true)),//Space
             new KeyPosition(78,160,new KBAction(new byte[] {0x2c}, true)),//Space
-            new KeyPosition(78,162,new KBAction(new byte[] {0x8a}, true)),//Henkan
+            new KeyPosition(79,162,new KBAction(new byte[] {0x8a}, true)),//Henkan
             new KeyPosition(80,163,new KBAction(new byte[] {0xe6}, true)),//AltRight
             new KeyPosition(81,164,new KBBaseAction(new byte[] {0xfc,0x0c}, "Fn")),//Function
             new KeyPosition(82,165,new KBAction(new byte[] {0xe4}, true)),//ControlRigh
