@@ -120,9 +120,9 @@ namespace Galbetor.Module.KG839U.Protocol
             Fn_Matrix = reader.ReadBytes(320); //FN 320
 
             // The key set and LongSpace are optional trailing data. If the stream is too short, a
-            // zeroed key set with no overrides and a LongSpace of 0 are used. The test uses the
-            // stream length, not the reader position.
-            var longSpace = reader.BaseStream.Length - 0x500;
+            // zeroed key set with no overrides and a LongSpace of 0 are used. The test counts the
+            // bytes left after the fixed part.
+            var longSpace = reader.BaseStream.Length - reader.BaseStream.Position;
             var keySetSize = 1704;
             if (longSpace >= keySetSize)
             {
@@ -292,6 +292,7 @@ namespace Galbetor.Module.KG839U.Protocol
                 SetArrayData(Action_ResetPoint_All, SetPointData(resetPoint), mResetPoint_ChangeList);
             WriteWriteActionPoint(Action_ResetPoint_All);
             pResetPoint = SetPointData(resetPoint);
+            ResetPoint = pResetPoint;
         }
 
         internal void SetResetPoint_Curr(int index, string resetPoint)
@@ -316,6 +317,7 @@ namespace Galbetor.Module.KG839U.Protocol
                 SetArrayData(Action_TriggerPoint1_All, SetPointData(triggerPoint1), mTriggerPoint_ChangeList);
             WriteWriteActionPoint(Action_TriggerPoint1_All);
             pTriggerPoint = SetPointData(triggerPoint1);
+            TriggerPoint1 = pTriggerPoint;
         }
 
         internal void SetTriggerPoint1(int index, string point1)
