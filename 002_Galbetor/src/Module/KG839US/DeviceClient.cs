@@ -777,7 +777,7 @@ namespace Galbetor.Module.KG839US
                         // The round trip through bytes stores the canonical base64 of what the
                         // keyboard sent.
                         var dstString = System.Convert.ToBase64String(sn_buffer);
-                        StringBuilder sb = new StringBuilder();
+                        StringBuilder sb = new StringBuilder(255);
                         string filename = "setting.ini";
                         string path = CommonPath.GetFilePath(filename);
                         if (!File.Exists(path))
@@ -868,6 +868,7 @@ namespace Galbetor.Module.KG839US
 
                 IRoutableDeviceProfile CurrentProfile = null;
                 profileid_list.Clear();
+                profileType_list.Clear();
                 foreach (var pRow in ProfilesCollection.FindAll())
                 {
                     ProfilesCollection.EnableOpeartion(pRow);
@@ -885,6 +886,7 @@ namespace Galbetor.Module.KG839US
                     }
 
                     profileid_list.Add(pRow.Id);
+                    profileType_list.Add(pRow.ProfileType);
                     
                     RxApp.MainThreadScheduler.Schedule(() =>
                     {
