@@ -7,6 +7,7 @@ using ReactiveUI;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Reactive.Disposables;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -467,7 +468,7 @@ namespace Galbetor.Module.KG839US
                 try
                 {
                     // If conversion throws, dblValue stays 0 and is then clamped to 0.1.
-                    dblValue = Convert.ToDouble(strInput);
+                    dblValue = Convert.ToDouble(strInput, CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {
