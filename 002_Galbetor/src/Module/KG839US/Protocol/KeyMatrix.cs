@@ -314,7 +314,7 @@ namespace Galbetor.Module.KG839US.Protocol
         {
             int i = from.FindIndex(m => m != null && m.SequenceEqual(scancode));
 
-            if (i > 0)
+            if (i >= 0)
                 return to[i];
             return null;
         }
