@@ -370,7 +370,7 @@ namespace Galbetor.Module.KG839US.Protocol
             // The whole array is sent, not only the keys changed.
             this.Action_ResetPoint_All = this.SetArrayData(this.Action_ResetPoint_All, this.SetPointData(resetPoint), this.mResetPoint_ChangeList);
             WriteWriteActionPoint(this.Action_ResetPoint_All);
-            pResetPoint = this.SetPointData(resetPoint);
+            pResetPoint = this.ResetPoint = this.SetPointData(resetPoint);
         }
         /// <summary>
         /// 修改当前键值的释放点
@@ -399,7 +399,7 @@ namespace Galbetor.Module.KG839US.Protocol
         {
             this.Action_TriggerPoint1_All = this.SetArrayData(this.Action_TriggerPoint1_All, this.SetPointData(triggerPoint1), this.mTriggerPoint_ChangeList);
             WriteWriteActionPoint(this.Action_TriggerPoint1_All);
-            pTriggerPoint = this.SetPointData(triggerPoint1);
+            pTriggerPoint = this.TriggerPoint1 = this.SetPointData(triggerPoint1);
         }
         /// <summary>
         /// 修改当前键值的触发点
