@@ -130,6 +130,7 @@ namespace Galbetor.Module.MG622A
                 // subscribing twice, so one firmware message triggers one check.
                 MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                 MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                 CheckStatus();
             });
         }
