@@ -88,10 +88,14 @@ namespace Galbetor.Module.MG622A.Protocol.Layout.Mutation {
 
         /// <summary>
         /// Returns the first entry in enumeration order that matches. Disable2 and GameModeNoOff
-        /// both start with 0x01, so for 0x01 whichever is enumerated first is returned. raw must be
-        /// non-null and non-empty.
+        /// both start with 0x01, so GameModeNoOff is checked first against its full two-byte code.
+        /// raw must be non-null and non-empty.
         /// </summary>
         public static IBareButtonAction GetKeyMatrixAction(byte[] raw) {
+            var gm = GetKeyMatrixRaw(GameModeNoOff);
+            if (gm != null && raw.Length >= gm.Length && raw.Take(gm.Length).SequenceEqual(gm))
+                return GameModeNoOff;
+
             foreach (var m in KeyMatrixMap) {
                 if (m.Value[0] == 0XF2) {
                     if (!m.Value.SequenceEqual(raw))
