@@ -440,6 +440,7 @@ namespace Galbetor.Module.MG622A.Protocol
 					if (macro_raw == null)
 					{
 						Logger.Fatal("Cannot get the macro data of {0} in mg622a", i);
+						macro_raw = new byte[] { rmb[1] };
 					}
 
 					var decodeReader = new BinaryReader(
