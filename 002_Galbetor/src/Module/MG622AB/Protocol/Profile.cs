@@ -394,7 +394,7 @@ namespace Galbetor.Module.MG622AB.Protocol
                 if (rmb[0] == 242)
                 {
                     var d = macros.FirstOrDefault(s => s[0] == rmb[1]);
-                    if (d == null) Logger.Fatal($"Cannot get the macro data of {i} in mg622ab");
+                    if (d == null) { Logger.Fatal($"Cannot get the macro data of {i} in mg622ab"); d = new byte[] { rmb[1] }; }
                     // Skips the id byte. The rest of the record is a stream of one-byte opcodes,
                     // each followed by its operand.
                     var reader_macro = new BinaryReader(new MemoryStream(d, 1, d.Length - 1));
