@@ -380,6 +380,8 @@ namespace Galbetor.Module.MG638 {
             {           
                 Process p = CreateProcessTasks("DeviceUpdate\\DeviceVersion.exe", param, true);            
                 p.Start();                   
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
                 // This waits for the external tool to exit. Since CheckStatus calls this inside
                 // Dispatcher.Invoke, the UI thread is blocked until DeviceVersion.exe finishes.
                 p.WaitForExit();
