@@ -98,11 +98,19 @@ namespace Galbetor.Module.MG638.Protocol.Layout.Mutation
         }
 
         /// <summary>
-        /// A code starting 0xF2 must match in full, and one starting 0xFE matches on its second
-        /// byte. Any other code matches on its first byte alone. A null raw throws.
+        /// A two-byte code is tried first and must match the first two bytes. A code starting
+        /// 0xF2 must match in full, and one starting 0xFE matches on its second byte. Any other
+        /// code matches on its first byte alone. A null raw throws.
         /// </summary>
         public static BareAction GetKeyMatrixAction(byte[] raw)
         {
+            foreach (var mapping in KeyMatrixMap)
+            {
+                if (mapping.Value.Length == 2 && raw.Length >= 2 && mapping.Value[0] == raw[0] && mapping.Value[1] == raw[1])
+                {
+                    return mapping.Key;
+                }
+            }
             foreach (var mapping in KeyMatrixMap)
             {
                 if (mapping.Value[0] == 0xF2)
