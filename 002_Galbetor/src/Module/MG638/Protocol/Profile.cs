@@ -390,8 +390,11 @@ namespace Galbetor.Module.MG638.Protocol
                 if (rmb[0] == 0xF2)
                 {                    
                     var macro_source = macros.FirstOrDefault(s => s[0] == rmb[1]);
-                    if (macro_source == null) 
+                    if (macro_source == null)
+                    {
                         Logger.Fatal("Cannot get the macro data of {0} in mg638", i);
+                        macro_source = new[] { rmb[1] };
+                    }
 
                     // Skips the id byte; the rest is the op stream.
                     var macro = new BinaryReader(new MemoryStream(macro_source, 1, macro_source.Length-1));
