@@ -356,6 +356,8 @@ namespace Galbetor.Module.MG638A
                 // 執行外部檢查 韌體及驅動程式
                 Process proc =  CreateProcessTasks(@"DeviceUpdate\DeviceVersion.exe", param, true);
                 proc.Start();
+                proc.BeginOutputReadLine();
+                proc.BeginErrorReadLine();
                 // Blocks until the tool exits. CheckStatus runs this through Dispatcher.Invoke, so
                 // the UI thread waits for the tool each time the status is checked.
                 proc.WaitForExit();
