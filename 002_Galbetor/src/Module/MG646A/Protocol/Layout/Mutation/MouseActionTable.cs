@@ -101,10 +101,17 @@ namespace Galbetor.Module.MG646A.Protocol.Layout.Mutation
 
         public static IBareButtonAction GetKeyMatrixAction(byte[] raw)
         {
-            // Entries starting with 0xF2 must equal raw exactly, entries starting with 0xFE match
+            // GameModeNoOff is checked first and must match raw on all of its bytes. Entries
+            // starting with 0xF2 must equal raw exactly, entries starting with 0xFE match
             // on the second byte, and all others match on the first byte only, so raw {0xB0, 0x12,
             // ...} still gives Left. raw needs at least one byte, and two once a 0xFE entry is
             // checked. Returns null when nothing matches.
+            byte[] gameMode = GetKeyMatrixRaw(GameModeNoOff);
+            if (gameMode != null && raw.Length >= gameMode.Length && raw.Take(gameMode.Length).SequenceEqual(gameMode))
+            {
+                return GameModeNoOff;
+            }
+
             foreach (KeyValuePair<IBareButtonAction, byte[]> kvp in KeyMatrixMap)
             {
                 if (kvp.Value[0] == 0xF2)
