@@ -502,6 +502,7 @@ namespace Galbetor.Module.MG646A.Protocol
                     if (macro == null)
                     {
                         Logger.Fatal("Cannot get the macro data of {0} in mg646a", i);
+                        macro = new byte[] { rmb[1] };
                     }
 
                     // Skips the id byte. The rest is a sequence of one type byte plus its
