@@ -234,9 +234,10 @@ namespace Galbetor.Module.MG646AB
                 }).DisposeWith(disposables);
                 this.OneWayBind(ViewModel, v => v.XYAxisVal, v => v.rotateTransform.Angle, i =>
                 {
-                    // Empty text gives 0°. Any other text must parse as a 16-bit integer for the
-                    // rotation.
-                    return !string.IsNullOrEmpty(i) ? Convert.ToInt16(i) : 0;
+                    // Empty text gives 0°. Text that does not parse as a 16-bit integer also
+                    // gives 0° for the rotation.
+                    short angle;
+                    return !string.IsNullOrEmpty(i) && short.TryParse(i, out angle) ? angle : 0;
                 }).DisposeWith(disposables);
 
                 // This binding also acts as a trigger on every firmware version change. Wired mode
