@@ -70,12 +70,17 @@ namespace Galbetor.Module.MG647A.Protocol.Layout.Mutation {
         }
 
         /// <summary>
-        /// Most entries match on the first byte alone, so the rest of raw is ignored. A 0xf2 entry
-        /// needs the whole sequence to be equal, and a 0xfe entry matches on the second byte; no
-        /// entry shown starts with either. raw must hold at least one byte, and two once a 0xfe
-        /// entry is reached.
+        /// GameModeNoOff is checked first on its full two-byte code, since Disable2 shares its
+        /// first byte. Other entries match on the first byte alone, so the rest of raw is ignored.
+        /// A 0xf2 entry needs the whole sequence to be equal, and a 0xfe entry matches on the
+        /// second byte; no entry shown starts with either. raw must hold at least one byte, and
+        /// two once a 0xfe entry is reached.
         /// </summary>
         public static IBareButtonAction GetKeyMatrixAction(byte[] raw) { //General data
+            var game_mode = GetKeyMatrixRaw(GameModeNoOff);
+            if (game_mode != null && raw.Length >= game_mode.Length && Enumerable.SequenceEqual(game_mode, raw.Take(game_mode.Length))) {
+                return GameModeNoOff;
+            }
             foreach (var item in KeyMatrixMap) {
                     if (item.Value[0] == 0xf2) {
                         if (Enumerable.SequenceEqual(item.Value, raw)) {
