@@ -511,6 +511,7 @@ namespace Galbetor.Module.MG647A.Protocol {
 					#region macro_parse          
 					if (macro == null) {
 						Logger.Fatal("Cannot get the macro data of {0} in mg647a", i);
+						macro = new byte[] { key_matrix[1] };
 					}
 					// The body starts after the id byte and is a sequence of one-byte opcodes,
 					// each followed by its operand.
