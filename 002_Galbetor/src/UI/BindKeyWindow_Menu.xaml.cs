@@ -39,6 +39,7 @@ namespace Galbetor.UI
         public byte[] rBtye = new byte[0];
         public string deviceModule = "";
         private string layoutType = "";
+        private bool hookInserted;
 
         public BindKeyWindow_Menu(CompositeDisposable disposables)
         {
@@ -66,9 +67,10 @@ namespace Galbetor.UI
             this.DisposeWith(disposables);
             this.TextKeyName.Focus();
 
-            // The hook lives from construction until Close_Dispose, which both OK and Cancel call.
-            // Until then every key press rewrites TextKeyName.
+            // The hook lives from construction until Close_Dispose or the window closing, whichever
+            // comes first. Until then every key press rewrites TextKeyName.
             MyComm.InsertHook(KeyboardHookProc);
+            hookInserted = true;
         }
         public void MoveCaretEnd()
         {
@@ -290,24 +292,28 @@ namespace Galbetor.UI
             // This waits at most about 10 x 50 ms for the keyboard window to appear. Once a handle
             // exists, each remaining pass moves it again. If none appears, the window stays where
             // it opened.
-            for (int i = 0; i < 10; i++)
+            try
             {
-                if (mprocessdata.MainWindowHandle != IntPtr.Zero)
+                for (int i = 0; i < 10; i++)
                 {
-                    MoveWindow(mprocessdata.MainWindowHandle, left, top, m_height, m_width, true);
-                }
-                else
-                {
-                    Thread.Sleep(50); //sleep 50 milisec and try again
+                    if (mprocessdata.MainWindowHandle != IntPtr.Zero)
+                    {
+                        MoveWindow(mprocessdata.MainWindowHandle, left, top, m_height, m_width, true);
+                    }
+                    else
+                    {
+                        Thread.Sleep(50); //sleep 50 milisec and try again
+                    }
                 }
             }
+            catch (InvalidOperationException) { }
         }
 
         public void Close_Dispose()
         {
             // Unhooking first stops key presses from reaching TextKeyName after the dialog is
             // closed.
-            MyComm.UnInsertHook();
+            RemoveHook();
 
             if (myProcess != null)
             {
@@ -316,6 +322,21 @@ namespace Galbetor.UI
                 myProcess.CloseMainWindow();  //Close OnScreenKeyboard
                 myProcess.Close();
             }
+        }
+
+        private void RemoveHook()
+        {
+            if (hookInserted)
+            {
+                hookInserted = false;
+                MyComm.UnInsertHook();
+            }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            RemoveHook();
         }
 
         public void Dispose()
@@ -401,7 +422,7 @@ namespace Galbetor.UI
             switch (strCode)
             {
                 case "115,193":  //JIS \,_ key
-                    tmpByte = new byte[] { 0x31, 0x00 };
+                    tmpByte = new byte[] { 0x87, 0x00 };
                     break;
                 case "13,222": // JIS @ key
                     tmpByte = new byte[] { 0x2e, 0x00 };
