@@ -263,12 +263,20 @@ namespace Galbetor.UI
             if (MyComm != null)
             {
                 MyComm.UnInsertHook();
+                MyComm = null;
             }
             if (myProcess != null)
             {
                 myProcess.CloseMainWindow();
                 myProcess.Close();
+                myProcess = null;
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            Close_Dispose();
         }
 
         /// <summary>
@@ -276,6 +284,7 @@ namespace Galbetor.UI
         /// </summary>
         public void Dispose()
         {
+            Close_Dispose();
             if (DialogResult == null)
             {
                 DialogResult = false;
