@@ -94,6 +94,10 @@ namespace Galbetor.UI.KeyLayout {
 
                     ContentCanvas.Children.Add(v);
                     mButtonView_Fn_list.Add(v);
+                    Disposable.Create(() => {
+                        ContentCanvas.Children.Remove(v);
+                        mButtonView_Fn_list.Remove(v);
+                    }).DisposeWith(disposables);
                     // Skip the initial value. Changes made by SelectedFinished or ClearAllSelected
                     // set InTranscation first, so they do not re-enter SelectedFinished; only
                     // changes from elsewhere rebuild the selection.
@@ -132,7 +136,7 @@ namespace Galbetor.UI.KeyLayout {
                 // "ChangeKeyAction_Fn".
                 ViewModel.ClearAllActionCommand
                     .Subscribe(_ => {
-                        foreach (var control in mButtonView_Fn_list) {
+                        foreach (var control in mButtonView_Fn_list.Where(c => ContentCanvas.Children.Contains(c)).ToList()) {
                             if(control.ViewModel.DeviceAction.IsModified() && control.ViewModel.IsDisableSelected is false) {
                                 var act = control.ViewModel.DeviceAction;
                                 bus.SendMessage((act, act.DefaultAction), "ChangeKeyAction_Fn");
