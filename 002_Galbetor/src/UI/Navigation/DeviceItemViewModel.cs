@@ -67,7 +67,7 @@ namespace Galbetor.UI.Navigation
         {
             if (_SelectedProfile != null)
             {
-                _SelectedProfile.Detail.HostScreen.Router.NavigateAndReset.Execute(_SelectedProfile.Detail);
+                _SelectedProfile.Detail.HostScreen.Router.NavigateAndReset.Execute(_SelectedProfile.Detail).Subscribe();
                 var method = _SelectedProfile.Detail.GetType().GetMethod("OnSelected");
                 if (method != null)
                 {
