@@ -89,7 +89,7 @@ namespace Galbetor.UI.Update
 
                         // Only the first read is searched, at most 1024 bytes, so the version line
                         // must arrive within it.
-                        s.BeginRead(buff, 0, 1024, (ar) =>
+                        AsyncCallback onRead = (ar) =>
                         {
                             if (ar.IsCompleted)
                             {                            
@@ -154,7 +154,10 @@ namespace Galbetor.UI.Update
                                     }
                                 }
                             }
-                        }, res);
+                        };
+                        IAsyncResult pending = s.BeginRead(buff, 0, 1024, null, res);
+                        pending.AsyncWaitHandle.WaitOne();
+                        onRead(pending);
                     }
                 }
                 catch (Exception)
