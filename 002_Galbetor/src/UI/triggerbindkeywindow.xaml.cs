@@ -55,11 +55,12 @@ namespace Galbetor.UI
         /// </summary>
         public byte[] rBtye = new byte[2];
         private Process myProcess;
+        private bool released;
 
         public string deviceModule = "";
         /// <summary>
         /// The keyboard hook is installed here and stays in place until Close_Dispose runs, which
-        /// OK and Cancel both call.
+        /// OK, Cancel and closing the window all call.
         /// </summary>
         public TriggerBindKeyWindow(CompositeDisposable disposables)
         {
@@ -73,6 +74,7 @@ namespace Galbetor.UI
             TextKeyName.Focus();
 
             MyComm.InsertHook(KeyboardHookProc);
+            Closed += (s, e) => Close_Dispose();
 
         }
 
@@ -197,7 +199,7 @@ namespace Galbetor.UI
             myProcess.StartInfo.FileName = "C:\\windows\\system32\\osk.exe";
             myProcess.StartInfo.CreateNoWindow = true;
             myProcess.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
-            myProcess.Start();
+            try { myProcess.Start(); } catch { myProcess = null; throw; }
             Start_Thread(myProcess);
         }
 
@@ -224,6 +226,8 @@ namespace Galbetor.UI
             int fy = Convert.ToInt32(ish - cy - 30);           //将屏幕键盘窗口设置在屏幕底部位置
             // Waits up to 10 passes of 50 ms for the main window handle; once the handle is there,
             // every remaining pass moves the window again.
+            try
+            {
             for (int i = 0; i < 10; i++)
                 if (p.MainWindowHandle != IntPtr.Zero)
                 {
@@ -232,12 +236,20 @@ namespace Galbetor.UI
                 }
                 else
                     Thread.Sleep(50);
+            }
+            catch (InvalidOperationException)
+            { }
         }
 
         public void Close_Dispose()
         {
             // Removes the keyboard hook first. CloseMainWindow then asks the on-screen keyboard to
             // close, and Close releases the Process object while myProcess keeps its reference.
+            if (released)
+            {
+                return;
+            }
+            released = true;
             MyComm.UnInsertHook();
 
             if (myProcess != null)
