@@ -69,8 +69,8 @@ namespace Galbetor.Module.KG828U
                 else
                 {
                     // WhenActivated runs on every activation. Removing before adding keeps a
-                    // single handler, so one message triggers one CheckStatus. The static event
-                    // keeps this view reachable while it is subscribed.
+                    // single handler, so one message triggers one CheckStatus. The handler is
+                    // removed again on deactivation, so the static event does not keep this view.
                     MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                     MainWindow.Fw_Msg += ViewModel_Fw_Msg;
                     Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);

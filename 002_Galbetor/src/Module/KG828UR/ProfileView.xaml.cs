@@ -92,6 +92,7 @@ namespace Galbetor.Module.KG828UR
                     // handler more than once.
                     MainWindow.Fw_Msg -= new MainWindow.Fw_Msg_Event(ViewModel_Fw_Msg);
                     MainWindow.Fw_Msg += new MainWindow.Fw_Msg_Event(ViewModel_Fw_Msg);					
+                    Disposable.Create(() => MainWindow.Fw_Msg -= new MainWindow.Fw_Msg_Event(ViewModel_Fw_Msg)).DisposeWith(disposables);
                     CheckStatus();
                 }
 

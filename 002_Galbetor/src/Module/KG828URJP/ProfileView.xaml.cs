@@ -119,6 +119,7 @@ namespace Galbetor.Module.KG828URJP
                     // however many times this view is activated.
                     MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                     MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                    Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                     CheckStatus();
                 }
 

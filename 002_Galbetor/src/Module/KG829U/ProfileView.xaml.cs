@@ -186,6 +186,7 @@ namespace Galbetor.Module.KG829U
 						// activated again, so each message triggers one CheckStatus.
 						MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
 						MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+						Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
 						CheckStatus();
 					}
 

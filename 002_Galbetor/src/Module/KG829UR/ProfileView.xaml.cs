@@ -97,6 +97,7 @@ public partial class ProfileView : ReactiveUserControl<ProfileViewModel>
                 // view is activated again.
                 MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                 MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                 CheckStatus();
             }
             // The lists are cleared and refilled on every activation, so the static setters always

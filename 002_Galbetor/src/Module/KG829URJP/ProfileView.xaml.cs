@@ -83,6 +83,7 @@ namespace Galbetor.Module.KG829URJP
                     // once.
                     MainWindow.Fw_Msg -= new MainWindow.Fw_Msg_Event(ViewModel_Fw_Msg);
                     MainWindow.Fw_Msg += new MainWindow.Fw_Msg_Event(ViewModel_Fw_Msg);
+                    Disposable.Create(() => MainWindow.Fw_Msg -= new MainWindow.Fw_Msg_Event(ViewModel_Fw_Msg)).DisposeWith(disposables);
                     CheckStatus();
                 }
 

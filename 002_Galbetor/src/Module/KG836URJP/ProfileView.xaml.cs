@@ -163,6 +163,7 @@ namespace Galbetor.Module.KG836URJP
                     // 固件版本检查
                     MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                     MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                    Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                     CheckStatus();
                 }
 

@@ -145,6 +145,7 @@ public partial class ProfileView : ReactiveUserControl<ProfileViewModel>
                     // absent does nothing.
                     MainWindow.Fw_Msg -= new MainWindow.Fw_Msg_Event(ViewModel_Fw_Msg);
                     MainWindow.Fw_Msg += new MainWindow.Fw_Msg_Event(ViewModel_Fw_Msg);
+                    Disposable.Create(() => MainWindow.Fw_Msg -= new MainWindow.Fw_Msg_Event(ViewModel_Fw_Msg)).DisposeWith(disposables);
                     CheckStatus();
                 }
                 // Focus

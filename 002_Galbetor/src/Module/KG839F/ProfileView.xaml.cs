@@ -94,6 +94,7 @@ namespace Galbetor.Module.KG839F {
                     // more than once.
                     MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                     MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                    Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                     CheckStatus();
                 }
                 // These static lists are cleared and refilled on every activation, so each holds

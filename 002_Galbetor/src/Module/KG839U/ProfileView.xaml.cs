@@ -107,6 +107,7 @@ namespace Galbetor.Module.KG839U
                     //更新固件状态
                     MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                     MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                    Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                     CheckStatus();
                 }
 

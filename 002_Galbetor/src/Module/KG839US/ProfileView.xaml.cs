@@ -127,6 +127,7 @@ namespace Galbetor.Module.KG839US
                     // stacking duplicate handlers.
                     MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                     MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                    Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                     CheckStatus();
                 }
 

@@ -114,6 +114,7 @@ namespace Galbetor.Module.MG622AB
                 Button_Focus.Add(BtnFocus);
                 MainWindow.Fw_Msg -= CheckStatus;
                 MainWindow.Fw_Msg += CheckStatus;
+                Disposable.Create(() => MainWindow.Fw_Msg -= CheckStatus).DisposeWith(disposables);
                 CheckStatus();
             });
         }

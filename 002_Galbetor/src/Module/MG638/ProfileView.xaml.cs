@@ -187,10 +187,10 @@ namespace Galbetor.Module.MG638 {
                 Button_Focus.Add(BtnFocus);
 
                 // Removing before adding keeps exactly one handler when the view is activated more
-                // than once. Fw_Msg is reached through the type name, so the subscription outlives
-                // this activation.
+                // than once; the handler is removed again on deactivation.
                 MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                 MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                 CheckStatus();
             });
         }

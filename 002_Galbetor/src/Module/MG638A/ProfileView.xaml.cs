@@ -208,10 +208,10 @@ namespace Galbetor.Module.MG638A
                 CheckBox_list.Add(CheckSurfaceDisable);
                 Button_Focus.Add(BtnFocus);
                 // Removing before adding means repeated activations leave exactly one handler on
-                // the static event. The subscription is not added to disposables, so it stays
-                // after deactivation.
+                // the static event; the handler is removed again on deactivation.
                 MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
                 MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+                Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
                
                 CheckStatus();
             }

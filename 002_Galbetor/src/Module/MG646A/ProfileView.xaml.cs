@@ -133,6 +133,7 @@ namespace Galbetor.Module.MG646A
         // first keeps one subscription, so CheckStatus is not run twice per message.
         MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
         MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+        Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
         CheckStatus();
       });
 

@@ -263,6 +263,7 @@ namespace Galbetor.Module.MG647A
         // is activated more than once.
         MainWindow.Fw_Msg -= ViewModel_Fw_Msg;
         MainWindow.Fw_Msg += ViewModel_Fw_Msg;
+        Disposable.Create(() => MainWindow.Fw_Msg -= ViewModel_Fw_Msg).DisposeWith(disposables);
 
         CheckStatus();
       });
