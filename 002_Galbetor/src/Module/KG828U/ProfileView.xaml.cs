@@ -180,6 +180,8 @@ namespace Galbetor.Module.KG828U
             {
                 Process process = CreateProcessTasks("DeviceUpdate\\DeviceVersion.exe", param, true);
                 process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 // WaitForExit blocks the caller. CheckStatus calls this inside Dispatcher.Invoke,
                 // so the UI thread waits until the tool exits.
                 process.WaitForExit();

@@ -184,6 +184,8 @@ namespace Galbetor.Module.KG828UR
                 var process = CreateProcessTasks(@"DeviceUpdate\DeviceVersion.exe", param, true);
 
                 process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 // Blocks until the checker exits. CheckStatus runs this inside Dispatcher.Invoke,
                 // so the UI thread waits for the checker.
                 process.WaitForExit();

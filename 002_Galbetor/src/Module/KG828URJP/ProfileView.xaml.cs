@@ -207,6 +207,8 @@ namespace Galbetor.Module.KG828URJP
             {
                 var process = CreateProcessTasks(@"DeviceUpdate\DeviceVersion.exe", param, true);
                 process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 // WaitForExit has no timeout. Called from CheckStatus, it runs inside
                 // Dispatcher.Invoke, so the UI thread waits until the tool exits.
                 process.WaitForExit();

@@ -281,6 +281,8 @@ namespace Galbetor.Module.KG829U
 			{
 				Process proc = CreateProcessTasks("DeviceUpdate\\DeviceVersion.exe", param, true);
 				proc.Start();
+				proc.BeginOutputReadLine();
+				proc.BeginErrorReadLine();
 				proc.WaitForExit();
 
 				// Bit 0 set means an update exists. Bits 6 and 7 are tested first, then 5, then 4,

@@ -184,6 +184,8 @@ public partial class ProfileView : ReactiveUserControl<ProfileViewModel>
         {
             Process process = CreateProcessTasks("DeviceUpdate\\DeviceVersion.exe", param, true);
             process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             process.WaitForExit();
 
             // The helper's exit code is read as bit flags. Bit 0 clear always yields "latest

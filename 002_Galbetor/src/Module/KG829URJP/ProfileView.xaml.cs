@@ -174,6 +174,8 @@ namespace Galbetor.Module.KG829URJP
                 // without a console window.
                 Process process = CreateProcessTasks("DeviceUpdate\\DeviceVersion.exe", param, true);
                 process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 process.WaitForExit();
                 int exitCode = process.ExitCode;
 

@@ -353,6 +353,8 @@ public partial class ProfileView : ReactiveUserControl<ProfileViewModel>
         {
             Process mExe = CreateProcessTasks(@"DeviceUpdate\DeviceVersion.exe", param, true);
             mExe.Start();
+            mExe.BeginOutputReadLine();
+            mExe.BeginErrorReadLine();
             // This blocks until DeviceVersion.exe exits. Because CheckStatus calls it inside
             // Dispatcher.Invoke, the UI thread waits for the whole check.
             mExe.WaitForExit();

@@ -233,6 +233,8 @@ namespace Galbetor.Module.KG839F {
                 // window.
                 Process check_process = CreateProcessTasks("DeviceUpdate\\DeviceVersion.exe", param, true);
                 check_process.Start();
+                check_process.BeginOutputReadLine();
+                check_process.BeginErrorReadLine();
                 // This waits for the checker to exit. Called from CheckStatus, it holds the UI
                 // thread until then.
                 check_process.WaitForExit();

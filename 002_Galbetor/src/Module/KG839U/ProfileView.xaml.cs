@@ -308,6 +308,8 @@ namespace Galbetor.Module.KG839U
             {
                 var proc = CreateProcessTasks(@"DeviceUpdate\DeviceVersion.exe", param, true);
                 proc.Start();
+                proc.BeginOutputReadLine();
+                proc.BeginErrorReadLine();
                 // This blocks until DeviceVersion.exe exits. CheckStatus calls it inside
                 // Dispatcher.Invoke, so the UI thread waits for the helper.
                 proc.WaitForExit();

@@ -293,6 +293,8 @@ namespace Galbetor.Module.KG839US
                 // thread is the UI thread.
                 System.Diagnostics.Process processFw = CreateProcessTasks(@"DeviceUpdate\DeviceVersion.exe", param, true);
                 processFw.Start();
+                processFw.BeginOutputReadLine();
+                processFw.BeginErrorReadLine();
                 processFw.WaitForExit();
                 // Returns true only when bit 0 is set and bits 4 to 7 are all clear. Bits 6 or 7
                 // take priority over bits 5 and 4.

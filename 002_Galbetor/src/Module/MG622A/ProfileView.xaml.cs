@@ -298,6 +298,8 @@ namespace Galbetor.Module.MG622A
             {
                 Process tasks = CreateProcessTasks("DeviceUpdate\\DeviceVersion.exe", param, true);
                 tasks.Start();
+                tasks.BeginOutputReadLine();
+                tasks.BeginErrorReadLine();
                 // The wait blocks the calling thread. CheckStatus calls this inside
                 // Dispatcher.Invoke, so the page does not respond until the helper exits.
                 tasks.WaitForExit();

@@ -305,6 +305,8 @@ namespace Galbetor.Module.MG646A
       {
         Process process = CreateProcessTasks($"DeviceUpdate\\DeviceVersion.exe", param, true);
         process.Start();
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
         process.WaitForExit();
 
         // Bit 0 of the exit code's low byte decides the outcome. When it is set, bits 6 and 7 are

@@ -526,6 +526,8 @@ namespace Galbetor.Module.MG646AB
             {
                 Process proc = CreateProcessTasks(@"DeviceUpdate\DeviceVersion.exe", param, true);
                 proc.Start();
+                proc.BeginOutputReadLine();
+                proc.BeginErrorReadLine();
                 // Blocks the caller until the version tool exits. From CheckStatus this wait runs
                 // inside Dispatcher.Invoke.
                 proc.WaitForExit();

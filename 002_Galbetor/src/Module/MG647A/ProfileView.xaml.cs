@@ -465,6 +465,8 @@ namespace Galbetor.Module.MG647A
         // WaitForExit blocks the caller until the helper ends. From CheckStatus this means the UI
         // thread, so the page stays unresponsive for the helper's whole run.
         pProcess.Start();
+        pProcess.BeginOutputReadLine();
+        pProcess.BeginErrorReadLine();
 
         //Wait for process to finish
         pProcess.WaitForExit();

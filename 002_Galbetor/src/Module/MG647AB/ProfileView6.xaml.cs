@@ -440,6 +440,8 @@ namespace Galbetor.Module.MG647AB
 	    {
 		Process process = CreateProcessTasks(@"DeviceUpdate\DeviceVersion.exe", param, true);
 		process.Start();
+		process.BeginOutputReadLine();
+		process.BeginErrorReadLine();
 		process.WaitForExit();
 		// Bit 0 set means newer firmware is available. Bit 6 or 7 overrides that to "unnecessary"
 		// and returns false. Example: exit code 0x41 (65) has bits 0 and 6 set, so the result is

@@ -147,6 +147,8 @@ namespace Galbetor.Module.RG66
                 // The relative path depends on the current directory of the process.
                 Process process = CreateProcessTasks(@"DeviceUpdate\DeviceVersion.exe", param, true);
                 process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
                 process.WaitForExit();
 
                 // Only the low byte of the exit code is read. Bit 0 set means a newer firmware
