@@ -208,10 +208,10 @@ namespace Galbetor.Module.KG836URJP
             {
                 return v;
             }
-            // An unchecked radio keeps the current mode and only swaps the panels, using whatever
-            // mode the view model holds at that moment. Mode 1 shows the key-action layout and its
-            // clear button; any other value shows the Fn layout.
-            if (ViewModel.KeyBoardMode == 1)
+            // An unchecked radio keeps the current mode and only swaps the panels for the mode
+            // being switched to, the one that v (the radio turning off) is not. Mode 1 shows the
+            // key-action layout and its clear button; any other value shows the Fn layout.
+            if (v != 1)
             {
                 Canvas_ViewAction.Visibility = Visibility.Visible;
                 Canvas_ViewFunction.Visibility = Visibility.Collapsed;

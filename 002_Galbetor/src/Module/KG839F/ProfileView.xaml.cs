@@ -143,7 +143,7 @@ namespace Galbetor.Module.KG839F {
             if (a == true) {
                 return v;
             }
-            if (ViewModel.KeyBoardMode == 1) {
+            if (v != 1) {
                 this.Canvas_ViewAction.Visibility = Visibility.Visible;
                 this.Canvas_ViewFunction.Visibility = Visibility.Hidden;
                 this.ButtonClearAllAction.Visibility = Visibility.Visible;

@@ -186,7 +186,7 @@ namespace Galbetor.Module.KG839U
             }
             else
             {
-                if (ViewModel.KeyBoardMode == 1)
+                if (v != 1)
                 {
                     Canvas_ViewAction.Visibility = Visibility.Visible;
                     Canvas_ViewFunction.Visibility = Visibility.Hidden;

@@ -183,10 +183,10 @@ namespace Galbetor.Module.KG839US
             if (a == true)
                 return v;
 
-            // Visibility is refreshed on the uncheck path and reads KeyBoardMode as it stands.
-            // Mode 1 shows the action layout and its clear button; any other value shows the Fn
-            // pair.
-            if (this.ViewModel.KeyBoardMode == 1)
+            // Visibility is refreshed on the uncheck path for the mode being switched to, the one
+            // that v (the radio turning off) is not. Mode 1 shows the action layout and its clear
+            // button; any other value shows the Fn pair.
+            if (v != 1)
             {
                 this.Canvas_ViewAction.Visibility = Visibility.Visible;
                 this.Canvas_ViewFunction.Visibility = Visibility.Hidden;
