@@ -594,7 +594,7 @@ namespace Galbetor.Module.KG836URJP
                     var content_sn = (response.Content as JObject);
                     var sn_bytes = Convert.FromBase64String(((object)(content_sn["sn_packet"])).ToString());
                     var sn_bytes_str = Convert.ToBase64String(sn_bytes);
-                    StringBuilder sb = new StringBuilder();
+                    StringBuilder sb = new StringBuilder(255);
                     string iniName = "setting.ini";
                     // The ini file is copied from the application folder only when the user copy
                     // is missing.

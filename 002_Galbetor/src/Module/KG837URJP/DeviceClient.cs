@@ -665,7 +665,7 @@ namespace Galbetor.Module.KG837URJP
 
                     var get_sn = Convert.ToBase64String(snpacket);
 
-                    var builder = new StringBuilder();
+                    var builder = new StringBuilder(0xff);
                     var str = "setting.ini";
                     var current_path = CommonPath.GetFilePath(str, null);
                     if (!File.Exists(current_path))
@@ -749,6 +749,7 @@ namespace Galbetor.Module.KG837URJP
 
                 IRoutableDeviceProfile CurrentProfile = null;
                 profileid_list.Clear();
+                profileType_list.Clear();
                 foreach (var elem in ProfilesCollection.FindAll())
                 {
                     BaseModel.EnableOpeartion(ProfilesCollection, elem);
@@ -757,6 +758,7 @@ namespace Galbetor.Module.KG837URJP
 
                     if (elem.Id == CurrentConfiguration.ActivedProfile) CurrentProfile = item;
                     profileid_list.Add(elem.Id);
+                    profileType_list.Add(elem.ProfileType);
 
                     RxApp.MainThreadScheduler.Schedule(() => { DeviceViewModel.Profiles.Add(item); });
                 }

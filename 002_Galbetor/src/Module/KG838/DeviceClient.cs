@@ -596,6 +596,7 @@ namespace Galbetor.Module.KG838
 
                 IRoutableDeviceProfile CurrentProfile = null;
                 profileid_list.Clear();
+                profileType_list.Clear();
                 foreach (var t in ProfilesCollection.FindAll())
                 {
                     BaseModel.EnableOpeartion(ProfilesCollection, t);
@@ -611,6 +612,7 @@ namespace Galbetor.Module.KG838
                         CurrentProfile = item;
                     }
                     profileid_list.Add(t.Id);
+                    profileType_list.Add(t.ProfileType);
                     RxApp.MainThreadScheduler.Schedule(() =>
                     {
                         DeviceViewModel.Profiles.Add(item);

@@ -624,6 +624,7 @@ namespace Galbetor.Module.KG839F
                 }
                 IRoutableDeviceProfile CurrentProfile = null;
                 profileid_list.Clear();
+                profileType_list.Clear();
                 foreach (ProfileRaw profile in ProfilesCollection.FindAll())
                 {
                     BaseModel.EnableOpeartion(ProfilesCollection, profile);
@@ -633,6 +634,7 @@ namespace Galbetor.Module.KG839F
                         CurrentProfile = item;
                     }
                     profileid_list.Add(profile.Id);
+                    profileType_list.Add(profile.ProfileType);
                     Scheduler.Schedule(RxApp.MainThreadScheduler, () => DeviceViewModel.Profiles.Add(item));
                 }
                 Scheduler.Schedule(RxApp.MainThreadScheduler, () =>
