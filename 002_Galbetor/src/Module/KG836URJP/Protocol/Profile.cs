@@ -162,6 +162,7 @@ namespace Galbetor.Module.KG836URJP.Protocol
         {
             Action_TriggerPoint1_All = SetArrayData(Action_TriggerPoint1_All, SetPointData(triggerPoint1), mTriggerPoint_ChangeList);
             WriteWriteActionPoint(Action_TriggerPoint1_All);
+            TriggerPoint1 = SetPointData(triggerPoint1);
         }
 
         internal void SetTriggerPoint1(int index, string point1)
@@ -177,6 +178,7 @@ namespace Galbetor.Module.KG836URJP.Protocol
         {
             Action_ResetPoint_All = SetArrayData(Action_ResetPoint_All, SetPointData(resetPoint), mResetPoint_ChangeList);
             WriteWriteActionPoint(Action_ResetPoint_All);
+            ResetPoint = SetPointData(resetPoint);
         }
 
         internal void SetResetPoint_Curr(int index, string resetPoint)

@@ -192,10 +192,10 @@ namespace Galbetor.Module.KG839US.Protocol
             Fn_Matrix = reader.ReadBytes(320);
             
             long lenn = reader.BaseStream.Length;
-            long locationLightOffset = 1280;//轨迹灯
+            long locationLightOffset = reader.BaseStream.Position;//轨迹灯
             long n = lenn - locationLightOffset;
             // The key-set block is 71 records of 24 bytes, which is 1704 bytes. It is read only
-            // when the total stream length minus 1280 leaves room for it. Otherwise a zero-filled
+            // when the bytes left after the fixed part leave room for it. Otherwise a zero-filled
             // block of the same size is used, so the later fixed-stride scans still have data to
             // index.
             long pSIZEMax0 = 24 * 71;
