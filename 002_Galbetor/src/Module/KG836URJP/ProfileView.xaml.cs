@@ -462,7 +462,7 @@ namespace Galbetor.Module.KG836URJP
                 double tmpVal = 0.0;
                 try
                 {
-                    tmpVal = Convert.ToDouble(strttmp);
+                    tmpVal = Convert.ToDouble(strttmp, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {

@@ -572,7 +572,7 @@ public partial class ProfileView : ReactiveUserControl<ProfileViewModel>
             try
             {
                 // If parsing throws, mPoint stays 0.0 and the clamp below turns it into 0.1.
-                mPoint = Convert.ToDouble(mInput);
+                mPoint = Convert.ToDouble(mInput, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
