@@ -323,7 +323,7 @@ namespace Galbetor.Module.KG837URJP.Protocol
         protected static byte[] ConvertFromTableToTable(byte[] scancode, List<byte[]> from, List<byte[]> to)
         {
             int index = from.FindIndex(m => m != null && m.SequenceEqual(scancode));
-            if (index > 0)
+            if (index >= 0)
             {
                 return to[index];
             }
