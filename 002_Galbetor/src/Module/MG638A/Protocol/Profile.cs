@@ -418,11 +418,11 @@ namespace Galbetor.Module.MG638A.Protocol
                     // 0xf2 marks a macro. Byte 1 is its id, matched against the first byte of each
                     // stored macro entry.
                     var m = macros.FirstOrDefault(x => { return x[0] == rmb[1]; });
-                    // A missing macro is only logged; m stays null and the MemoryStream
-                    // constructor below throws.
+                    // A missing macro is logged and read as an empty one.
                     if (m == null)
                     {
                         Logger.Fatal("Cannot get the macro data of {0} in mg638a", i);
+                        m = new byte[] { rmb[1] };
                     }
                     // Skips the id byte; the rest is a stream of one-byte opcodes with their
                     // operands.
