@@ -209,8 +209,8 @@ namespace Galbetor.Module.MG647AB
 		this.Bind(this.ViewModel, x => x.XYAxisSet, x => x.SliderXYAxisSet.Value).DisposeWith(disposables);
 		this.Bind(this.ViewModel, x => x.XYAxisVal, x => x.SliderXYAxisSet.txtXYAxisVal.Text).DisposeWith(disposables);
 		this.OneWayBind(this.ViewModel, x => x.XYAxisVal, x => x.txtXYAxis.Text, i => { return !string.IsNullOrEmpty(i) ? string.Format("{0}°", i) : string.Format("{0}°", "0"); }).DisposeWith(disposables);
-		// A non-numeric angle string throws in Convert.ToInt16. An empty string gives 0.
-		this.OneWayBind(this.ViewModel, x => x.XYAxisVal, x => x.rotateTransform.Angle, i => { return !string.IsNullOrEmpty(i) ? Convert.ToInt16(i) : 0d; }).DisposeWith(disposables);
+		// An empty string, or one that does not parse as a 16-bit integer, gives 0.
+		this.OneWayBind(this.ViewModel, x => x.XYAxisVal, x => x.rotateTransform.Angle, i => { short angle; return !string.IsNullOrEmpty(i) && short.TryParse(i, out angle) ? angle : 0d; }).DisposeWith(disposables);
 		this.OneWayBind(this.ViewModel, x => x.FwVersion, x => x.txtFwVersion.Text, i =>
 		{
 		    // This converter also drives the update UI on every FwVersion change. Wired mode runs
