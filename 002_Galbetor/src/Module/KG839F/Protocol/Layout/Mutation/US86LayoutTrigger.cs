@@ -100,7 +100,7 @@ namespace Galbetor.Module.KG839F.Protocol.Layout.Mutation
             new KeyPosition(76,156,new KBAction(new byte[]{0x8B}, true )),//[無変換]
             new KeyPosition(77,159,new KBAction(new byte[]{0x2C}, true )),//space
             new KeyPosition(78,160,new KBAction(new byte[]{0x2C}, true )),//space
-            new KeyPosition(78,162,new KBAction(new byte[]{0x8A}, true )),//[変換]
+            new KeyPosition(79,162,new KBAction(new byte[]{0x8A}, true )),//[変換]
             new KeyPosition(80,163,new KBAction(new byte[]{0xE6}, true )),//RAlt
             new KeyPosition(81,164,new KBBaseAction(new byte[]{0xFC,0x0C}, "Fn" )),//Fn
             new KeyPosition(82,165,new KBAction(new byte[]{0xe4}, true )),//RCtrl
