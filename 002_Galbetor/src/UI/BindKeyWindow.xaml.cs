@@ -270,7 +270,7 @@ namespace Galbetor.UI
             switch (strCode)
             {
                 case "115,193":
-                    r = new byte[2] { 0x31, 0x0 };
+                    r = new byte[2] { 0x87, 0x0 };
                     break;
                 case "13,222":
                     r = new byte[2] { 0x2E, 0x0 };

@@ -360,7 +360,7 @@ namespace Galbetor.UI
             switch (strCode)
             {
                 case "115,193":
-                    bytes = new byte[] { 0x31, 0x00 };
+                    bytes = new byte[] { 0x87, 0x00 };
                     break;
                 case "13,222":
                     bytes = new byte[] { 0x2e, 0x00 };

@@ -351,7 +351,7 @@ namespace Galbetor.UI
             switch (strCode)
             {
                 case "115,193":
-                    code = new byte[] { 0x31, 0x00 };
+                    code = new byte[] { 0x87, 0x00 };
                     break;
                 case "13,222":
                     code = new byte[] { 0x2E, 0x00 };
