@@ -156,18 +156,22 @@ namespace Galbetor.UI
             int X = Convert.ToInt32(Screen_Width / 2 - Win_Width / 2 - 1);
             int Y = Convert.ToInt32(Screen_Height - Win_Height - 30);
 
-            for (int i = 0; i < 10; i++)
+            try
             {
-                if (p.MainWindowHandle != IntPtr.Zero)
+                for (int i = 0; i < 10; i++)
                 {
-                    MoveWindow(p.MainWindowHandle, X, Y, Win_Width, Win_Height, true);
-                }
-                else
-                {
-                    Thread.Sleep(50);
-                    continue;
+                    if (p.MainWindowHandle != IntPtr.Zero)
+                    {
+                        MoveWindow(p.MainWindowHandle, X, Y, Win_Width, Win_Height, true);
+                    }
+                    else
+                    {
+                        Thread.Sleep(50);
+                        continue;
+                    }
                 }
             }
+            catch (InvalidOperationException) { }
         }
 
         /// <summary>
@@ -182,8 +186,15 @@ namespace Galbetor.UI
             {
                 myProcess.CloseMainWindow();
                 myProcess.Close();
+                myProcess = null;
             }
 
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            Close_Dispose();
         }
 
         public void Dispose()

@@ -223,17 +223,21 @@ namespace Galbetor.UI
             // Up to 10 passes; a pass without a window handle sleeps 50 ms, so it waits at most
             // about 500 ms. Once the handle exists, MoveWindow is called on every remaining pass
             // without sleeping.
-            for (int i = 0; i < 10; i++)
+            try
             {
-                if (process.MainWindowHandle != IntPtr.Zero)
+                for (int i = 0; i < 10; i++)
                 {
-                    MoveWindow(process.MainWindowHandle, X, Y, Width, Height, true);
-                }
-                else
-                {
-                    Thread.Sleep(50);
+                    if (process.MainWindowHandle != IntPtr.Zero)
+                    {
+                        MoveWindow(process.MainWindowHandle, X, Y, Width, Height, true);
+                    }
+                    else
+                    {
+                        Thread.Sleep(50);
+                    }
                 }
             }
+            catch (InvalidOperationException) { }
         }
         [DllImport("user32.dll", EntryPoint = "MoveWindow")]
         public static extern bool MoveWindow(IntPtr hWnd, Int32 X, Int32 Y, Int32 nWidth, Int32 nHeight, bool bRepaint);
