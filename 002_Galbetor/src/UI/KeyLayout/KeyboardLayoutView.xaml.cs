@@ -104,6 +104,8 @@ namespace Galbetor.UI.KeyLayout
 
 
                     ContentCanvas.Children.Add(buttonView);
+                    Disposable.Create(() => ContentCanvas.Children.Remove(buttonView)).DisposeWith(disposables);
+
 
                     // Skip(1) drops the current value that WhenAnyValue emits on subscribe, so
                     // only later toggles commit. SelectedFinished and ClearAllSelected flag their

@@ -106,8 +106,8 @@ namespace Galbetor.UI.KeyLayout
 
                     // Number of button views kept in mButtonView_list for this model; unlisted
                     // models keep 90. Views are taken in KeyLayoutButtonViewModels_KB order, so
-                    // later keys never reach ClearAllActionCommand. Because the list only grows,
-                    // once it holds that many entries nothing more is added.
+                    // later keys never reach ClearAllActionCommand. This view's entries leave the
+                    // list, and its keys the canvas, again on deactivation.
                     int set_list_num = 90;
                     switch (ViewModel.Device.ModelName)
                     {
@@ -137,6 +137,10 @@ namespace Galbetor.UI.KeyLayout
                     }
                     if (mButtonView_list.Count < set_list_num)
                         mButtonView_list.Add(viewButton);
+                    Disposable.Create(() => {
+                        ContentCanvas.Children.Remove(viewButton);
+                        mButtonView_list.Remove(viewButton);
+                    }).DisposeWith(disposables);
 
                     // Skip(1) drops the value WhenAnyValue emits on subscribe, so only real
                     // changes count. Bulk updates set InTranscation around their own IsSelected
