@@ -228,17 +228,16 @@ namespace Galbetor.UI
             // every remaining pass moves the window again.
             try
             {
-            for (int i = 0; i < 10; i++)
-                if (p.MainWindowHandle != IntPtr.Zero)
-                {
+                for (int i = 0; i < 10; i++)
+                    if (p.MainWindowHandle != IntPtr.Zero)
+                    {
 
-                    MoveWindow(p.MainWindowHandle, fx, fy, cx, cy, true);//等屏幕键盘窗口创建成功后移动位置和改变大小
-                }
-                else
-                    Thread.Sleep(50);
+                        MoveWindow(p.MainWindowHandle, fx, fy, cx, cy, true);//等屏幕键盘窗口创建成功后移动位置和改变大小
+                    }
+                    else
+                        Thread.Sleep(50);
             }
-            catch (InvalidOperationException)
-            { }
+            catch (InvalidOperationException) { }
         }
 
         public void Close_Dispose()
