@@ -59,6 +59,7 @@ namespace JalnoVia.Tests
             Assert.Equal(DeviceProfile, written.Take(1408));
             Assert.Equal(new byte[1704].Concat(new byte[] { 1 }), written.Skip(1408));
             Assert.Equal(written, Reread(profile).GetRawPacket());
+            Assert.Equal(written, Connect(written.Take(1408 + 1704).ToArray(), out _).GetRawPacket());
             Assert.Equal(new object[] { "1.0", "1.0", false, true, true }, new object[] { profile.GetTriggerPoint1(), profile.GetResetPoint(), profile.GetUsbBackLight(), profile.GetAntiMalfunction(), profile.GetGameModeDisableWin() });
         }
 
@@ -99,6 +100,8 @@ namespace JalnoVia.Tests
             Assert.Equal("1.5", profile.GetPointData(15));
             var keyIndexes = US839Trigger.GetKeyIndexList();
             Assert.Equal(DeviceProfile.Skip(704).Take(192).Select((depth, i) => keyIndexes.Contains(i) && depth == 10 ? (byte)15 : depth), points.Single());
+            profile.SetResetPoint("2.0");
+            Assert.Equal(new[] { "1.5", "2.0" }, new[] { profile.GetTriggerPoint1(), profile.GetResetPoint() });
             Assert.Equal(0, profile.GetTriggerCode());
             profile.KeyActions.SetAction(keys[0], KG839USTable.RT1, DeviceProfile);
             profile.KeyActions.SetAction(keys[1], KG839USTable.RT3, DeviceProfile);
