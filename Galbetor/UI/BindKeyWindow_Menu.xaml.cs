@@ -39,7 +39,6 @@ namespace Galbetor.UI
         public byte[] rBtye = new byte[0];
         public string deviceModule = "";
         private string layoutType = "";
-        private bool hookInserted;
 
         public BindKeyWindow_Menu(CompositeDisposable disposables)
         {
@@ -70,7 +69,6 @@ namespace Galbetor.UI
             // The hook lives from construction until Close_Dispose or the window closing, whichever
             // comes first. Until then every key press rewrites TextKeyName.
             MyComm.InsertHook(KeyboardHookProc);
-            hookInserted = true;
         }
         public void MoveCaretEnd()
         {
@@ -313,7 +311,7 @@ namespace Galbetor.UI
         {
             // Unhooking first stops key presses from reaching TextKeyName after the dialog is
             // closed.
-            RemoveHook();
+            MyComm.UnInsertHook();
 
             if (myProcess != null)
             {
@@ -324,19 +322,10 @@ namespace Galbetor.UI
             }
         }
 
-        private void RemoveHook()
-        {
-            if (hookInserted)
-            {
-                hookInserted = false;
-                MyComm.UnInsertHook();
-            }
-        }
-
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            RemoveHook();
+            MyComm.UnInsertHook();
         }
 
         public void Dispose()
