@@ -14,6 +14,8 @@ using Xunit;
 using FnLayout = Galbetor.Module.KG838.Protocol.Layout.Mutation.US86LayoutFunction;
 using KeyboardActionTable = Galbetor.Module.KG838.Protocol.Layout.Mutation.KeyboardActionTable;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace JalnoVia.Tests
 {
     /// <summary>
