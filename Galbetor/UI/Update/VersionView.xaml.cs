@@ -129,8 +129,9 @@ namespace Galbetor.UI.Update
                                             newVersionView.Owner = Application.Current.MainWindow;
                                             newVersionView.ShowDialog();
                                             // UpdateView closes only after the user dismisses the
-                                            // result dialog.
-                                            this.DialogResult = true;
+                                            // result dialog, unless Cancel closed it already.
+                                            if (this.IsVisible)
+                                                this.DialogResult = true;
                                         });
                                         ok = true;
                                         break;
@@ -143,7 +144,8 @@ namespace Galbetor.UI.Update
                                             UpToDataView upToDataView = new UpToDataView();
                                             upToDataView.Owner = Application.Current.MainWindow;
                                             upToDataView.ShowDialog();
-                                            this.DialogResult = true;
+                                            if (this.IsVisible)
+                                                this.DialogResult = true;
                                         });
                                         ok = true;
                                         break;
@@ -168,7 +170,8 @@ namespace Galbetor.UI.Update
                 {
                     Scheduler.Schedule(RxApp.MainThreadScheduler, () =>
                     {
-                        this.DialogResult = false;
+                        if (this.IsVisible)
+                            this.DialogResult = false;
 
                         var messageWindow = new LegionMessageWindow(null) { Owner = Application.Current.MainWindow };
                         messageWindow.TitleText.Text = FindString("Legion.Updata.UnableToCheckForUpdates");

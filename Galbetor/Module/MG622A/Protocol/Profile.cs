@@ -637,10 +637,6 @@ namespace Galbetor.Module.MG622A.Protocol
 			{
 				PerformanceReportRate = reader.ReadByte();
 			}
-			else
-			{
-				PerformanceReportRate = 0x00;
-			}
 		}
 
 		/// <summary>

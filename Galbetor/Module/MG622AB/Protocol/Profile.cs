@@ -550,9 +550,9 @@ namespace Galbetor.Module.MG622AB.Protocol
             UnusedSleep = reader.ReadByte();
 
             LightingChannelParam = new Lighting(Device, reader, ProfileRaw);
-            // Older, shorter packets end after the lighting block. Then both trailing rates
-            // default to 0. When present, the last byte replaces the wired rate read at offset
-            // 102.
+            // Older, shorter packets end after the lighting block. Then the wireless rate defaults
+            // to 0 and the wired rate read at offset 102 stays. When present, the last byte
+            // replaces that wired rate.
             if (reader.BaseStream.Length > 129)
             {
                 PerformanceReportRate_W = reader.ReadByte();
@@ -564,10 +564,6 @@ namespace Galbetor.Module.MG622AB.Protocol
             if (reader.BaseStream.Length > 130)
             {
                 PerformanceReportRate = reader.ReadByte();
-            }
-            else
-            {
-                PerformanceReportRate = 0;
             }
         }
 

@@ -583,10 +583,6 @@ namespace Galbetor.Module.MG638.Protocol
             {
                 // The trailing wired rate replaces the one read at the DPI block.
                 PerformanceReportRate = reader.ReadByte();
-            }           
-            else
-            {
-                PerformanceReportRate = 0;
             }
 
             

@@ -585,10 +585,6 @@ namespace Galbetor.Module.MG638A.Protocol
             {
                 this.PerformanceReportRate = reader.ReadByte();
             }
-            else
-            {
-                this.PerformanceReportRate = 0x00;
-            }
 
 
         }

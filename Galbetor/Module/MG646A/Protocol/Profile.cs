@@ -741,15 +741,11 @@ namespace Galbetor.Module.MG646A.Protocol
                 PerformanceReportRate_W = 0x00;
             }
 
-            // When present, this byte overrides the rate read at offset 102. When absent, the rate
-            // becomes 0x00 rather than keeping that earlier value.
+            // When present, this byte overrides the rate read at offset 102. When absent, that
+            // earlier value stays.
             if (reader.BaseStream.Length > 130)
             {
                 PerformanceReportRate = reader.ReadByte();
-            }
-            else
-            {
-                PerformanceReportRate = 0x00;
             }
 
         }

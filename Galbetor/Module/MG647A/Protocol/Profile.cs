@@ -640,7 +640,8 @@ namespace Galbetor.Module.MG647A.Protocol {
 			LightingChannelParam = new Lighting(Device, reader, this.ProfileRaw);
 
 			// Both checks use the whole packet length, not the read position; a packet of 0x81
-			// bytes or fewer gets 0 for both rates, which GetReportRate shows as index 3.
+			// bytes or fewer gets 0 for the wireless rate, which GetReportRate_W shows as index 3,
+			// and keeps the wired rate read at the DPI block.
 			if (reader.BaseStream.Length > 0x81) {
 				PerformanceReportRate_W = reader.ReadByte();
 			} else {
@@ -651,8 +652,6 @@ namespace Galbetor.Module.MG647A.Protocol {
 
 			if (reader.BaseStream.Length > 0x82) { 
 				PerformanceReportRate = reader.ReadByte();
-			} else {
-				PerformanceReportRate = 0;
 			}
 		}
 		#endregion

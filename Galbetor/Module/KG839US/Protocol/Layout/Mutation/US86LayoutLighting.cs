@@ -106,9 +106,9 @@ namespace Galbetor.Module.KG839US.Protocol.Layout.Mutation
             new KeyPosition (0x51, 0x55, new KBAction(new byte[] { 0x50 }, true)),
             new KeyPosition (0x52, 0x5D, new KBAction(new byte[] { 0x51 }, true)),
             new KeyPosition (0x53, 0x65, new KBAction(new byte[] { 0x4F }, true)),
-            new KeyPosition (0x55, 0x66, new KBAction(new byte[] { 0x4F }, true)),
-            new KeyPosition (0x56, 0x67, new KBAction(new byte[] { 0x4F }, true)),
-            new KeyPosition (0x57, 0x68, new KBAction(new byte[] { 0x4F }, true)),
+            new KeyPosition (0x54, 0x66, new KBAction(new byte[] { 0x4F }, true)),
+            new KeyPosition (0x55, 0x67, new KBAction(new byte[] { 0x4F }, true)),
+            new KeyPosition (0x56, 0x68, new KBAction(new byte[] { 0x4F }, true)),
         };
 
     }
